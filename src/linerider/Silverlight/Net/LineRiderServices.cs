@@ -1,0 +1,750 @@
+using System;
+using System.IO;
+using System.Net;
+using System.Windows.Browser;
+using linerider.Silverlight.Common;
+
+using System.Resources;
+using linerider.Silverlight.Main.Resource;
+
+namespace linerider.Silverlight.Net
+{
+    public class LineRiderServices
+    {
+        public enum eStatus
+        {
+            initialized = 0,
+            loggingIn = 1,
+            loggedIn = 2,
+            authenticating = 3,
+            authenticated = 4,
+            ready = 5,
+            uploading = 6,
+            downloading = 7,
+            deleting = 8,
+            retrievingTrackList = 9,
+            retrievingTrackListChoose = 10,
+            retrievingTrackListChoose2 = 24,
+
+            loggedInPublic = 26,
+            authenticatedPublic = 27,
+
+            uploadingCompleted = 16,
+            downloadingCompleted = 17,
+            deletingCompleted = 18,
+            retrievingTracklistCompleted = 19,
+            retrievingTracklistChooseCompleted = 20,
+            retrievingTracklistChoose2Completed = 25,
+            
+            loginFailed = 21,
+            error = 100,
+
+            loginAgain = 200,
+            
+            downloadingPublicCompleted = 22,
+            downloadingPublicError = 23
+
+        }
+
+        public event CallbackDelegate stateChanged;
+        private WebClient wc;
+        private ElreNexUser _currentUser;
+        private ElreNexUser _currentUserPublic;
+        private int status; //stores the current status code
+        private eStatus statusCode; //stores the current status code
+        private bool _isLoggedIn;
+        private bool _isLoggedInPublic;
+        public bool doingUpload = false;
+        public Movie movieToUpload = null;
+        public string tempHexConverted = "";
+
+        public ElreNexUser currentUser
+        {
+            get { return _currentUser; }
+            set { _currentUser = value; }
+        }
+        public ElreNexUser currentUserPublic
+        {
+            get { return _currentUserPublic; }
+            set { _currentUserPublic = value; }
+        }
+        public int Status
+        {
+            get { return status; }
+            private set {  status = value;}
+        }
+        public eStatus StatusCode {
+            get { return statusCode; }
+            set { statusCode = value; }
+        }
+        public bool isLoggedIn {
+            get { return _isLoggedIn; }
+            set { _isLoggedIn = value; }
+        }
+        public bool isLoggedInPublic
+        {
+            get { return _isLoggedInPublic; }
+            set { _isLoggedInPublic = value; }
+        }
+
+        private string const_routine1 = "rc4Encrypt"; //javascript functions
+        private string const_routine2 = "str_md5"; //javascript functions
+
+        private string const_routine3 = "hexEncode"; //javascript functions
+
+        public LineRiderServices() { }
+
+        public LineRiderServices(ElreNexUser usr, ElreNexUser pubusr)
+        {
+            if (usr == null) currentUser = new ElreNexUser();
+            else currentUser = usr;
+            if(usr == null)
+            {
+              currentUser.userID = "0000000000000";
+              currentUser.password = "0000000000000";
+            }
+            else
+            {
+              currentUser.userID = usr.userID;
+              currentUser.password = usr.password;
+            }
+            currentUser.SessionId = "0000";
+            currentUser.UniqueId = "0000000000000";
+
+            if (pubusr == null) currentUserPublic = new ElreNexUser();
+            else currentUserPublic = pubusr;
+            if (pubusr == null)
+            {
+              currentUserPublic.userID = "0000000000000";
+              currentUserPublic.password = "0000000000000";
+            }
+            else
+            {
+              currentUserPublic.userID = pubusr.userID;
+              currentUserPublic.password = pubusr.password;
+            }
+            currentUserPublic.SessionId = "0000";
+            currentUserPublic.UniqueId = "0000000000000";
+
+            this.wc = new WebClient();
+            this.wc.DownloadStringCompleted += new DownloadStringCompletedEventHandler(wc_DownloadStringCompleted);
+        }
+        public void Login()
+        {
+            LoginSync(false);
+        }
+
+        public void Login(bool ispublic)
+        {
+            LoginSync(ispublic);
+        }
+        
+        /*
+         * Login to the server code
+         * @param none
+         * @return none
+         */
+        public void LoginSync(bool ispublic)
+        {
+            Status = 100;
+            StatusCode = eStatus.error;
+
+            string request = "";
+            
+            if(ispublic) request = String.Format(LineriderResources.API_Server + "?function=login&username={0}&password={1}&jkawsl={2}",
+                currentUserPublic.userID, currentUserPublic.password, jkaw());
+            else request = String.Format(LineriderResources.API_Server + "?function=login&username={0}&password={1}&jkawsl={2}",
+                currentUser.userID, currentUser.password, jkaw());
+            
+            if(ispublic) wc.DownloadStringAsync(new Uri(request, UriKind.Absolute), "loginpublic");
+            else wc.DownloadStringAsync(new Uri(request, UriKind.Absolute), "login");
+        }
+
+        public void LoginAsync(bool ispublic)
+        {
+            Status = 1;
+            StatusCode = eStatus.loggingIn;
+
+            string request = "";
+           
+            if(ispublic) request = String.Format(LineriderResources.API_Server + "?function=login&username={0}&password={1}&jkawsl={2}",
+                currentUserPublic.userID, currentUserPublic.password, jkaw());
+            else request = String.Format(LineriderResources.API_Server + "?function=login&username={0}&password={1}&jkawsl={2}",
+                currentUser.userID, currentUser.password, jkaw());
+
+            if(ispublic) wc.DownloadStringAsync(new Uri(request, UriKind.Absolute), "loginpublic");
+            else wc.DownloadStringAsync(new Uri(request, UriKind.Absolute), "login");
+            
+             if (stateChanged != null) {
+                stateChanged(new CallbackEventArgs("stateChanged", StatusCode.ToString(), null));
+            }
+        }
+
+        private void Authenticate(bool ispublic)
+        {
+            Status = 3;
+            StatusCode = eStatus.authenticating;
+            string request = String.Format(LineriderResources.API_Server + "?function=authenticate&jkawsl={0}", jkaw());
+
+            if(ispublic) wc.DownloadStringAsync(new Uri(request, UriKind.Absolute), "authenticatepublic");
+            else wc.DownloadStringAsync(new Uri(request, UriKind.Absolute), "authenticate");
+            
+            if (stateChanged != null)
+            {
+              stateChanged(new CallbackEventArgs("stateChanged", StatusCode.ToString(), null));
+            }
+        }
+
+        /*
+         * Upload a file to the server code
+         * @param none
+         * @return none
+         */
+        public void Upload(Movie movie)
+        {
+            if(!doingUpload)
+            {
+                Status = 6;
+                StatusCode = eStatus.uploading;
+                string request = String.Format(LineriderResources.API_Server + "?function=upload&FileName={0}&Author={1}&jkawsl={2}",
+                    movie.track.Name, movie.track.Author, jkaw());
+
+                doingUpload = true;
+                movieToUpload = movie;
+                if(movie.track.Public) tempHexConverted = "Public=Y";
+                else tempHexConverted = "Public=N";
+                tempHexConverted = tempHexConverted + "&FileData=" + HtmlPage.Window.Invoke(const_routine3, new object[] { movieToUpload.track.Data });
+                try
+                {
+                    HttpWebRequest webRequest = (HttpWebRequest)WebRequest.Create(new Uri(request));
+                    webRequest.ContentType = "application/x-www-form-urlencoded";
+                    webRequest.Method = "POST";
+                    webRequest.BeginGetRequestStream(new AsyncCallback(this.UploadRequest), webRequest);
+                }
+                catch(Exception ex)
+                {
+                  string b = "";
+                  Status = 100;
+                  StatusCode = eStatus.error;
+                  b = "In the middle of uploading, please wait and try again...";
+                  if (stateChanged != null)
+                  {
+                    stateChanged(new CallbackEventArgs("stateChanged", StatusCode.ToString(), b));
+                  }
+                }
+            }
+            else
+            {
+              string b = "";
+              Status = 100;
+              StatusCode = eStatus.error;
+              b = "In the middle of uploading, please wait and try again...";
+              if (stateChanged != null)
+              {
+                stateChanged(new CallbackEventArgs("stateChanged", StatusCode.ToString(), b));
+              }
+            }
+        }
+
+        private void UploadRequest(IAsyncResult result)
+        {
+            if(result.IsCompleted)
+            {
+                HttpWebRequest webRequest = (HttpWebRequest)result.AsyncState;
+                StreamWriter outputStream = new StreamWriter(webRequest.EndGetRequestStream(result));
+                outputStream.Write(tempHexConverted);
+                outputStream.Close();
+
+                webRequest.BeginGetResponse(new AsyncCallback(this.UploadResponse), webRequest);
+            }
+        }
+
+        private void UploadResponse(IAsyncResult result)
+        {
+            if(result.IsCompleted)
+            {
+                HttpWebRequest webRequest = (HttpWebRequest)result.AsyncState;
+                HttpWebResponse webResponse = (HttpWebResponse)webRequest.EndGetResponse(result);
+
+                string b = "";
+                try
+                {
+                    StreamReader received = new StreamReader(webResponse.GetResponseStream());
+                    b = received.ReadToEnd();
+                }
+                catch (Exception ex)
+                {
+                }
+                finally
+                {
+                    doingUpload = false;
+                    movieToUpload = null;
+                }
+                Status = 16;
+                StatusCode = eStatus.uploadingCompleted;
+                b = cleanResponse(b);
+                if (stateChanged != null)
+                {
+                    stateChanged(new CallbackEventArgs("stateChanged", StatusCode.ToString(), result));
+                }
+                Status = 5;
+                StatusCode = eStatus.ready;
+            }
+        }
+
+        /*
+         * Download a file from the server code
+         * @param fileID, the file id to download
+         * @return none
+         */
+        public void Download(string fileID)
+        {
+            Status = 7;
+            StatusCode = eStatus.downloading;
+            string request = String.Format(LineriderResources.API_Server + "?function=download&FileID={0}&jkawsl={1}", fileID, jkaw());
+            wc.DownloadStringAsync(new Uri(request, UriKind.Absolute), "download");
+
+            if (stateChanged != null) {
+                stateChanged(new CallbackEventArgs("stateChanged", StatusCode.ToString(), null));
+            }
+        }
+
+        /*
+         * Download a file from the server code
+         * @param fileID, the file id to download
+         * @return none
+         */
+        public void DownloadPublic(string fileID)
+        {
+            Status = 7;
+            StatusCode = eStatus.downloading;
+            string request = String.Format(LineriderResources.API_Server + "?function=download&FileID={0}&jkawsl={1}", fileID, jkawpublic());
+            wc.DownloadStringAsync(new Uri(request, UriKind.Absolute), "downloadpublic");
+
+            if (stateChanged != null)
+            {
+                stateChanged(new CallbackEventArgs("stateChanged", StatusCode.ToString(), null));
+            }
+        }
+
+        /*
+         * Delete a file from the server code
+         * @param fileID, the file id to delete
+         * @return none
+         */
+        public void Delete(string fileID)
+        {
+            Status = 8;
+            StatusCode = eStatus.deleting;
+            string request = String.Format(LineriderResources.API_Server + "?function=delete&FileID={0}&jkawsl={1}", fileID, jkaw());
+            wc.DownloadStringAsync(new Uri(request, UriKind.Absolute), "delete");
+
+
+            if (stateChanged != null)
+            {
+                stateChanged(new CallbackEventArgs("stateChanged", StatusCode.ToString(), null));
+            }
+        }
+
+        /*
+         * Get a filelist from the server
+         * @param none
+         * @return none
+         */
+        public void TrackList()
+        {
+            Status = 9;
+            StatusCode = eStatus.retrievingTrackList;
+            string request = String.Format(LineriderResources.API_Server + "?function=tracklist&jkawsl={0}", jkaw());
+            wc.DownloadStringAsync(new Uri(request, UriKind.Absolute), "tracklist");
+
+            if (stateChanged != null)
+            {
+                stateChanged(new CallbackEventArgs("stateChanged", StatusCode.ToString(), null));
+            }
+        }
+
+        public void TrackListChoose()
+        {
+            Status = 10;
+            StatusCode = eStatus.retrievingTrackListChoose;
+            string request = String.Format(LineriderResources.API_Server + "?function=tracklist&jkawsl={0}", jkaw());
+            wc.DownloadStringAsync(new Uri(request, UriKind.Absolute), "tracklistchoose");
+
+
+            if (stateChanged != null)
+            {
+                stateChanged(new CallbackEventArgs("stateChanged", StatusCode.ToString(), null));
+            }
+        }
+
+        public void TrackListChoose2()
+        {
+            Status = 24;
+            StatusCode = eStatus.retrievingTrackListChoose2;
+            string request = String.Format(LineriderResources.API_Server + "?function=tracklist&jkawsl={0}", jkaw());
+            wc.DownloadStringAsync(new Uri(request, UriKind.Absolute), "tracklistchoose2");
+
+
+            if (stateChanged != null)
+            {
+                stateChanged(new CallbackEventArgs("stateChanged", StatusCode.ToString(), null));
+            }
+        }
+
+        /*
+         * Returned result from downloadstringasync calls
+         * @param e, the download results
+         * @return none
+         */
+        void wc_DownloadStringCompleted(object sender, DownloadStringCompletedEventArgs e)
+        {
+            if (e.Error == null) //if everything is ok
+            {
+                string res = e.Result;
+
+                switch ((string)e.UserState)
+                {
+                    case "login":
+                        Status = 2;
+                        StatusCode = eStatus.loggedIn;
+                        res = cleanResponse(res);
+                        if (stateChanged != null)
+                        {
+                            stateChanged(new CallbackEventArgs("stateChanged", StatusCode.ToString(), res));
+                        }
+                        if (res.Length == 0)
+                        {
+                            Status = 21;
+                            StatusCode = eStatus.loginFailed;
+                            if (stateChanged != null)
+                            {
+                                stateChanged(new CallbackEventArgs("stateChanged", StatusCode.ToString(), null));
+                            }
+                        }
+                        else
+                        {
+                            currentUser.UniqueId = res;
+                            Status = 3;
+                            StatusCode = eStatus.authenticating;
+                            if (stateChanged != null)
+                            {
+                                stateChanged(new CallbackEventArgs("stateChanged", StatusCode.ToString(), null));
+                            }
+                            Authenticate(false);
+                        }
+                        break;
+
+                    case "loginpublic":
+                        Status = 26;
+                        StatusCode = eStatus.loggedInPublic;
+                        res = cleanResponse(res);
+                        if (stateChanged != null)
+                        {
+                            stateChanged(new CallbackEventArgs("stateChanged", StatusCode.ToString(), res));
+                        }
+                        if (res.Length == 0)
+                        {
+                            Status = 21;
+                            StatusCode = eStatus.loginFailed;
+                            if (stateChanged != null)
+                            {
+                                stateChanged(new CallbackEventArgs("stateChanged", StatusCode.ToString(), null));
+                            }
+                        }
+                        else
+                        {
+                            currentUser.UniqueId = res;
+                            Status = 3;
+                            StatusCode = eStatus.authenticating;
+                            if (stateChanged != null)
+                            {
+                                stateChanged(new CallbackEventArgs("stateChanged", StatusCode.ToString(), null));
+                            }
+                            Authenticate(true);
+                        }
+                        break;
+
+                    case "authenticate":
+                        res = cleanResponse(res);
+                        if (res.Length == 0)
+                        {
+                            Status = 21;
+                            StatusCode = eStatus.loginFailed;
+                            currentUser.SessionId = "";
+                            isLoggedIn = false;
+                            if (stateChanged != null)
+                            {
+                                stateChanged(new CallbackEventArgs("stateChanged", StatusCode.ToString(), null));
+                            }
+                            Status = 5;
+                            StatusCode = eStatus.ready;
+                        }
+                        else
+                        {
+                            Status = 4;
+                            StatusCode = eStatus.authenticated;
+                            currentUser.SessionId = res;
+                            isLoggedIn = true;
+                            if (stateChanged != null)
+                            {
+                                stateChanged(new CallbackEventArgs("stateChanged", StatusCode.ToString(), null));
+                            }
+                            Status = 5;
+                            StatusCode = eStatus.ready;
+                        }
+                        break;
+
+                    case "authenticatepublic":
+                        res = cleanResponse(res);
+                        if (res.Length == 0)
+                        {
+                            Status = 21;
+                            StatusCode = eStatus.loginFailed;
+                            currentUser.SessionId = "";
+                            isLoggedInPublic = false;
+                            if (stateChanged != null)
+                            {
+                                stateChanged(new CallbackEventArgs("stateChanged", StatusCode.ToString(), null));
+                            }
+                            Status = 5;
+                            StatusCode = eStatus.ready;
+                        }
+                        else
+                        {
+                            Status = 27;
+                            StatusCode = eStatus.authenticatedPublic;
+                            currentUserPublic.SessionId = res;
+                            isLoggedInPublic = true;
+                            if (stateChanged != null)
+                            {
+                                stateChanged(new CallbackEventArgs("stateChanged", StatusCode.ToString(), null));
+                            }
+                            Status = 5;
+                            StatusCode = eStatus.ready;
+                        }
+                        break;
+
+                    case "upload":
+                        Status = 16;
+                        StatusCode = eStatus.uploadingCompleted;
+                        res = cleanResponse(res);
+                        if (stateChanged != null)
+                        {
+                            stateChanged(new CallbackEventArgs("stateChanged", StatusCode.ToString(), res));
+                        }
+                        Status = 5;
+                        StatusCode = eStatus.ready;
+                        break;
+
+                    case "download":
+                        Status = 17;
+                        StatusCode = eStatus.downloadingCompleted;
+                        res = cleanResponse(res);
+                        res = HtmlPage.Window.Invoke("hexDecode", new object[] { res }) as string;
+                        if (stateChanged != null)
+                        {
+                            stateChanged(new CallbackEventArgs("stateChanged", StatusCode.ToString(), res));
+                        }
+                        Status = 5;
+                        StatusCode = eStatus.ready;
+                        break;
+
+                    case "downloadpublic":
+                        Status = 22;
+                        StatusCode = eStatus.downloadingPublicCompleted;
+                        res = cleanResponse(res);
+                        if (res.Contains("MD5 doesn't match"))
+                        {
+                            Status = 23;
+                            StatusCode = eStatus.downloadingPublicError;
+                            if (stateChanged != null)
+                            {
+                                stateChanged(new CallbackEventArgs("stateChanged", StatusCode.ToString(), res));
+                            }
+                        }else
+                        {
+                          res = HtmlPage.Window.Invoke("hexDecode", new object[] { res }) as string;
+                          if (stateChanged != null)
+                          {
+                            stateChanged(new CallbackEventArgs("stateChanged", StatusCode.ToString(), res));
+                          }
+                        }
+                        Status = 5;
+                        StatusCode = eStatus.ready;
+                        break;
+
+                    case "delete":
+                        Status = 18;
+                        StatusCode = eStatus.deletingCompleted;
+                        res = cleanResponse(res);
+                        if (stateChanged != null)
+                        {
+                            stateChanged(new CallbackEventArgs("stateChanged", StatusCode.ToString(), res));
+                        }
+                        Status = 5;
+                        StatusCode = eStatus.ready;
+                        break;
+
+                    case "tracklist":
+                        Status = 19;
+                        StatusCode = eStatus.retrievingTracklistCompleted;
+                        res = cleanResponse(res);
+                        if (res.Contains("MD5 doesn't match"))
+                        {
+                            Status = 200;
+                            StatusCode = eStatus.loginAgain;
+                            if (stateChanged != null)
+                            {
+                                stateChanged(new CallbackEventArgs("stateChanged", StatusCode.ToString(), res));
+                            }
+                        }
+                        else
+                        {
+                            if (stateChanged != null)
+                            {
+                                stateChanged(new CallbackEventArgs("stateChanged", StatusCode.ToString(), res));
+                            }
+                            Status = 5;
+                            StatusCode = eStatus.ready;
+                        }
+                        break;
+
+                    case "tracklistchoose":
+                        Status = 20;
+                        StatusCode = eStatus.retrievingTracklistChooseCompleted;
+                        res = cleanResponse(res);
+                        if (stateChanged != null)
+                        {
+                            stateChanged(new CallbackEventArgs("stateChanged", StatusCode.ToString(), res));
+                        }
+                        Status = 5;
+                        StatusCode = eStatus.ready;
+                        break;
+
+                    case "tracklistchoose2":
+                        Status = 25;
+                        StatusCode = eStatus.retrievingTracklistChoose2Completed;
+                        res = cleanResponse(res);
+                        if (stateChanged != null)
+                        {
+                            stateChanged(new CallbackEventArgs("stateChanged", StatusCode.ToString(), res));
+                        }
+                        Status = 5;
+                        StatusCode = eStatus.ready;
+                        break;
+                }
+
+            }
+            else
+            { //if there is an error
+                string d = "";
+                string e2 = "";
+                Status = 100;
+                StatusCode = eStatus.error;
+                try
+                {
+                    if (e.Result != null) d = e.Result;
+                    e2 = e.Error.Message + "|e.Error.Source|e.Error.StackTrace|" + d;
+                }
+                catch (Exception ex)
+                {
+                    e2 = ex.Message;
+                }
+                if (stateChanged != null)
+                {
+                    stateChanged(new CallbackEventArgs("stateChanged", StatusCode.ToString(), e2));
+                }
+            }
+        }
+
+        public string cleanResponse(string result)
+        {
+            return result.Replace(LineriderResources.API_SIG, "");
+        }
+
+        private string jkaw()
+        {
+            string sk = convertSessionIDToHexFriendly(Convert.ToInt32(currentUser.SessionId)) + convertUniqueIDToHexFriendly(sscanf(currentUser.UniqueId));
+
+            string t = "";
+            string t2 = "";
+            string t3 = "";
+            t = HtmlPage.Window.Invoke(const_routine1, new object[] { LineriderResources.BetaInternalName, sk }) as string;
+            t2 = HtmlPage.Window.Invoke(const_routine2, new object[] { sk }) as string;
+            t3 = t + t2;
+
+            t3 = HtmlPage.Window.Invoke(const_routine3, new object[] { t3 }) as string;
+            return t3;
+        }
+
+        private string jkawpublic()
+        {
+            string sk = convertSessionIDToHexFriendly(Convert.ToInt32(currentUserPublic.SessionId)) + convertUniqueIDToHexFriendly(sscanf(currentUserPublic.UniqueId));
+
+            string t = "";
+            string t2 = "";
+            string t3 = "";
+            t = HtmlPage.Window.Invoke(const_routine1, new object[] { LineriderResources.BetaInternalName, sk }) as string;
+            t2 = HtmlPage.Window.Invoke(const_routine2, new object[] { sk }) as string;
+            t3 = t + t2;
+
+            t3 = HtmlPage.Window.Invoke(const_routine3, new object[] { t3 }) as string;
+            return t3;
+        }
+
+        private uint sscanf(string value)
+        {
+            uint result;
+            string s = value;
+            bool retVal = UInt32.TryParse(s.Substring(1), System.Globalization.NumberStyles.HexNumber, null, out result);
+            if (retVal) return result;
+            return 0;
+        }
+
+        private string convertUniqueIDToHexFriendly(long BinaryFriendCode)
+        {
+            char[] hexID = new char[6];
+
+            hexID[5] = (char)(BinaryFriendCode & 0xFF);
+            BinaryFriendCode >>= 8;
+
+            hexID[4] = (char)(BinaryFriendCode & 0xFF);
+            BinaryFriendCode >>= 8;
+
+            hexID[3] = (char)(BinaryFriendCode & 0xFF);
+            BinaryFriendCode >>= 8;
+
+            hexID[2] = (char)(BinaryFriendCode & 0xFF);
+            BinaryFriendCode >>= 8;
+
+            hexID[1] = (char)(BinaryFriendCode & 0xFF);
+            BinaryFriendCode >>= 8;
+
+            hexID[0] = (char)(BinaryFriendCode & 0xFF);
+            BinaryFriendCode >>= 8;
+
+            return new string(hexID);
+        }
+
+        private string convertSessionIDToHexFriendly(long BinaryFriendCode)
+        {
+            char[] hexID = new char[4];
+
+            hexID[3] = (char)(BinaryFriendCode & 0xFF);
+            BinaryFriendCode >>= 8;
+
+            hexID[2] = (char)(BinaryFriendCode & 0xFF);
+            BinaryFriendCode >>= 8;
+
+            hexID[1] = (char)(BinaryFriendCode & 0xFF);
+            BinaryFriendCode >>= 8;
+
+            hexID[0] = (char)(BinaryFriendCode & 0xFF);
+            BinaryFriendCode >>= 8;
+
+            return new string(hexID);
+        }
+
+    }
+}
