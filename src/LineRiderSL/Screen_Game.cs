@@ -1641,7 +1641,7 @@ namespace LineRiderSL
 			cachePos.x = (double)this.tla.startPoint.position.X;
 			cachePos.y = (double)this.tla.startPoint.position.Y;
 			this.tla.localToGlobal(ref cachePos);
-			this.compas_distance.Text = (double)(Math.Floor(Math.Sqrt(Math.Pow(cachePos.x - (double)this.compas.GetValue(Canvas.LeftProperty), 2) + Math.Pow(cachePos.y - (double)this.compas.GetValue(Canvas.TopProperty), 2)))).ToString() + " pixels";
+			this.compas_distance.Text = ((double)(Math.Floor(Math.Sqrt(Math.Pow(cachePos.x - (double)this.compas.GetValue(Canvas.LeftProperty), 2) + Math.Pow(cachePos.y - (double)this.compas.GetValue(Canvas.TopProperty), 2))))).ToString() + " pixels";
 			this.compas_dial_rotation.Angle = (double)Math.Atan2(cachePos.y - (double)this.compas.GetValue(Canvas.TopProperty), cachePos.x - (double)this.compas.GetValue(Canvas.LeftProperty)) * Globals.Get().TO_DEG;
 		}
 

@@ -27,5 +27,10 @@ namespace linerider.Silverlight.Common {
 			_value = Value;
 			_sender = sender;
 		}
+
+		public CallbackEventArgs(string Action, string Value) {
+			_action = Action;
+			_value = Value;
+		}
 	}
 }

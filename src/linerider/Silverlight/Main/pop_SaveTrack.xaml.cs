@@ -224,7 +224,7 @@ namespace linerider.Silverlight.Main
 
                 if (trackName.Length == 0) return;
 
-                    linerider.Silverlight.LineRiderSL.LRTrackData track;
+                    LineRiderSL.LRTrackData track;
 
 
                     ScriptObject so2;
@@ -239,7 +239,7 @@ namespace linerider.Silverlight.Main
 
                     String version = (String)(so2.GetProperty("version"));
 
-                    track = new linerider.Silverlight.LineRiderSL.LRTrackData();
+                    track = new LineRiderSL.LRTrackData();
 
                     int x = 0;
                     bool jsHasData = true;
@@ -254,7 +254,7 @@ namespace linerider.Silverlight.Main
                         else
                         {
 
-                            linerider.Silverlight.LineRiderSL.LRTrackLineData NewLineData = new linerider.Silverlight.LineRiderSL.LRTrackLineData();
+                            LineRiderSL.LRTrackLineData NewLineData = new LineRiderSL.LRTrackLineData();
                             NewLineData.x1 = (double)(Convert.ToDouble(ObjScripLines.GetProperty(0)));
                             NewLineData.y1 = (double)(Convert.ToDouble(ObjScripLines.GetProperty(1)));
                             NewLineData.x2 = (double)(Convert.ToDouble(ObjScripLines.GetProperty(2)));

@@ -437,7 +437,7 @@ private void ProxyCalls_FromThirdParties(CallbackEventArgs args)
     bool showPopupClose = false;
     double DesiredWidth = 100;
     double DesiredHeight = 100;
-    Point popupReferancePoint = new Point();
+    System.Windows.Point popupReferancePoint = new System.Windows.Point();
     switch (args.Value)
     {
         case "showLoadMusicPopup":

@@ -182,8 +182,8 @@ namespace linerider.Silverlight.Main
         }
         void hotVolume_MouseLeftButtonDown(object sender, MouseButtonEventArgs e)
         {
-            linerider.Silverlight.LineRiderSL.Globals g ;
-            g = linerider.Silverlight.LineRiderSL.Globals.Get();
+            LineRiderSL.Globals g ;
+            g = LineRiderSL.Globals.Get();
             // A press on volume clears the scrub-held flag that the progress bar sets.
             g.bMovieScrubBarHeld = false;
              
@@ -238,8 +238,8 @@ namespace linerider.Silverlight.Main
             hotProg.MouseMove += new MouseEventHandler(hotProg_MouseMove);
             hotProg.CaptureMouse();
             isProgDrag = true;
-            linerider.Silverlight.LineRiderSL.Globals g;
-            g = linerider.Silverlight.LineRiderSL.Globals.Get();
+            LineRiderSL.Globals g;
+            g = LineRiderSL.Globals.Get();
             // Other code can read this flag to see that the scrub bar is held. It is cleared on
             // release or on a volume press.
             g.bMovieScrubBarHeld = true;
@@ -260,8 +260,8 @@ namespace linerider.Silverlight.Main
             hotProg.ReleaseMouseCapture();
             isProgDrag = false;
 
-            linerider.Silverlight.LineRiderSL.Globals g;
-            g = linerider.Silverlight.LineRiderSL.Globals.Get();
+            LineRiderSL.Globals g;
+            g = LineRiderSL.Globals.Get();
             g.bMovieScrubBarHeld = false;
         }
     }

@@ -1,0 +1,34 @@
+using System.Diagnostics;
+
+// Runs the game in the host program, as the README's start command does, with a script.
+static class HostRun
+{
+    public static string Run(string script, params string[] options)
+    {
+        string dir = AppContext.BaseDirectory;
+        string file = Path.Combine(Path.GetTempPath(), "lr-script-" + Guid.NewGuid() + ".txt");
+        File.WriteAllText(file, script);
+        var psi = new ProcessStartInfo("dotnet") { RedirectStandardOutput = true, RedirectStandardError = true };
+        psi.ArgumentList.Add(Path.Combine(dir, "SilverlightHost.dll"));
+        foreach (var o in options) psi.ArgumentList.Add(o);
+        psi.ArgumentList.Add(file);
+        using var p = Process.Start(psi);
+        var err = p.StandardError.ReadToEndAsync();
+        string output = p.StandardOutput.ReadToEnd();
+        p.WaitForExit();
+        File.Delete(file);
+        return output + err.Result;
+    }
+
+    // The dump blocks of the output, in order.
+    public static List<string> Dumps(string output)
+    {
+        var dumps = new List<string>();
+        foreach (var line in output.Split('\n'))
+        {
+            if (line.StartsWith("scrHostContainer ")) dumps.Add("");
+            if (dumps.Count > 0) dumps[^1] += line + "\n";
+        }
+        return dumps;
+    }
+}
