@@ -5,10 +5,17 @@ static class HostRun
 {
     public static string Run(string script, params string[] options)
     {
+        return RunIn(Path.Combine(Path.GetTempPath(), "lr-data-" + Guid.NewGuid()), script, options);
+    }
+
+    // dataDir holds the user's files (isolated storage); runs given the same one share them.
+    public static string RunIn(string dataDir, string script, params string[] options)
+    {
         string dir = AppContext.BaseDirectory;
         string file = Path.Combine(Path.GetTempPath(), "lr-script-" + Guid.NewGuid() + ".txt");
         File.WriteAllText(file, script);
         var psi = new ProcessStartInfo("dotnet") { RedirectStandardOutput = true, RedirectStandardError = true };
+        psi.Environment["XDG_DATA_HOME"] = dataDir;
         psi.ArgumentList.Add(Path.Combine(dir, "SilverlightHost.dll"));
         foreach (var o in options) psi.ArgumentList.Add(o);
         psi.ArgumentList.Add(file);
