@@ -203,9 +203,10 @@ namespace System.Windows
             Pump();
         }
 
+        // A press or release raises MouseMove only if the mouse moved, as the plug-in does.
         public static void MouseDown(double x, double y)
         {
-            MouseMove(x, y);
+            if (mouse.X != x || mouse.Y != y) MouseMove(x, y);
             var target = Captured ?? HitTest(mouse);
             var args = new MouseButtonEventArgs { PagePoint = mouse, OriginalSource = target };
             if (!(target is Control)) SetFocus(App.RootVisual);
@@ -219,7 +220,7 @@ namespace System.Windows
 
         public static void MouseUp(double x, double y)
         {
-            MouseMove(x, y);
+            if (mouse.X != x || mouse.Y != y) MouseMove(x, y);
             var target = Captured ?? HitTest(mouse);
             var args = new MouseButtonEventArgs { PagePoint = mouse, OriginalSource = target };
             foreach (var e in Chain(target).ToList())
