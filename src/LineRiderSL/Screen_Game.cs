@@ -1394,10 +1394,10 @@ namespace LineRiderSL
 					}
 				}
 				// The snap is dropped when the endpoint found (1 = line start, 2 = line end) and
-				// the requested side agree and the inversion flags differ, or when they disagree
-				// and the flags match. A scenery line (type 2) never counts as a snap.
+				// the requested side agree and the inversion flags match, or when they disagree
+				// and the flags differ. A scenery line (type 2) never counts as a snap.
 				bool isNextLine = vert == start;
-				bool isInverted = invert == snappedLine.inv; 
+				bool isInverted = invert != snappedLine.inv; 
 			    if ((isNextLine && !isInverted) || (!isNextLine && isInverted) || snappedLine.type == 2)
 				{
 					start = 0;
