@@ -160,12 +160,12 @@ System.IO.Stream stream = this.GetType().Assembly.GetManifestResourceStream("lin
     {
       int i = 0;
       FloorBase line = null;
-      // This walks undoList from its oldest entry and skips names whose lookup gives null. It
+      // This walks undoList from its oldest entry and skips names of erased lines. It
       // returns null when there are no lines.
       while(line==null && Globals.Get().Lines>0)
       {
         string line_name = "line"+Globals.Get().undoList[i];
-        line = Globals.Get().lines[line_name];
+        if(Globals.Get().lines.ContainsKey(line_name)) line = Globals.Get().lines[line_name];
         i++;
       }
       return line;
