@@ -269,10 +269,11 @@ namespace System.Windows.Controls
     public class RadioButton : Primitives.ToggleButton
     {
         public string GroupName { get; set; }
-        internal override void Toggle()
+        // Checking one, by a click or in code, unchecks the others of its group.
+        public RadioButton() { Checked += (s, e) => UncheckGroup(); }
+        internal override void Toggle() { IsChecked = true; }
+        void UncheckGroup()
         {
-            if (IsChecked == true) return;
-            IsChecked = true;
             var parent = VisualParent as Panel;
             if (parent == null) return;
             foreach (var c in parent.Children)
