@@ -93,9 +93,8 @@ namespace linerider.Silverlight.Main
                 songUrl = txtOwnMusic.Text;                
                 songTitle = "Personal Song";
             }
-            else if (optSongList.IsChecked == true)
+            else if (optSongList.IsChecked == true && rs.GetSong(txtSongSelected.Text) != null)
             {     
-                // After Clear the title is "None", which is then looked up like any song title.
                 songTitle = txtSongSelected.Text;
                 songUrl = rs.GetSong(songTitle);
             }

@@ -18,6 +18,7 @@ namespace linerider.Silverlight.Main
         /// DownloadProgress of 0.5 gives 99.
         /// </summary>
         private double downloadProgressMaxWidth = 198;
+        private DispatcherTimer progressTimer = new DispatcherTimer();
 
         #endregion
 
@@ -50,6 +51,9 @@ namespace linerider.Silverlight.Main
             meMusic.Volume = 0.5;
 
             butPlayPause.Click += new RoutedEventHandler(butPlayPause_Click);
+
+            progressTimer.Interval = new TimeSpan(0, 0, 0, 0, 500);
+            progressTimer.Tick += new EventHandler(progressTimer_Tick);
         }
 
         #endregion
@@ -76,8 +80,7 @@ namespace linerider.Silverlight.Main
             butPlayPause.IsEnabled = false;
             butPlayPause.Content = "Play";
 
-            // Reset so the first click calls Play even when AutoPlay already started the song,
-            // which leaves the button label out of step with playback.
+            // Reset until the song opens; meMusic_CurrentStateChanged then follows its state.
             this.isPlaying = false;
             progress.Value = 0;
         }
@@ -114,6 +117,8 @@ namespace linerider.Silverlight.Main
 
         private void meMusic_MediaOpened(object sender, RoutedEventArgs e)
         {
+            // The song's length is known from here on, so the slider can follow it.
+            progressTimer.Start();
         }
 
         private void meMusic_MediaEnded(object sender, RoutedEventArgs e)
@@ -135,6 +140,8 @@ namespace linerider.Silverlight.Main
 
         private void meMusic_CurrentStateChanged(object sender, RoutedEventArgs e)
         {
+            this.isPlaying = meMusic.CurrentState == System.Windows.Media.MediaElementState.Playing;
+            butPlayPause.Content = isPlaying ? "Pause" : "Play";
         }
 
         private void meMusic_BufferingProgressChanged(object sender, RoutedEventArgs e)
