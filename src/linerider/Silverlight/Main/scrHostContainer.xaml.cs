@@ -722,6 +722,7 @@ private void callbackFromPopup(CallbackEventArgs args)
     if (args.Value == "closePopup")
     {
         ctrToolbarHelp.Visibility = Visibility.Collapsed;
+        Globals.Get().bHelpMode = false;
         ((IPopup)_popUp.Child).hostContainerCallback -= new CallbackDelegate(callbackFromPopup);
         cleanupPopup();
     }
