@@ -63,7 +63,7 @@ public class EditorTests
             + "key D1\nmove 250 300\ndown 250 300\nup 250 300\ndump\n"      // blue only, where blue and red cross
             + "key Back\ndump\n"                                              // skips the erased line, takes the red one
             + "key W\n" + Drag(200, 300, 300, 300) + "move 16 201\ndown 16 201\nup 16 201\ndump\nclick butNo\ndump\n"
-            + "down 16 201\nup 16 201\nclick butYes\ndump\n");
+            + "key P\ndump\nclick butYes\ndump\n");                            // P asks too
         Assert.Contains(Grey + " data=\"M 265,274 L 265,374", d[0]);
         Assert.DoesNotContain("M 216,324", d[0]);
         Assert.DoesNotContain("M 416,324", d[0]);
@@ -75,8 +75,10 @@ public class EditorTests
         Assert.DoesNotContain("popup:", d[3]);
         Assert.Contains(Blue + " data=\"M 216,325 L 316,325\"", d[3]);
         Assert.Contains("\"1 lines\"", d[3]);
-        Assert.DoesNotContain("Path @-16,-24", d[4]);
-        Assert.Contains("\"0 lines\"", d[4]);
+        Assert.Contains("Button butYes", d[4]);
+        Assert.Contains("\"1 lines\"", d[4]);
+        Assert.DoesNotContain("Path @-16,-24", d[5]);
+        Assert.Contains("\"0 lines\"", d[5]);
     }
 
     [Fact]

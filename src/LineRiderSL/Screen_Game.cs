@@ -498,8 +498,8 @@ namespace LineRiderSL
 							}
 							else if (Input.Get().KeyPressedNew(Key.P))
 							{
-								// shortcut key: trash
-								OnTrash();
+								// shortcut key: trash, asked in the trash popup as from the toolbar
+								stub_ToMainContainer("showTrashTrackPopup", new string[] { });
 							}
 							else if (Input.Get().KeyPressedNew(Key.D1) && bSwatchesActive == true)
 							{
