@@ -93,8 +93,11 @@ namespace System.Windows.Browser
             return GetProperty(index.ToString());
         }
 
+        // As Silverlight does it: the script value goes through JSON to T; to object, a script
+        // object comes back as a dictionary of its fields and an array as a list.
         public T ConvertTo<T>()
         {
+            if (typeof(T) == typeof(object)) return (T)value;
             var result = (IList)Activator.CreateInstance(typeof(T));
             var itemType = typeof(T).GetGenericArguments()[0];
             foreach (var v in (IList)value) result.Add(Convert.ChangeType(v, itemType, Globalization.CultureInfo.InvariantCulture));
