@@ -1374,7 +1374,7 @@ namespace LineRiderSL
 							// Only free ends qualify: a start with no previous line, or an end
 							// with no next line. Whichever endpoint is closest within the radius
 							// wins.
-							if (d1 < vDistance && line.prevLine == null)
+							if (d1 < vDistance && string.IsNullOrEmpty(line.prevLine))
 							{
 								vDistance = (double)d1;
 								bX = line.x1;
@@ -1382,7 +1382,7 @@ namespace LineRiderSL
 								start = 1;
 								snappedLine = line;
 							}
-							if (d2 < vDistance && line.nextLine == null)
+							if (d2 < vDistance && string.IsNullOrEmpty(line.nextLine))
 							{
 								vDistance = (double)d2;
 								bX = line.x2;
@@ -2677,7 +2677,8 @@ namespace LineRiderSL
 			if (this.tla.tla_scale.ScaleX > 1)
 			{
 				this.tla.tla_scale.ScaleX = this.tla.tla_scale.ScaleY = Globals.Get().bufScale = Convert.ToDouble("1");
-				this.tla.position.X = this.tla.position.Y = Globals.Get().canvasY = Globals.Get().canvasX = Convert.ToDouble("0");
+				Globals.Get().canvasY = Globals.Get().canvasX = Convert.ToDouble("0");
+				this.tla.Position = new Vector(Globals.Get().canvasX, Globals.Get().canvasY);
 			}
 			while (true)
 			{
@@ -2767,6 +2768,7 @@ namespace LineRiderSL
 			}
 			Globals.Get().bEditable = loadData.bEditable;
 			this.tla.startPoint.Position = new Vector(loadData.startPointX, loadData.startPointY);
+			this.tla.startPoint.root.Visibility = Visibility.Visible;
 			Globals.Get().totLines = loadData.totLines;
 			pointToStartPoint();
 			steuc.Text = Globals.Get().Lines + " lines";

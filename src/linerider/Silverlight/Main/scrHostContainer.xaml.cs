@@ -1335,6 +1335,9 @@ public void MessengerCallback(string action, string msg)
                 // Empty track text writes nothing, neither a data file nor an index line.
                 if (persistThis.Length > 0)
                 {
+                    // A track saved again under its name replaces the earlier one.
+                    Track earlier;
+                    if (readPersistedFileList(file).TryGetValue(persistKey, out earlier)) deletePersistedData(earlier.FileName);
                     // Each save gets a fresh GUID file name, so saving never overwrites another
                     // track's data file. Only the index line ties the name to the file.
                     string dataFile = Guid.NewGuid().ToString() + ".track";
