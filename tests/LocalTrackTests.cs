@@ -34,7 +34,7 @@ public class LocalTrackTests
     public void SavedTracksOutliveARestart_LoadResaveAndDelete()
     {
         string dir = Path.Combine(Path.GetTempPath(), "lr-data-" + Guid.NewGuid());
-        string first = HostRun.RunIn(dir, Start + "key Q\ndown 100 200\nmove 200 260\nmove 300 280\nmove 400 340\nup 400 340\n" +
+        string first = HostRun.RunIn(dir, Start + "key Q\ndown 100 200\nmove 200 260\nmove 300 280\nmove 400 340\nmove 400 340\nup 400 340\n" +
             "key Y\nframes 120\nkey U\ndump\n" + SaveAs("hill") + "down 100 450\nmove 300 500\nup 300 500\n" + SaveAs("valley"));
         string hill = TrackFile(dir, "hill");
         string[] hillLines = Lines(HostRun.Dumps(first)[0]);
@@ -43,8 +43,8 @@ public class LocalTrackTests
         string output = HostRun.RunIn(dir, Start + OpenSave + "dump\nselect lbTracks 0\nclick butLoad\nframes 10\ndump\n" +
             "click butWatchMovie\nframes 60\ndump\nclick butStop\nframes 30\n" + SaveAs("hill") + OpenSave + "dump\n" +
             "select lbTracks 0\nclick butDelete\nframes 15\nclick butConfirmNo\nframes 5\ndump\nclick butDelete\nframes 15\nclick butConfirmYes\nframes 5\n" +
-            // a straight line from near the loaded first line's free start snaps onto it
-            "key W\ndown 104 204\nmove 70 140\nup 70 140\n" + OpenSave + "dump\n");
+            // a straight line from near the loaded track's free end snaps onto it
+            "key W\ndown 404 344\nmove 470 400\nmove 470 400\nup 470 400\n" + OpenSave + "dump\n");
         Assert.DoesNotContain("Error", output);
         var d = HostRun.Dumps(output);
         Assert.Equal(6, d.Count);
@@ -58,7 +58,7 @@ public class LocalTrackTests
         string popup = d[5].Substring(d[5].IndexOf("popup:"));
         Assert.Contains("\"hill\"", popup);
         Assert.DoesNotContain("\"valley\"", popup);
-        Assert.Contains("data=\"M 116,224 L 86,164\"", d[5]);
+        Assert.Contains("data=\"M 416,364 L 486,424\"", d[5]);
 
         // The index holds one line per track, and only the files it names stay in the store.
         string folder = StoreFolder(dir);
@@ -84,11 +84,11 @@ public class LocalTrackTests
         while (!File.Exists(Path.Combine(root.FullName, "linerider.sln"))) root = root.Parent;
         string json = Path.Combine(root.FullName, "stubs", "SilverlightHost", "flash-tracks.json");
         string output = HostRun.Run(Start + OpenSave + "click btnScroll\nframes 30\nclick butImport\nframes 2\ndump\n" +
-            "select lbOldTracks 0\nclick butImport\nframes 10\nkey Q\ndown 300 450\nmove 400 480\nup 400 480\ndump\nkey Y\nframes 90\ndump\n",
+            "select lbOldTracks 0\nclick butImport\nframes 10\nkey Q\ndown 300 450\nmove 400 480\nmove 400 480\nup 400 480\ndump\nkey Y\nframes 90\ndump\n",
             "--flash-tracks", json);
         Assert.DoesNotContain("Error", output);
         var d = HostRun.Dumps(output);
-        Assert.Contains("ListBoxItem @200,320 300x100 \"slope\"", d[0]);
+        Assert.Contains("ListBoxItem @200,320 300x22 \"slope\"", d[0]);
         Assert.Contains("txtImportFeedBack @200,426 300x16 \"Sorry unable to import your track!\"", d[0]);
         Assert.Contains("page: SLtoFL_GetTrackListData(slope)", output);
         // The track's lines, the start point, and a line drawn under the mouse (the layer sits at -16,-24).
