@@ -919,7 +919,7 @@ namespace LineRiderSL
 						Globals.Get().movieData[Globals.Get().iCurMovieFrame].SaveCurrentFrameData();
 					}
 
-					Globals.Get().iLastMovieFrameSimulated = Globals.Get().iCurMovieFrame;
+					Globals.Get().iLastMovieFrameSimulated = Globals.Get().iCurMovieFrameSimulated;
 					PelvoMex.GameInfo.Get().toolbarCenter.setProgAngle(Globals.Get().GetMovieRecordingPercent() * 360);
 					Globals.Get().iCaptureMovieFrame++;
 					// The capture counter cycles 0..MOVIE_FRAME_SKIP-1, so only its 0 phase
@@ -2506,6 +2506,7 @@ namespace LineRiderSL
 				tla.tla_scale.ScaleX = tla.tla_scale.ScaleY = (double)Globals.Get().bufScale;
 				foreach (var line in Globals.Get().lines.Values)
 				{
+					renderLine(line);
 				}
 				SetSteucText(Globals.Get().Lines.ToString() + " lines");
 				if (Globals.Get().iCurMovieLength > 0)
