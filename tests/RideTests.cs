@@ -35,6 +35,9 @@ public class RideTests
         Assert.True(b[0] > a[0] + 5 && b[1] > a[1] + 5, "the rider slides down and along the slope");
         Assert.True(Bound(d[1]));
         Assert.False(Bound(d[2]), "the binding broke on landing after the drop");
+        // The view (track and rider layers) follows the rider.
+        var view = Regex.Matches(d[0] + d[2], @"Canvas (@\S+) 32x48 transform=scale\(2,2\)");
+        Assert.NotEqual(view[0].Groups[1].Value, view[2].Groups[1].Value);
         // Stopped (toolbar, then U): the editor again, the lines in their colours.
         Assert.Null(Sled(d[3]));
         Assert.Null(Sled(d[4]));
