@@ -19,7 +19,7 @@ public class MusicHelpTests
             Song3Play + "dump\n" + Song3Play + "dump\ndown 250 227\nup 250 227\nclick butOK\ndump\n" +
             "click ctrToolBarCenter.butPlay\nframes 120\ndump\nclick ctrToolBarCenter.butStop\nframes 30\ndump\n" +
             "click ctrToolBarCenter.butWatchMovie\nframes 30\nclick movieBar.btnPause\ndump\n" +
-            "click movieBar.btnBackward\ndown 730 405\nframes 20\nup 730 405\ndump\n" +
+            "click movieBar.btnBackward\ndown 730 565\nframes 20\nup 730 565\ndump\n" +
             "click movieBar.butStop\npage AddMessage 1|bob@example.com|Hello\ndump\n");
         var d = HostRun.Dumps(output);
         Assert.Equal(8, d.Count);

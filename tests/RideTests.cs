@@ -7,8 +7,8 @@ public class RideTests
 {
     // Game screen, then a slope, a steep drop and a red floor drawn with the line tool.
     const string Track = "frames 300\nclick PlayButton\nframes 30\nclick ContinueButton\nframes 30\n" +
-        "key W\ndown 100 200\nmove 250 290\nup 250 290\ndown 250 290\nmove 300 520\nup 300 520\n" +
-        "key D2\ndown 300 520\nmove 780 530\nup 780 530\n";
+        "key W\ndown 100 200\nmove 250 290\nmove 250 290\nup 250 290\ndown 250 290\nmove 300 520\nmove 300 520\nup 300 520\n" +
+        "key D2\ndown 300 520\nmove 780 530\nmove 780 530\nup 780 530\n";
 
     static string Repeat(string s, int n) { return string.Concat(Enumerable.Repeat(s, n)); }
 
@@ -58,7 +58,7 @@ public class RideTests
         string script = Track + "key Y\n" + Repeat("frames 2\ndump\n", 12) + "frames 100\nkey U\n" +
             "click butWatchMovie\n" + Repeat("frames 2\ndump\n", 12) +
             "click movieBar.btnBackward\nframes 10\ndump\nclick movieBar.btnPause\nframes 10\ndump\nframes 10\ndump\n" +
-            "down 385 405\nframes 40\nup 385 405\ndump\ndown 700 405\nframes 30\nup 700 405\nclick movieBar.butStop\nframes 20\ndump\n";
+            "down 385 565\nframes 40\nup 385 565\ndump\ndown 700 565\nframes 30\nup 700 565\nclick movieBar.butStop\nframes 20\ndump\n";
         var d = HostRun.Dumps(HostRun.Run(script));
         Assert.Equal(29, d.Count);
         var ride = d.Take(12).Select(Pose).ToList();

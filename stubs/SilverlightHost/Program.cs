@@ -128,7 +128,7 @@ namespace SilverlightHost
         static Key ParseKey(string name)
         {
             Key key;
-            if (!Enum.TryParse(name, true, out key)) throw new HostException("unknown key: " + name);
+            if (name == null || !char.IsLetter(name[0]) || !Enum.TryParse(name, true, out key)) throw new HostException("unknown key: " + name);
             return key;
         }
 
