@@ -157,7 +157,7 @@ namespace System.Windows.Controls
         public string Text
         {
             get { return text; }
-            set { text = value ?? ""; if (TextChanged != null) TextChanged(this, new TextChangedEventArgs { OriginalSource = this }); }
+            set { if (text == (value ?? "")) return; text = value ?? ""; if (TextChanged != null) TextChanged(this, new TextChangedEventArgs { OriginalSource = this }); }
         }
         public int SelectionStart { get; set; }
         public int SelectionLength { get; set; }

@@ -30,6 +30,7 @@ namespace System.Windows
         static readonly List<MediaElement> media = new List<MediaElement>();
         static readonly Queue<Action> posted = new Queue<Action>();
         static readonly object postedLock = new object();
+        static int outstanding;
         static readonly List<Popup> popups = new List<Popup>();
         static UIElement focused;
         static List<UIElement> overChain = new List<UIElement>();
@@ -51,6 +52,9 @@ namespace System.Windows
         // Runs one frame of 1/60 s: posted work, storyboards that reached their end, timers, media.
         public static void RunFrame()
         {
+            // While async work (a WebClient request) is outstanding, a frame takes up to its 1/60 s
+            // of wall time, as the plug-in's frames do, so that replies arrive within the frames run.
+            lock (postedLock) if (outstanding > 0 && posted.Count == 0) Monitor.Wait(postedLock, FrameTime);
             Now += FrameTime;
             Pump();
             foreach (var sb in storyboards.ToList())
@@ -85,7 +89,7 @@ namespace System.Windows
             }
         }
 
-        internal static void Post(Action a) { lock (postedLock) posted.Enqueue(a); }
+        internal static void Post(Action a) { lock (postedLock) { posted.Enqueue(a); Monitor.PulseAll(postedLock); } }
 
         // Runs game code as the plug-in does: an exception goes to Application.UnhandledException.
         public static void Guard(Action a)
@@ -261,12 +265,14 @@ namespace System.Windows
         }
 
         // Posts async completions (WebClient and the like) back to the frame loop, as Silverlight
-        // raises them on the UI thread.
+        // raises them on the UI thread, and counts the async operations outstanding.
         sealed class FrameContext : SynchronizationContext
         {
             public override void Post(SendOrPostCallback d, object state) { Runtime.Post(() => d(state)); }
             public override void Send(SendOrPostCallback d, object state) { d(state); }
             public override SynchronizationContext CreateCopy() { return this; }
+            public override void OperationStarted() { Interlocked.Increment(ref outstanding); }
+            public override void OperationCompleted() { Interlocked.Decrement(ref outstanding); }
         }
     }
 }
