@@ -518,6 +518,7 @@ private void ProxyCalls_FromThirdParties(CallbackEventArgs args)
                 _popUp.Child = new pop_ChooseMovie();
                 ((IPopup)_popUp.Child).hostContainerCallback += new CallbackDelegate(callbackFromPopup);
                 ((pop_ChooseMovie)_popUp.Child).initValues2();
+                showPopupClose = true;
             }
             else
             {
@@ -795,9 +796,9 @@ private void callbackFromPopup(CallbackEventArgs args)
             lrs = new LineRiderServices(currentUser, null);
             lrs.stateChanged += new CallbackDelegate(lrs_stateChanged);
         }
-        // A login is started only from the initialized or loggedIn state, so a login already in
-        // progress is not restarted.
-        if (lrs.Status == (int)LineRiderServices.eStatus.initialized || lrs.Status == (int)LineRiderServices.eStatus.loggedIn)
+        // A login is started only from the initialized, loggedIn or loginFailed state, so a login
+        // already in progress is not restarted.
+        if (lrs.Status == (int)LineRiderServices.eStatus.initialized || lrs.Status == (int)LineRiderServices.eStatus.loggedIn || lrs.Status == (int)LineRiderServices.eStatus.loginFailed)
         {
             lrs.currentUser.userID = currentUser.userID;
             lrs.currentUser.password = currentUser.password;

@@ -1,4 +1,5 @@
 using System;
+using System.ComponentModel;
 using System.IO;
 using System.Net;
 using System.Windows.Browser;
@@ -57,6 +58,7 @@ namespace linerider.Silverlight.Net
         public bool doingUpload = false;
         public Movie movieToUpload = null;
         public string tempHexConverted = "";
+        private AsyncOperation uploadOperation;
 
         public ElreNexUser currentUser
         {
@@ -184,7 +186,7 @@ namespace linerider.Silverlight.Net
         {
             Status = 3;
             StatusCode = eStatus.authenticating;
-            string request = String.Format(LineriderResources.API_Server + "?function=authenticate&jkawsl={0}", jkaw());
+            string request = String.Format(LineriderResources.API_Server + "?function=authenticate&jkawsl={0}", ispublic ? jkawpublic() : jkaw());
 
             if(ispublic) wc.DownloadStringAsync(new Uri(request, UriKind.Absolute), "authenticatepublic");
             else wc.DownloadStringAsync(new Uri(request, UriKind.Absolute), "authenticate");
@@ -219,6 +221,7 @@ namespace linerider.Silverlight.Net
                     HttpWebRequest webRequest = (HttpWebRequest)WebRequest.Create(new Uri(request));
                     webRequest.ContentType = "application/x-www-form-urlencoded";
                     webRequest.Method = "POST";
+                    uploadOperation = AsyncOperationManager.CreateOperation(null);
                     webRequest.BeginGetRequestStream(new AsyncCallback(this.UploadRequest), webRequest);
                 }
                 catch(Exception ex)
@@ -285,7 +288,7 @@ namespace linerider.Silverlight.Net
                 b = cleanResponse(b);
                 if (stateChanged != null)
                 {
-                    stateChanged(new CallbackEventArgs("stateChanged", StatusCode.ToString(), result));
+                    uploadOperation.PostOperationCompleted(delegate(object args) { stateChanged((CallbackEventArgs)args); }, new CallbackEventArgs("stateChanged", StatusCode.ToString(), b));
                 }
                 Status = 5;
                 StatusCode = eStatus.ready;
@@ -454,7 +457,7 @@ namespace linerider.Silverlight.Net
                         }
                         else
                         {
-                            currentUser.UniqueId = res;
+                            currentUserPublic.UniqueId = res;
                             Status = 3;
                             StatusCode = eStatus.authenticating;
                             if (stateChanged != null)
@@ -644,7 +647,6 @@ namespace linerider.Silverlight.Net
                 StatusCode = eStatus.error;
                 try
                 {
-                    if (e.Result != null) d = e.Result;
                     e2 = e.Error.Message + "|e.Error.Source|e.Error.StackTrace|" + d;
                 }
                 catch (Exception ex)
