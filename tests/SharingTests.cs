@@ -46,7 +46,7 @@ public class SharingTests
     public void LogInUploadListLoadDeleteThenOpenThePublicMovieReadOnly()
     {
         using var server = new Server();
-        string line = "key W\ndown {0} 300\nmove {1} 300\nup {1} 300\n";
+        string line = "key W\ndown {0} 300\nmove {1} 300\nmove {1} 300\nup {1} 300\n";
         string output = HostRun.Run(GameScreen + string.Format(line, 100, 150) + MovieButton +
             "click registerAccount\ntext txtUserName demo\ntext txtPassword dem\nclick butOK\nframes 600\ndump\n" +
             "text txtPassword ***o\nclick butOK\nframes 600\n" +
