@@ -645,6 +645,7 @@ private void ProxyCalls_FromThirdParties(CallbackEventArgs args)
             }
             else if (lrs != null && !lrs.isLoggedIn)
             {
+                persistedArgsFromChooseMovie = args;
                 attemptLoginFromMessenger = true;
                 _popUp.Child = new pop_ShareMovieLogin(((LineRiderServices.eStatus)lrs.Status).ToString(), true);
             }
@@ -740,9 +741,9 @@ private void callbackFromPopup(CallbackEventArgs args)
             MessageIN.LoggedInAsUID = loggedInUID;
             if (MessageIN.MovieToShareFileID.Length > 0)
             {
-                // The movie link text is appended to the user's text and formatted, then
+                // The movie link text is formatted and appended to the user's text, then
                 // HTML-encoded before it is passed to the page.
-                HtmlPage.Window.Invoke("SLtoJS_AddMessage", MessageIN.To, HttpUtility.HtmlEncode(string.Format(MessageIN.Content + msg_track, MessageIN.MovieToShareName, MessageIN.MovieToShareFileID, LineriderResources.MessengerMovieHook) ));
+                HtmlPage.Window.Invoke("SLtoJS_AddMessage", MessageIN.To, HttpUtility.HtmlEncode(MessageIN.Content + string.Format(msg_track, MessageIN.MovieToShareName, MessageIN.MovieToShareFileID, LineriderResources.MessengerMovieHook) ));
             }
             else
             {

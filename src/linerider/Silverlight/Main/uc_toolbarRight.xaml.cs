@@ -168,15 +168,15 @@ namespace linerider.Silverlight.Main
             lblFriendsOnlineMessage.Text = _contacts.ToString() + " friends";
             string[] _split = msg.Split("|".ToCharArray());
 
-            // With exactly five fields, index 5 is past the end and throws; only six or more
-            // fields fill PresenceSort.
-            if (_split.Length >= 5)
+            // Only six or more fields fill PresenceSort; four or five fill the personal message
+            // alone.
+            if (_split.Length >= 6)
             {
                 // An empty display name falls back to the UID.
                 if (_split[0].Length == 0) AllContacts.Add(new Contact(_split[2], _split[2], _split[1], _split[3], _split[5]));
                 else AllContacts.Add(new Contact(_split[0], _split[2], _split[1], _split[3], _split[5]));
             }
-            else if (_split.Length == 4) AllContacts.Add(new Contact(_split[0], _split[2], _split[1], _split[3]));
+            else if (_split.Length >= 4) AllContacts.Add(new Contact(_split[0], _split[2], _split[1], _split[3]));
 
             else AllContacts.Add(new Contact(_split[0], _split[2], _split[1]));
 
@@ -196,13 +196,13 @@ namespace linerider.Silverlight.Main
                     if (_split[0].Length > 0) AllContacts[i].DisplayName = _split[0];
                     else AllContacts[i].DisplayName = _split[2];
                     AllContacts[i].Presence = _split[1];
-                    if (_split.Length >= 5)
+                    if (_split.Length >= 6)
                     {
                         AllContacts[i].PersonalMessage = _split[3];
                         AllContacts[i].PresenceSort = _split[5];
 
                     }
-                    else if (_split.Length == 4) AllContacts[i].PersonalMessage = _split[3];
+                    else if (_split.Length >= 4) AllContacts[i].PersonalMessage = _split[3];
 
                     updateContactListItem(AllContacts[i]);
                 }
@@ -398,6 +398,7 @@ namespace linerider.Silverlight.Main
 
             // Starts with the friends panel hidden at -220, matching isShowingContacts being
             // false.
+            isShowingContacts = false;
             slideContactsUp(true);
         }
         public void failedLogIn()
@@ -407,6 +408,7 @@ namespace linerider.Silverlight.Main
             canLoggedIn.Visibility      = System.Windows.Visibility.Collapsed;
             lblWelcomeMessage.Text      = "";
             _contacts = 0;
+            AllContacts.Clear();
         }
         public void logOut()
         {
@@ -415,6 +417,7 @@ namespace linerider.Silverlight.Main
             canLoggedIn.Visibility      = System.Windows.Visibility.Collapsed;
             lblWelcomeMessage.Text      = "";
             _contacts = 0;
+            AllContacts.Clear();
             closeMessages();
         }
         #endregion
