@@ -66,9 +66,9 @@ namespace System.Windows
                     var cell = Cell(grid, c, width, height);
                     Arrange(c, x + cell.X, y + cell.Y, cell.Width, cell.Height, true, true);
                 }
-                else if (stack != null)
+                else if (stack != null || e is ItemsControl) // a ListBox's items panel is a vertical stack panel
                 {
-                    bool horizontal = stack.Orientation == Orientation.Horizontal;
+                    bool horizontal = stack != null && stack.Orientation == Orientation.Horizontal;
                     if (horizontal) Arrange(c, x + offset, y, 0, height, false, true);
                     else Arrange(c, x, y + offset, width, 0, true, false);
                     var m = c is FrameworkElement ? ((FrameworkElement)c).Margin : new Thickness();
