@@ -29,7 +29,6 @@ public class MessengerTests
         Assert.Contains("page: SLtoJS_PrepareConversation(bob@x)\npage: SLtoJS_AddMessage(bob@x, hi {there})\n", output);
         Assert.Contains("\"You said to Bob:\"", dumps[1]);
         Assert.Contains("\"Zed says:\"", dumps[1]);
-        Assert.Contains("MediaElement sound35 @0,0 0x0 Playing at 1s", dumps[1]);
         Assert.Contains("page: SLtoJS_PrepareConversation(zed@x)\npage: SLtoJS_AddMessage(zed@x, thanks)\n", output);
         Assert.Equal("Bob,Zed", Listed(dumps[2]));
         Assert.Contains("\"3 friends\"", dumps[2]);

@@ -66,7 +66,7 @@ namespace System.Windows
                     var cell = Cell(grid, c, width, height);
                     Arrange(c, x + cell.X, y + cell.Y, cell.Width, cell.Height, true, true);
                 }
-                else if (stack != null || e is ItemsControl) // a ListBox's items panel is a vertical stack panel
+                else if (stack != null || e is ItemsControl) // an ItemsControl's default panel stacks its items
                 {
                     bool horizontal = stack != null && stack.Orientation == Orientation.Horizontal;
                     if (horizontal) Arrange(c, x + offset, y, 0, height, false, true);

@@ -195,7 +195,7 @@ namespace SilverlightHost
             if (e is ListBox) sb.Append(" selected=").Append(((ListBox)e).SelectedIndex);
             if (e is ToggleButton) sb.Append(" checked=").Append(((ToggleButton)e).IsChecked);
             if (e is Slider) sb.Append(" value=").Append(F(((Slider)e).Value));
-            if (e is MediaElement) sb.Append(' ').Append(((MediaElement)e).CurrentState).Append(" at ").Append(F(((MediaElement)e).Position.TotalSeconds)).Append('s');
+            if (e is MediaElement) { var me = (MediaElement)e; sb.Append(" ").Append(me.CurrentState).Append(" source=").Append(me.Source).Append(" volume=").Append(F(me.Volume)); }
             if (e.Opacity < 1) sb.Append(" opacity=").Append(F(e.Opacity));
             var shape = e as Shape;
             if (shape != null)
