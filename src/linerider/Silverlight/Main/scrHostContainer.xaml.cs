@@ -518,6 +518,7 @@ private void ProxyCalls_FromThirdParties(CallbackEventArgs args)
                 _popUp.Child = new pop_ChooseMovie();
                 ((IPopup)_popUp.Child).hostContainerCallback += new CallbackDelegate(callbackFromPopup);
                 ((pop_ChooseMovie)_popUp.Child).initValues2();
+                showPopupClose = true;
             }
             else
             {
