@@ -87,11 +87,14 @@ public class SharingTests
             File.WriteAllLines(Path.Combine(movies, new string('b', 32) + ".txt"), ["demo", "shared", "Y", "2", "", "1", "00"]);
         });
         string output = HostRun.Run(GameScreen + "page AddMessage Friend|hello|friend@example.com\nclick imgReply\nclick butAttachMovie\n" +
-            "text txtUserName demo\ntext txtPassword demo\nclick butOK\nframes 600\ndump\nselect lbMovies 0\nclick butOK\ndump\n");
+            "text txtUserName demo\ntext txtPassword demo\nclick butOK\nframes 600\ndump\nselect lbMovies 0\nclick butOK\ndump\n" +
+            "text popSendMessage.txtMessage hi {there}\nclick popSendMessage.butSend\n");
         var dumps = HostRun.Dumps(output);
         Assert.Contains("\"shared (0.001kb)\"", dumps[0]);
         Assert.DoesNotContain("\"mine (", dumps[0]);
         Assert.Contains("\"Movie: shared (0.001kb)\"", dumps[1]);
         Assert.Equal(2, output.Split("page: SLtoJS_PrepareConversation(friend@example.com)").Length - 1);
+        // The text as written, and the link to the chosen public movie.
+        Assert.Matches("page: SLtoJS_AddMessage\\(friend@example.com, hi \\{there\\}(.|\n)*\\[shared \\(0.001kb\\)\\] - http://localhost/linerider/\\?movieId=" + new string('b', 32) + "\\)", output);
     }
 }
