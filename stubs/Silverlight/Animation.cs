@@ -4,7 +4,6 @@
 using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
-using System.Windows.Markup;
 
 namespace System.Windows.Media.Animation
 {
@@ -42,7 +41,6 @@ namespace System.Windows.Media.Animation
 
     public class TimelineCollection : Collection<Timeline> { }
 
-    [ContentProperty("Children")]
     public class Storyboard : Timeline
     {
         public TimelineCollection Children { get; private set; } = new TimelineCollection();
@@ -52,13 +50,9 @@ namespace System.Windows.Media.Animation
         internal TimeSpan StartedAt;
         internal bool Running;
 
-        public static void SetTargetName(Timeline element, string name) { element.SetValue(TargetNameProperty, name); }
-        public static void SetTargetProperty(Timeline element, PropertyPath path) { element.SetValue(TargetPropertyProperty, path); }
-
         public void Begin() { Runtime.BeginStoryboard(this); }
         public void Stop() { Runtime.StopStoryboard(this); }
         public void Pause() { Runtime.StopStoryboard(this); }
-        public void Resume() { if (!Running) Runtime.BeginStoryboard(this); }
         public void Seek(TimeSpan offset) { }
 
         internal override TimeSpan NaturalEnd
@@ -82,7 +76,6 @@ namespace System.Windows.Media.Animation
     {
         public double? From { get; set; }
         public double? To { get; set; }
-        public double? By { get; set; }
         internal override void ApplyEnd(FrameworkElement scope)
         {
             if (To.HasValue) SetTargetValue(scope, To.Value);
@@ -96,12 +89,9 @@ namespace System.Windows.Media.Animation
     }
 
     public class SplineDoubleKeyFrame : DoubleKeyFrame { }
-    public class LinearDoubleKeyFrame : DoubleKeyFrame { }
-    public class DiscreteDoubleKeyFrame : DoubleKeyFrame { }
 
     public class DoubleKeyFrameCollection : Collection<DoubleKeyFrame> { }
 
-    [ContentProperty("KeyFrames")]
     public class DoubleAnimationUsingKeyFrames : Timeline
     {
         public DoubleKeyFrameCollection KeyFrames { get; private set; } = new DoubleKeyFrameCollection();

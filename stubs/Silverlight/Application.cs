@@ -7,10 +7,7 @@ using System.Windows.Interop;
 
 namespace System.Windows
 {
-    public class StartupEventArgs : EventArgs
-    {
-        public IDictionary<string, string> InitParams { get; } = new Dictionary<string, string>();
-    }
+    public class StartupEventArgs : EventArgs { }
 
     public class ApplicationUnhandledExceptionEventArgs : EventArgs
     {
@@ -76,14 +73,6 @@ namespace System.Windows.Interop
 
 namespace System.Windows.Threading
 {
-    public class Dispatcher
-    {
-        internal static readonly Dispatcher Current = new Dispatcher();
-        public bool CheckAccess() { return true; }
-        public void BeginInvoke(Action a) { Runtime.Post(a); }
-        public void BeginInvoke(Delegate d, params object[] args) { Runtime.Post(() => d.DynamicInvoke(args)); }
-    }
-
     // Ticks on the Runtime's frame clock.
     public class DispatcherTimer
     {

@@ -21,9 +21,6 @@ namespace System.Windows.Browser
     [AttributeUsage(AttributeTargets.Method | AttributeTargets.Property | AttributeTargets.Event)]
     public sealed class ScriptableMemberAttribute : Attribute { }
 
-    [AttributeUsage(AttributeTargets.Class)]
-    public sealed class ScriptableTypeAttribute : Attribute { }
-
     public static class HtmlPage
     {
         public static IBrowserPage Page { get; set; }
@@ -108,6 +105,5 @@ namespace System.Windows.Browser
     public static class HttpUtility
     {
         public static string HtmlEncode(string html) { return WebUtility.HtmlEncode(html); }
-        public static string UrlEncode(string url) { return WebUtility.UrlEncode(url); }
     }
 }

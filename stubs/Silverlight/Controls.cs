@@ -34,14 +34,6 @@ namespace System.Windows.Controls
     {
         public static readonly DependencyProperty LeftProperty = DependencyProperty.Register("Left", typeof(double), typeof(Canvas), 0.0);
         public static readonly DependencyProperty TopProperty = DependencyProperty.Register("Top", typeof(double), typeof(Canvas), 0.0);
-        public static readonly DependencyProperty ZIndexProperty = DependencyProperty.Register("ZIndex", typeof(int), typeof(Canvas), 0);
-
-        public static double GetLeft(UIElement element) { return (double)element.GetValue(LeftProperty); }
-        public static void SetLeft(UIElement element, double length) { element.SetValue(LeftProperty, length); }
-        public static double GetTop(UIElement element) { return (double)element.GetValue(TopProperty); }
-        public static void SetTop(UIElement element, double length) { element.SetValue(TopProperty, length); }
-        public static int GetZIndex(UIElement element) { return (int)element.GetValue(ZIndexProperty); }
-        public static void SetZIndex(UIElement element, int value) { element.SetValue(ZIndexProperty, value); }
     }
 
     public class StackPanel : Panel
@@ -56,22 +48,8 @@ namespace System.Windows.Controls
     {
         public static readonly DependencyProperty RowProperty = DependencyProperty.Register("Row", typeof(int), typeof(Grid), 0);
         public static readonly DependencyProperty ColumnProperty = DependencyProperty.Register("Column", typeof(int), typeof(Grid), 0);
-        public static readonly DependencyProperty RowSpanProperty = DependencyProperty.Register("RowSpan", typeof(int), typeof(Grid), 1);
-        public static readonly DependencyProperty ColumnSpanProperty = DependencyProperty.Register("ColumnSpan", typeof(int), typeof(Grid), 1);
         public List<RowDefinition> RowDefinitions { get; private set; } = new List<RowDefinition>();
         public List<ColumnDefinition> ColumnDefinitions { get; private set; } = new List<ColumnDefinition>();
-    }
-
-    public class Border : FrameworkElement
-    {
-        UIElement child;
-        public UIElement Child { get { return child; } set { DetachChild(child); child = value; AttachChild(value); } }
-        public Brush Background { get; set; }
-        public Brush BorderBrush { get; set; }
-        public Thickness BorderThickness { get; set; }
-        public CornerRadius CornerRadius { get; set; }
-        internal override IEnumerable<UIElement> VisualChildren { get { if (child != null) yield return child; } }
-        internal override bool HitsItself { get { return Background != null; } }
     }
 
     public class Control : FrameworkElement
@@ -80,16 +58,8 @@ namespace System.Windows.Controls
         public bool IsEnabled { get { return isEnabled; } set { isEnabled = value; } }
         public Brush Background { get; set; }
         public Brush Foreground { get; set; }
-        public Brush BorderBrush { get; set; }
-        public Thickness BorderThickness { get; set; }
-        public Thickness Padding { get; set; }
         public double FontSize { get; set; } = 11;
         public FontWeight FontWeight { get; set; }
-        public FontFamily FontFamily { get; set; }
-        public HorizontalAlignment HorizontalContentAlignment { get; set; }
-        public VerticalAlignment VerticalContentAlignment { get; set; }
-        public bool IsTabStop { get; set; } = true;
-        public int TabIndex { get; set; }
 
         public bool Focus()
         {
@@ -132,9 +102,7 @@ namespace System.Windows.Controls
         public Brush Foreground { get; set; }
         public double FontSize { get; set; } = 11;
         public FontWeight FontWeight { get; set; }
-        public FontFamily FontFamily { get; set; }
         public TextWrapping TextWrapping { get; set; }
-        public TextAlignment TextAlignment { get; set; }
         internal override bool HitsItself { get { return true; } }
         internal override Size NaturalSize
         {
@@ -162,21 +130,14 @@ namespace System.Windows.Controls
         public int SelectionStart { get; set; }
         public int SelectionLength { get; set; }
         public void Select(int start, int length) { SelectionStart = start; SelectionLength = length; }
-        public int MaxLength { get; set; }
-        public bool AcceptsReturn { get; set; }
-        public TextWrapping TextWrapping { get; set; }
         public event TextChangedEventHandler TextChanged;
-        public void SelectAll() { }
         internal override Size NaturalSize { get { return new Size(100, 22); } }
         internal override void OnMouseLeftButtonDown(MouseButtonEventArgs e) { Focus(); base.OnMouseLeftButtonDown(e); }
     }
 
-    public enum Stretch { None, Fill, Uniform, UniformToFill }
-
     public class Image : FrameworkElement
     {
         public ImageSource Source { get; set; }
-        public Stretch Stretch { get; set; }
         internal override bool HitsItself { get { return true; } }
     }
 
@@ -225,38 +186,13 @@ namespace System.Windows.Controls
         internal override Size NaturalSize { get { return new Size(100, 100); } }
     }
 
-    public class RangeBaseValueChangedEventArgs : RoutedEventArgs
-    {
-        public double OldValue { get; internal set; }
-        public double NewValue { get; internal set; }
-    }
-
     public class Slider : Control
     {
         double value;
         public double Minimum { get; set; }
         public double Maximum { get; set; } = 1;
-        public double Value
-        {
-            get { return value; }
-            set
-            {
-                double old = this.value;
-                this.value = Math.Max(Minimum, Math.Min(Maximum, value));
-                if (ValueChanged != null && old != this.value)
-                    ValueChanged(this, new RoutedPropertyChangedEventArgs<double>(old, this.value));
-            }
-        }
-        public event RoutedPropertyChangedEventHandler<double> ValueChanged;
+        public double Value { get { return value; } set { this.value = Math.Max(Minimum, Math.Min(Maximum, value)); } }
         internal override Size NaturalSize { get { return new Size(100, 20); } }
-    }
-
-    public delegate void RoutedPropertyChangedEventHandler<T>(object sender, RoutedPropertyChangedEventArgs<T> e);
-    public class RoutedPropertyChangedEventArgs<T> : RoutedEventArgs
-    {
-        public T OldValue { get; private set; }
-        public T NewValue { get; private set; }
-        public RoutedPropertyChangedEventArgs(T oldValue, T newValue) { OldValue = oldValue; NewValue = newValue; }
     }
 
     public class Button : Primitives.ButtonBase { }
@@ -269,10 +205,9 @@ namespace System.Windows.Controls
     public class RadioButton : Primitives.ToggleButton
     {
         public string GroupName { get; set; }
-        // Checking one, by a click or in code, unchecks the others of its group.
-        public RadioButton() { Checked += (s, e) => UncheckGroup(); }
         internal override void Toggle() { IsChecked = true; }
-        void UncheckGroup()
+        // Checking one, by a click or in code, unchecks the others of its group.
+        internal override void OnChecked()
         {
             var parent = VisualParent as Panel;
             if (parent == null) return;
@@ -321,7 +256,6 @@ namespace System.Windows.Controls
 
         public event RoutedEventHandler MediaOpened;
         public event RoutedEventHandler MediaEnded;
-        public event EventHandler<ExceptionRoutedEventArgs> MediaFailed;
         public event RoutedEventHandler CurrentStateChanged;
         public event RoutedEventHandler DownloadProgressChanged;
         public event RoutedEventHandler BufferingProgressChanged;
@@ -351,10 +285,6 @@ namespace System.Windows.Controls
         }
     }
 
-    public class ExceptionRoutedEventArgs : RoutedEventArgs
-    {
-        public Exception ErrorException { get; internal set; }
-    }
 }
 
 namespace System.Windows.Controls.Primitives
@@ -392,8 +322,6 @@ namespace System.Windows.Controls.Primitives
     public class ToggleButton : ButtonBase
     {
         bool? isChecked = false;
-        public event RoutedEventHandler Checked;
-        public event RoutedEventHandler Unchecked;
         public bool? IsChecked
         {
             get { return isChecked; }
@@ -401,10 +329,10 @@ namespace System.Windows.Controls.Primitives
             {
                 if (isChecked == value) return;
                 isChecked = value;
-                var h = value == true ? Checked : Unchecked;
-                if (h != null) h(this, new RoutedEventArgs { OriginalSource = this });
+                if (value == true) OnChecked();
             }
         }
+        internal virtual void OnChecked() { }
         internal virtual void Toggle() { IsChecked = IsChecked != true; }
         internal override void OnClick() { Toggle(); base.OnClick(); }
     }

@@ -2,19 +2,9 @@
 // attached properties, and the small value types the game uses. No rendering.
 using System;
 using System.Collections.Generic;
-using System.Windows.Threading;
 
 namespace System.Windows
 {
-    public delegate void PropertyChangedCallback(DependencyObject d, DependencyPropertyChangedEventArgs e);
-
-    public class DependencyPropertyChangedEventArgs : EventArgs
-    {
-        public object OldValue { get; internal set; }
-        public object NewValue { get; internal set; }
-        public DependencyProperty Property { get; internal set; }
-    }
-
     public class DependencyProperty
     {
         static readonly Dictionary<string, DependencyProperty> registry = new Dictionary<string, DependencyProperty>();
@@ -23,17 +13,10 @@ namespace System.Windows
         public Type PropertyType { get; private set; }
         public Type OwnerType { get; private set; }
         internal object DefaultValue;
-        internal PropertyChangedCallback Changed;
 
-        public static DependencyProperty Register(string name, Type propertyType, Type ownerType, PropertyChangedCallback changed = null)
+        internal static DependencyProperty Register(string name, Type propertyType, Type ownerType, object defaultValue)
         {
-            object def = propertyType.IsValueType ? Activator.CreateInstance(propertyType) : null;
-            return Register(name, propertyType, ownerType, def, changed);
-        }
-
-        internal static DependencyProperty Register(string name, Type propertyType, Type ownerType, object defaultValue, PropertyChangedCallback changed = null)
-        {
-            var dp = new DependencyProperty { Name = name, PropertyType = propertyType, OwnerType = ownerType, DefaultValue = defaultValue, Changed = changed };
+            var dp = new DependencyProperty { Name = name, PropertyType = propertyType, OwnerType = ownerType, DefaultValue = defaultValue };
             registry[ownerType.Name + "." + name] = dp;
             return dp;
         }
@@ -53,8 +36,6 @@ namespace System.Windows
     {
         readonly Dictionary<DependencyProperty, object> values = new Dictionary<DependencyProperty, object>();
 
-        public Dispatcher Dispatcher { get { return Dispatcher.Current; } }
-
         public object GetValue(DependencyProperty dp)
         {
             object v;
@@ -65,15 +46,7 @@ namespace System.Windows
         {
             if (value != null && !dp.PropertyType.IsInstanceOfType(value))
                 value = Markup.XamlValues.Convert(value is string ? (string)value : Convert.ToString(value, System.Globalization.CultureInfo.InvariantCulture), dp.PropertyType);
-            object old = GetValue(dp);
             values[dp] = value;
-            if (dp.Changed != null && !Equals(old, value))
-                dp.Changed(this, new DependencyPropertyChangedEventArgs { OldValue = old, NewValue = value, Property = dp });
-        }
-
-        public void ClearValue(DependencyProperty dp)
-        {
-            values.Remove(dp);
         }
     }
 
@@ -81,7 +54,6 @@ namespace System.Windows
     public enum HorizontalAlignment { Left, Center, Right, Stretch }
     public enum VerticalAlignment { Top, Center, Bottom, Stretch }
     public enum TextWrapping { NoWrap, Wrap }
-    public enum TextAlignment { Center, Left, Right }
 
     public struct Thickness
     {

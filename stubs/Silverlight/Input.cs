@@ -17,14 +17,6 @@ namespace System.Windows.Input
         Multiply = 78, Add = 79, Subtract = 80, Decimal = 81, Divide = 82, Unknown = 255
     }
 
-    [Flags]
-    public enum ModifierKeys { None = 0, Alt = 1, Control = 2, Shift = 4, Windows = 8, Apple = 8 }
-
-    public static class Keyboard
-    {
-        public static ModifierKeys Modifiers { get { return Runtime.Modifiers; } }
-    }
-
     public class MouseEventArgs : RoutedEventArgs
     {
         internal Point PagePoint;
@@ -64,9 +56,5 @@ namespace System.Windows.Input
         public static Cursor Arrow { get; } = new Cursor("Arrow");
         public static Cursor Hand { get; } = new Cursor("Hand");
         public static Cursor None { get; } = new Cursor("None");
-        public static Cursor Wait { get; } = new Cursor("Wait");
-        public static Cursor IBeam { get; } = new Cursor("IBeam");
-        public static Cursor Stylus { get; } = new Cursor("Stylus");
-        public static Cursor Eraser { get; } = new Cursor("Eraser");
     }
 }

@@ -23,10 +23,10 @@ namespace System.Windows
             }
         }
 
-        // Children by Canvas.ZIndex, then in the order they were added: the last is on top.
+        // Children in the order they were added: the last is on top.
         public static IEnumerable<UIElement> ZOrder(UIElement e)
         {
-            return e.VisualChildren.Select((c, i) => new { c, i }).OrderBy(x => Canvas.GetZIndex(x.c)).ThenBy(x => x.i).Select(x => x.c).ToList();
+            return e.VisualChildren.ToList();
         }
 
         static double Size(double set, double available, bool stretch, double natural, double margins)
@@ -60,7 +60,7 @@ namespace System.Windows
             foreach (var c in e.VisualChildren)
             {
                 if (e is Canvas)
-                    Arrange(c, x + Canvas.GetLeft(c), y + Canvas.GetTop(c), 0, 0, false, false);
+                    Arrange(c, x + (double)c.GetValue(Canvas.LeftProperty), y + (double)c.GetValue(Canvas.TopProperty), 0, 0, false, false);
                 else if (grid != null)
                 {
                     var cell = Cell(grid, c, width, height);
@@ -110,7 +110,7 @@ namespace System.Windows
                 }
                 return new Size(w, h);
             }
-            var content = (fe is ContentControl ? ((ContentControl)fe).Content : fe is Border ? ((Border)fe).Child : null) as FrameworkElement;
+            var content = (fe is ContentControl ? ((ContentControl)fe).Content : null) as FrameworkElement;
             if (content != null && !(fe is Popup))
             {
                 var s = Natural(content);
@@ -125,10 +125,9 @@ namespace System.Windows
             int row = (int)c.GetValue(Grid.RowProperty), col = (int)c.GetValue(Grid.ColumnProperty);
             var cols = Tracks(grid.ColumnDefinitions.Select(d => d.Width).ToList(), width);
             var rows = Tracks(grid.RowDefinitions.Select(d => d.Height).ToList(), height);
-            int colSpan = (int)c.GetValue(Grid.ColumnSpanProperty), rowSpan = (int)c.GetValue(Grid.RowSpanProperty);
             col = Math.Min(col, cols.Count - 1);
             row = Math.Min(row, rows.Count - 1);
-            return new Rect(cols.Take(col).Sum(), rows.Take(row).Sum(), cols.Skip(col).Take(colSpan).Sum(), rows.Skip(row).Take(rowSpan).Sum());
+            return new Rect(cols.Take(col).Sum(), rows.Take(row).Sum(), cols[col], rows[row]);
         }
 
         static List<double> Tracks(List<GridLength> defs, double total)

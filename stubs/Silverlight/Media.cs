@@ -7,22 +7,10 @@ using System.Windows.Controls;
 
 namespace System.Windows
 {
-    public struct CornerRadius
-    {
-        public double TopLeft, TopRight, BottomRight, BottomLeft;
-        public CornerRadius(double uniformRadius) { TopLeft = TopRight = BottomRight = BottomLeft = uniformRadius; }
-    }
-
     public struct FontWeight
     {
         internal string Name;
         public override string ToString() { return Name ?? "Normal"; }
-    }
-
-    public static class FontWeights
-    {
-        public static FontWeight Normal { get { return new FontWeight { Name = "Normal" }; } }
-        public static FontWeight Bold { get { return new FontWeight { Name = "Bold" }; } }
     }
 
     public enum GridUnitType { Auto, Pixel, Star }
@@ -47,17 +35,6 @@ namespace System.Windows.Media
         public override string ToString() { return string.Format("#{0:X2}{1:X2}{2:X2}{3:X2}", A, R, G, B); }
     }
 
-    public static class Colors
-    {
-        public static Color Black { get { return Color.FromArgb(255, 0, 0, 0); } }
-        public static Color White { get { return Color.FromArgb(255, 255, 255, 255); } }
-        public static Color Red { get { return Color.FromArgb(255, 255, 0, 0); } }
-        public static Color Green { get { return Color.FromArgb(255, 0, 128, 0); } }
-        public static Color Blue { get { return Color.FromArgb(255, 0, 0, 255); } }
-        public static Color Gray { get { return Color.FromArgb(255, 128, 128, 128); } }
-        public static Color Transparent { get { return Color.FromArgb(0, 255, 255, 255); } }
-    }
-
     public class Brush : DependencyObject { }
 
     public class SolidColorBrush : Brush
@@ -70,12 +47,6 @@ namespace System.Windows.Media
 
     public class ImageSource : DependencyObject { }
 
-    public class FontFamily
-    {
-        public string Source { get; private set; }
-        public FontFamily(string familyName) { Source = familyName; }
-    }
-
     public enum MediaElementState { Closed, Opening, Buffering, Playing, Paused, Stopped, Individualizing, AcquiringLicense }
 
     public class Transform : DependencyObject { }
@@ -86,8 +57,6 @@ namespace System.Windows.Media
         public static readonly DependencyProperty ScaleYProperty = DependencyProperty.Register("ScaleY", typeof(double), typeof(ScaleTransform), 1.0);
         public double ScaleX { get { return (double)GetValue(ScaleXProperty); } set { SetValue(ScaleXProperty, value); } }
         public double ScaleY { get { return (double)GetValue(ScaleYProperty); } set { SetValue(ScaleYProperty, value); } }
-        public double CenterX { get; set; }
-        public double CenterY { get; set; }
         public override string ToString() { return string.Format("scale({0:0.###},{1:0.###})", ScaleX, ScaleY); }
     }
 
@@ -95,8 +64,6 @@ namespace System.Windows.Media
     {
         public static readonly DependencyProperty AngleProperty = DependencyProperty.Register("Angle", typeof(double), typeof(RotateTransform), 0.0);
         public double Angle { get { return (double)GetValue(AngleProperty); } set { SetValue(AngleProperty, value); } }
-        public double CenterX { get; set; }
-        public double CenterY { get; set; }
         public override string ToString() { return string.Format("rotate({0:0.###})", Angle); }
     }
 
@@ -138,15 +105,8 @@ namespace System.Windows.Media
         public Point Point { get; set; }
         public Size Size { get; set; }
         public bool IsLargeArc { get; set; }
-        public double RotationAngle { get; set; }
         public SweepDirection SweepDirection { get; set; }
-        public override string ToString() { return string.Format("A {0:0.#},{1:0.#} {2:0.#} {3} {4} {5:0.#},{6:0.#}", Size.Width, Size.Height, RotationAngle, IsLargeArc ? 1 : 0, (int)SweepDirection, Point.X, Point.Y); }
-    }
-
-    public class LineSegment : PathSegment
-    {
-        public Point Point { get; set; }
-        public override string ToString() { return string.Format("L {0:0.#},{1:0.#}", Point.X, Point.Y); }
+        public override string ToString() { return string.Format("A {0:0.#},{1:0.#} 0 {2} {3} {4:0.#},{5:0.#}", Size.Width, Size.Height, IsLargeArc ? 1 : 0, (int)SweepDirection, Point.X, Point.Y); }
     }
 
     public class PathSegmentCollection : Collection<PathSegment> { }
@@ -155,7 +115,6 @@ namespace System.Windows.Media
     {
         public Point StartPoint { get; set; }
         public bool IsClosed { get; set; }
-        public bool IsFilled { get; set; } = true;
         public PathSegmentCollection Segments { get; private set; } = new PathSegmentCollection();
         public override string ToString() { return string.Format("M {0:0.#},{1:0.#} ", StartPoint.X, StartPoint.Y) + string.Join(" ", Segments) + (IsClosed ? " Z" : ""); }
     }
@@ -196,15 +155,10 @@ namespace System.Windows.Shapes
         public PenLineCap StrokeStartLineCap { get; set; }
         public PenLineCap StrokeEndLineCap { get; set; }
         public PenLineJoin StrokeLineJoin { get; set; }
-        public Stretch Stretch { get; set; }
         internal override bool HitsItself { get { return Fill != null; } }
     }
 
-    public class Rectangle : Shape
-    {
-        public double RadiusX { get; set; }
-        public double RadiusY { get; set; }
-    }
+    public class Rectangle : Shape { }
 
     public class Ellipse : Shape { }
 
@@ -222,11 +176,6 @@ namespace System.Windows.Shapes
     }
 
     public class Polygon : Shape
-    {
-        public PointCollection Points { get; set; } = new PointCollection();
-    }
-
-    public class Polyline : Shape
     {
         public PointCollection Points { get; set; } = new PointCollection();
     }

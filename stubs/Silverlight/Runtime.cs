@@ -23,7 +23,6 @@ namespace System.Windows
         public static TimeSpan Now { get; private set; }
         public static Application App { get; private set; }
         internal static UIElement Captured;
-        internal static ModifierKeys Modifiers;
 
         static readonly List<Storyboard> storyboards = new List<Storyboard>();
         static readonly List<DispatcherTimer> timers = new List<DispatcherTimer>();
@@ -156,7 +155,6 @@ namespace System.Windows
             var old = focused;
             focused = e;
             if (old != null) Guard(old.RaiseLostFocus);
-            if (e != null) Guard(e.RaiseGotFocus);
         }
 
         // --- input ---
@@ -236,14 +234,8 @@ namespace System.Windows
             Pump();
         }
 
-        static ModifierKeys ModifierOf(Key key)
-        {
-            return key == Key.Shift ? ModifierKeys.Shift : key == Key.Ctrl ? ModifierKeys.Control : key == Key.Alt ? ModifierKeys.Alt : ModifierKeys.None;
-        }
-
         public static void KeyDown(Key key)
         {
-            Modifiers |= ModifierOf(key);
             var args = new KeyEventArgs { Key = key, OriginalSource = focused ?? App.RootVisual };
             foreach (var e in Chain(focused ?? App.RootVisual).ToList())
             {
@@ -255,7 +247,6 @@ namespace System.Windows
 
         public static void KeyUp(Key key)
         {
-            Modifiers &= ~ModifierOf(key);
             var args = new KeyEventArgs { Key = key, OriginalSource = focused ?? App.RootVisual };
             foreach (var e in Chain(focused ?? App.RootVisual).ToList())
             {

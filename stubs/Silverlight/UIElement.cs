@@ -26,7 +26,6 @@ namespace System.Windows
         public event MouseEventHandler MouseLeave;
         public event KeyEventHandler KeyDown;
         public event KeyEventHandler KeyUp;
-        public event RoutedEventHandler GotFocus;
         public event RoutedEventHandler LostFocus;
 
         // The parent in the element tree (a panel, content control, border or popup).
@@ -49,7 +48,6 @@ namespace System.Windows
         internal void RaiseMouseLeave(MouseEventArgs e) { if (MouseLeave != null) MouseLeave(this, e); }
         internal virtual void OnKeyDown(KeyEventArgs e) { if (KeyDown != null) KeyDown(this, e); }
         internal void RaiseKeyUp(KeyEventArgs e) { if (KeyUp != null) KeyUp(this, e); }
-        internal void RaiseGotFocus() { if (GotFocus != null) GotFocus(this, new RoutedEventArgs { OriginalSource = this }); }
         internal void RaiseLostFocus() { if (LostFocus != null) LostFocus(this, new RoutedEventArgs { OriginalSource = this }); }
 
         internal void AttachChild(UIElement child)
@@ -82,7 +80,6 @@ namespace System.Windows
         public Thickness Margin { get; set; }
         public HorizontalAlignment HorizontalAlignment { get; set; } = HorizontalAlignment.Stretch;
         public VerticalAlignment VerticalAlignment { get; set; } = VerticalAlignment.Stretch;
-        public object DataContext { get; set; }
         public DependencyObject Parent { get { return VisualParent; } }
 
         ResourceDictionary resources;

@@ -20,13 +20,6 @@ using System.Xml.Linq;
 
 namespace System.Windows.Markup
 {
-    [AttributeUsage(AttributeTargets.Class)]
-    public sealed class ContentPropertyAttribute : Attribute
-    {
-        public string Name { get; private set; }
-        public ContentPropertyAttribute(string name) { Name = name; }
-    }
-
     public static class XamlReader
     {
         public static object Load(string xaml)
@@ -201,7 +194,6 @@ namespace System.Windows.Markup
             if (obj is Panel) ((Panel)obj).Children.Add((UIElement)child);
             else if (obj is ItemsControl) ((ItemsControl)obj).Items.Add(child);
             else if (obj is ContentControl) ((ContentControl)obj).Content = child;
-            else if (obj is Border) ((Border)obj).Child = (UIElement)child;
             else if (obj is Popup) ((Popup)obj).Child = (UIElement)child;
             else if (obj is TextBlock) ((TextBlock)obj).Text += (string)child;
             else if (obj is Storyboard) ((Storyboard)obj).Children.Add((Timeline)child);
@@ -250,7 +242,6 @@ namespace System.Windows.Markup
                 var n = Numbers(s);
                 return n.Length == 1 ? new Thickness(n[0]) : n.Length == 2 ? new Thickness(n[0], n[1], n[0], n[1]) : new Thickness(n[0], n[1], n[2], n[3]);
             }
-            if (type == typeof(CornerRadius)) return new CornerRadius(Numbers(s)[0]);
             if (type == typeof(Point)) { var n = Numbers(s); return new Point(n[0], n[1]); }
             if (type == typeof(Size)) { var n = Numbers(s); return new Size(n[0], n[1]); }
             if (type == typeof(Rect)) { var n = Numbers(s); return new Rect(n[0], n[1], n[2], n[3]); }
@@ -270,7 +261,6 @@ namespace System.Windows.Markup
             if (type == typeof(Cursor)) return typeof(Cursors).GetProperty(s).GetValue(null);
             if (type == typeof(PropertyPath)) return new PropertyPath(s);
             if (type == typeof(FontWeight)) return new FontWeight { Name = s };
-            if (type == typeof(FontFamily)) return new FontFamily(s);
             if (type == typeof(GridLength))
             {
                 if (s == "Auto") return GridLength.Auto;
@@ -289,8 +279,6 @@ namespace System.Windows.Markup
                 uint v = uint.Parse(h, NumberStyles.HexNumber);
                 return Color.FromArgb((byte)(v >> 24), (byte)(v >> 16), (byte)(v >> 8), (byte)v);
             }
-            var named = typeof(Colors).GetProperty(s);
-            if (named != null) return (Color)named.GetValue(null);
             var known = (System.Drawing.KnownColor)Enum.Parse(typeof(System.Drawing.KnownColor), s, true);
             var c = System.Drawing.Color.FromKnownColor(known);
             return Color.FromArgb(c.A, c.R, c.G, c.B);
