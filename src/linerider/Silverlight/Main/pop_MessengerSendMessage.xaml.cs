@@ -21,8 +21,8 @@ namespace linerider.Silverlight.Main
         }
 
         /// <summary>
-        /// Called before the host subscribes, so nothing is raised here. m is null when the host
-        /// lost the message while a movie was being chosen; the popup then has no recipient.
+        /// Called before the host subscribes, so nothing is raised here. m may be null: the popup
+        /// then starts with an empty message.
         /// </summary>
         public void initValues(Message m)
         {
@@ -45,8 +45,6 @@ namespace linerider.Silverlight.Main
             {
                 if (txtMessage.Text.Trim().Length == 0)
                     hostContainerCallback(new CallbackEventArgs("clicked", "sendMessengerMessageError", "The message was not sent: it was empty."));
-                else if (message.To.Length == 0)
-                    hostContainerCallback(new CallbackEventArgs("clicked", "sendMessengerMessageError", "The message was not sent: no contact was chosen."));
                 else
                 {
                     message.Content = txtMessage.Text;
