@@ -4,7 +4,7 @@ using Xunit;
 // start; the game reads the mouse one move late, so each drag repeats its last move.
 public class EditorTests
 {
-    const string Game = "frames 300\nclick PlayButton\nframes 30\nclick ContinueButton\nframes 30\n";
+    const string Game = HostRun.GameScreen;
     const string Blue = "stroke=#FF0066FF fill=#FF0066FF", Red = "stroke=#FFCC0000 fill=#FFCC0000",
         Green = "stroke=#FF00CC00 fill=#FF00CC00", Grey = "stroke=#FFCCCCCC fill=#FFCCCCCC", Black = "stroke=#FF000000 fill=#FF000000";
 

@@ -3,6 +3,9 @@ using System.Diagnostics;
 // Runs the game in the host program, as the README's start command does, with a script.
 static class HostRun
 {
+    // From the start page through the instructions to the game screen.
+    public const string GameScreen = "frames 300\nclick PlayButton\nframes 30\nclick ContinueButton\nframes 30\n";
+
     public static string Run(string script, params string[] options)
     {
         return RunIn(Path.Combine(Path.GetTempPath(), "lr-data-" + Guid.NewGuid()), script, options);

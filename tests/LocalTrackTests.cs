@@ -6,7 +6,7 @@ using Xunit;
 // Jobs 8-9: the save popup's local tracks (isolated storage) and the import from the page's track store.
 public class LocalTrackTests
 {
-    const string Start = "frames 300\nclick PlayButton\nframes 30\nclick ContinueButton\nframes 30\n";
+    const string Start = HostRun.GameScreen;
     const string OpenSave = "down 16 271\nup 16 271\n"; // the left toolbar's 8th button (ChooseSaveTrack)
 
     static string SaveAs(string name) { return OpenSave + "text txtTrackName " + name + "\nclick butSave\nframes 30\n"; }

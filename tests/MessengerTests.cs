@@ -3,7 +3,7 @@ using Xunit;
 
 public class MessengerTests
 {
-    const string Start = "frames 300\nclick PlayButton\nframes 30\nclick ContinueButton\nframes 30\n";
+    const string Start = HostRun.GameScreen;
     const string Contacts = "page addContact Zed|(Online)|zed@x|I am Zed|u|1\npage addContact Amy|(Offline)|amy@x|gone|u|2\npage addContact Bob|(Online)|bob@x|hi|u|1\n";
 
     // The contacts' display names as the list shows them, top to bottom.

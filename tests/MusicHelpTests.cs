@@ -2,7 +2,7 @@ using Xunit;
 
 public class MusicHelpTests
 {
-    const string Game = "frames 300\nclick PlayButton\nframes 30\nclick ContinueButton\nframes 30\n";
+    const string Game = HostRun.GameScreen;
     // The left toolbar's music button (7th, unnamed) and song 3's row in the music popup.
     const string MusicButton = "down 16 237\nup 16 237\n";
     const string Song3Play = "down 458 227\nup 458 227\n";

@@ -6,7 +6,7 @@ using Xunit;
 public class RideTests
 {
     // Game screen, then a slope, a steep drop and a red floor drawn with the line tool.
-    const string Track = "frames 300\nclick PlayButton\nframes 30\nclick ContinueButton\nframes 30\n" +
+    const string Track = HostRun.GameScreen +
         "key W\ndown 100 200\nmove 250 290\nmove 250 290\nup 250 290\ndown 250 290\nmove 300 520\nmove 300 520\nup 300 520\n" +
         "key D2\ndown 300 520\nmove 780 530\nmove 780 530\nup 780 530\n";
 

@@ -3,7 +3,7 @@ using Xunit;
 
 public class SharingTests
 {
-    const string GameScreen = "frames 300\nclick PlayButton\nframes 30\nclick ContinueButton\nframes 30\n";
+    const string GameScreen = HostRun.GameScreen;
     const string MovieButton = "down 16 309\nup 16 309\nframes 2\n";
 
     // The movie-sharing service replacement on the loopback, its data in a temp folder; while another

@@ -234,23 +234,16 @@ namespace System.Windows
             Pump();
         }
 
-        public static void KeyDown(Key key)
-        {
-            var args = new KeyEventArgs { Key = key, OriginalSource = focused ?? App.RootVisual };
-            foreach (var e in Chain(focused ?? App.RootVisual).ToList())
-            {
-                Guard(() => e.OnKeyDown(args));
-                if (args.Handled) break;
-            }
-            Pump();
-        }
+        public static void KeyDown(Key key) { RaiseKey(key, true); }
+        public static void KeyUp(Key key) { RaiseKey(key, false); }
 
-        public static void KeyUp(Key key)
+        // Key events go to the focused element, by default the root visual, and bubble up.
+        static void RaiseKey(Key key, bool down)
         {
             var args = new KeyEventArgs { Key = key, OriginalSource = focused ?? App.RootVisual };
             foreach (var e in Chain(focused ?? App.RootVisual).ToList())
             {
-                Guard(() => e.RaiseKeyUp(args));
+                Guard(() => { if (down) e.OnKeyDown(args); else e.RaiseKeyUp(args); });
                 if (args.Handled) break;
             }
             Pump();
