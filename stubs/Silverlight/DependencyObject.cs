@@ -22,11 +22,15 @@ namespace System.Windows
         }
 
         // Finds an attached or own property by "Owner.Name" (as written in XAML and property paths).
+        static bool allRegistered;
+
         internal static DependencyProperty Find(string ownerName, string name)
         {
             // Registers the stand-in's own properties before the first look-up by name.
-            foreach (var t in typeof(DependencyProperty).Assembly.GetTypes())
-                if (typeof(DependencyObject).IsAssignableFrom(t)) System.Runtime.CompilerServices.RuntimeHelpers.RunClassConstructor(t.TypeHandle);
+            if (!allRegistered)
+                foreach (var t in typeof(DependencyProperty).Assembly.GetTypes())
+                    if (typeof(DependencyObject).IsAssignableFrom(t)) System.Runtime.CompilerServices.RuntimeHelpers.RunClassConstructor(t.TypeHandle);
+            allRegistered = true;
             DependencyProperty dp;
             return registry.TryGetValue(ownerName + "." + name, out dp) ? dp : null;
         }
