@@ -30,14 +30,16 @@ public class EditorTests
     public void PencilDrawsStrokesInTheChosenLineType()
     {
         var d = Run("key W\nclick btnPencil\nkey D2\n" + Stroke(100, 300) + "dump\nclick ctlSwatches.butGreen\n" + Stroke(100, 400)
-            + "key W\nkey Q\nkey D1\n" + Stroke(100, 200) + "dump\n");
+            + "key W\nkey Q\nkey D1\n" + Stroke(100, 200) + "move 100 500\ndown 100 500\nmove 120 500\nmove 140 500\nmove 160 500\nmove 160 500\nup 160 500\ndump\n");
         Assert.Contains("\"3 lines\"", d[0]);
         Assert.Contains(Red + " data=\"M 116,325 L 136,325 M", d[0]);
         Assert.Contains(Black + " data=\"M 136,324 L 156,334\"", d[0]);
         Assert.Contains(Green + " data=\"M 116,424 L 136,424\"", d[1]);
         Assert.Contains(Green + " data=\"M 156,434 L 176,449\"", d[1]);
         Assert.Contains(Blue + " data=\"M 116,225 L 136,225\"", d[1]);
-        Assert.Contains("\"9 lines\"", d[1]);
+        // A straight stroke keeps its first segment and, on release, the rest.
+        Assert.Contains(Blue + " data=\"M 136,525 L 176,525\"", d[1]);
+        Assert.Contains("\"11 lines\"", d[1]);
     }
 
     [Fact]
@@ -63,7 +65,7 @@ public class EditorTests
             + "key D1\nmove 250 300\ndown 250 300\nup 250 300\ndump\n"      // blue only, where blue and red cross
             + "key Back\ndump\n"                                              // skips the erased line, takes the red one
             + "key W\n" + Drag(200, 300, 300, 300) + "move 16 201\ndown 16 201\nup 16 201\ndump\nclick butNo\ndump\n"
-            + "key P\ndump\nclick butYes\ndump\n");                            // P asks too
+            + "move 16 201\ndown 16 201\nup 16 201\nclick butYes\ndump\n" + Drag(200, 300, 300, 300) + "key P\ndump\n"); // P: no popup
         Assert.Contains(Grey + " data=\"M 265,274 L 265,374", d[0]);
         Assert.DoesNotContain("M 216,324", d[0]);
         Assert.DoesNotContain("M 416,324", d[0]);
@@ -75,8 +77,8 @@ public class EditorTests
         Assert.DoesNotContain("popup:", d[3]);
         Assert.Contains(Blue + " data=\"M 216,325 L 316,325\"", d[3]);
         Assert.Contains("\"1 lines\"", d[3]);
-        Assert.Contains("Button butYes", d[4]);
-        Assert.Contains("\"1 lines\"", d[4]);
+        Assert.Contains("\"0 lines\"", d[4]);
+        Assert.DoesNotContain("popup:", d[5]);
         Assert.DoesNotContain("Path @-16,-24", d[5]);
         Assert.Contains("\"0 lines\"", d[5]);
     }

@@ -20,7 +20,8 @@ public class MessengerTests
             "click lbFriends.txtDisplayName\nclick lbFriends.txtDisplayName\ntext popSendMessage.txtMessage hi {there}\nclick popSendMessage.butSend\n" +
             "frames 120\npage AddMessage Zed|ok|zed@x\nframes 60\ndump\n" +
             "click msg1.imgReply\ntext popSendMessage.txtMessage thanks\nclick popSendMessage.butSend\n" +
-            "click recFriendsOnline\nframes 40\npage SignedOut bye\npage SignInSucceeded me@x|Me\n" + Contacts + "click recFriendsOnline\nframes 40\ndump\n");
+            "click recFriendsOnline\nframes 40\npage SignedOut bye\npage SignInSucceeded me@x|Me\n" + Contacts.Replace("Offline)|amy@x|gone|u|2", "Online)|amy@x|gone|u|1") +
+            "click recFriendsOnline\nframes 40\ndump\n");
         var dumps = HostRun.Dumps(output);
         Assert.DoesNotContain("Error", output);
         Assert.Matches("page: #signInPanel style display=\n(.*\n)*page -> MessengerCallback\\(SignInSucceeded.*\npage: #signInPanel style display=none", output);
@@ -30,7 +31,7 @@ public class MessengerTests
         Assert.Contains("\"You said to Bob:\"", dumps[1]);
         Assert.Contains("\"Zed says:\"", dumps[1]);
         Assert.Contains("page: SLtoJS_PrepareConversation(zed@x)\npage: SLtoJS_AddMessage(zed@x, thanks)\n", output);
-        Assert.Equal("Bob,Zed", Listed(dumps[2]));
+        Assert.Equal("Amy,Bob,Zed", Listed(dumps[2]));
         Assert.Contains("\"3 friends\"", dumps[2]);
     }
 
@@ -73,7 +74,7 @@ public class MessengerTests
         Assert.DoesNotContain("SLtoJS_AddMessage", output);
         Assert.Contains("\"The message was not sent: it was empty.\"", dumps[2]);
         Assert.DoesNotContain("\"Amy says:\"", dumps[2]);
-        Assert.Contains("TextBlock lblMessagesInQueue @580,518 7x16 \"1\"", dumps[2]);
+        Assert.Contains("TextBlock lblMessagesInQueue @590,518 7x16 \"1\"", dumps[2]);
         Assert.DoesNotContain("\"Zed says:\"", dumps[3]);
         Assert.Contains("\"Cy says:\"", dumps[3]);
     }

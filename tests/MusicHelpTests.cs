@@ -16,7 +16,7 @@ public class MusicHelpTests
     public void ChosenSongPlaysWithTheRideAndFollowsTheMovieBar()
     {
         string output = HostRun.Run(Game + "down 200 200\nmove 300 260\nmove 400 330\nup 400 330\n" + MusicButton +
-            Song3Play + "dump\n" + Song3Play + "dump\ndown 250 227\nup 250 227\nclick butOK\ndump\n" +
+            Song3Play + "dump\n" + Song3Play + "dump\ndown 250 227\nup 250 227\nclick butOK\n" + MusicButton + "click butOK\ndump\n" +
             "click ctrToolBarCenter.butPlay\nframes 120\ndump\nclick ctrToolBarCenter.butStop\nframes 30\ndump\n" +
             "click ctrToolBarCenter.butWatchMovie\nframes 30\nclick movieBar.btnPause\ndump\n" +
             "click movieBar.btnBackward\ndown 730 565\nframes 20\nup 730 565\ndump\n" +
@@ -28,7 +28,7 @@ public class MusicHelpTests
         Assert.Contains("\"Pause\"", Line(d[0], "butPlayPause"));
         Assert.Contains("canStop", d[0]);
         Assert.Contains("Stopped" + song3, Line(d[1], "meMusic"));
-        Assert.Contains("\"Song 3 - Loop\"", Line(d[2], "TextBlock txtSong @560"));
+        Assert.Contains("\"Song 3 - Loop\"", Line(d[2], "TextBlock txtSong @590"));
         Assert.DoesNotContain("popup:", d[2]);
         Assert.Contains("Playing" + song3, Line(d[3], "meMusic"));
         Assert.NotEqual("value=0", Line(d[3], "Slider progress").Split(' ').Last());
@@ -46,7 +46,7 @@ public class MusicHelpTests
     {
         string output = HostRun.Run(Game + MusicButton + "click optSongList\nclick butOK\nclick ctrToolBarCenter.butPlay\nframes 10\ndump\n");
         var d = HostRun.Dumps(output);
-        Assert.Contains("\"\"", Line(d[0], "TextBlock txtSong @560"));
+        Assert.Contains("\"\"", Line(d[0], "TextBlock txtSong @590"));
         Assert.Contains("Stopped source= ", Line(d[0], "meMusic"));
         Assert.DoesNotContain("Error", output);
     }
@@ -77,7 +77,12 @@ public class MusicHelpTests
     [Fact]
     public void ClosingTheHelpPopupEndsHelpModeInTheGame()
     {
-        string output = HostRun.Run(Game + "key H\nclick canClose\nkey H\ndump\n");
-        Assert.Contains("pop_Help", HostRun.Dumps(output)[0]);
+        // Ended by the popup's X, then by H, with the mouse last left a panel button in help mode.
+        var d = HostRun.Dumps(HostRun.Run(Game + "key H\nover pencilB\nover trashB\nmove 400 300\nclick canClose\n" +
+            "move 100 200\ndown 100 200\nmove 250 290\nmove 250 290\nup 250 290\nkey H\ndump\nover trashB\nmove 400 300\nkey H\n" +
+            "move 100 400\ndown 100 400\nmove 250 490\nmove 250 490\nup 250 490\ndump\n"));
+        Assert.Contains("pop_Help", d[0]);
+        Assert.Contains("\"1 lines\"", d[0]);
+        Assert.Contains("\"2 lines\"", d[1]);
     }
 }

@@ -81,8 +81,12 @@ public class RideTests
     [Fact]
     public void SlowMotionStepsOnceInFourFramesAlsoOnceTheRecordingIsFull()
     {
-        var d = HostRun.Dumps(HostRun.Run(Track + "key Y\nframes 11000\nkey M\n" + Repeat("frames 2\ndump\n", 8)));
-        Assert.InRange(d.Select(Pose).Distinct().Count(), 2, 3);
+        var d = HostRun.Dumps(HostRun.Run(Track + "key Y\nframes 11000\nkey M\n" + Repeat("frames 2\ndump\n", 8) +
+            "key M\nclick butSlowMotion\n" + Repeat("frames 2\ndump\n", 8)));
+        Assert.InRange(d.Take(8).Select(Pose).Distinct().Count(), 2, 3);
+        // The centre toolbar's button does the same, and opens no popup.
+        Assert.InRange(d.Skip(8).Select(Pose).Distinct().Count(), 2, 3);
+        Assert.DoesNotContain("popup:", d[15]);
     }
 
     [Fact]

@@ -498,8 +498,8 @@ namespace LineRiderSL
 							}
 							else if (Input.Get().KeyPressedNew(Key.P))
 							{
-								// shortcut key: trash, asked in the trash popup as from the toolbar
-								stub_ToMainContainer("showTrashTrackPopup", new string[] { });
+								// shortcut key: trash
+								OnTrash();
 							}
 							else if (Input.Get().KeyPressedNew(Key.D1) && bSwatchesActive == true)
 							{
@@ -1822,13 +1822,15 @@ namespace LineRiderSL
 						Globals.Get().tempLine.dy = Globals.Get().tempLine.y2 - Globals.Get().tempLine.y1;
 						Globals.Get().tempLine.dst = (double)Math.Sqrt(Math.Pow(Globals.Get().tempLine.dx, 2) + Math.Pow(Globals.Get().tempLine.dy, 2));
 						var vScale = (double)(1 / (tla.tla_scale.ScaleX * 1));
+						var bTurns = true;
 						if (Globals.Get().prevLine != null && Globals.Get().pencilMode != 2)
 						{
 							checkAngles(Globals.Get().tempLine, Globals.Get().prevLine, ref Globals.Get().checks_0, ref Globals.Get().checks_1, ref Globals.Get().checks_2);
-						    // Pencil segments also need an angle above MIN_ANGLE to the previous
-						    // one. Line mode checks only con1.
-						    var temp3 = Globals.Get().tempLine.dst > Globals.Get().MIN_LENGTH * vScale && Globals.Get().checks_0 && Globals.Get().checks_2 > Globals.Get().MIN_ANGLE && Globals.Get().tempLine.dst < Globals.Get().MAX_LENGTH;
+						    // During the drag a pencil segment is committed only at an angle above MIN_ANGLE
+						    // to the previous one (mouse-up commits the tail at any angle). Line mode checks only con1.
+						    var temp3 = Globals.Get().tempLine.dst > Globals.Get().MIN_LENGTH * vScale && Globals.Get().checks_0 && Globals.Get().tempLine.dst < Globals.Get().MAX_LENGTH;
 							Globals.Get().tempLine.valid = temp3;
+							bTurns = Globals.Get().checks_2 > Globals.Get().MIN_ANGLE;
 						}
 						else
 						{
@@ -1837,7 +1839,7 @@ namespace LineRiderSL
 						// Pencil mode commits a segment each time the cursor has moved far enough
 						// at a valid angle, and only while the mouse is inside the screen. The
 						// next segment then starts at the cursor, chained to this one.
-						if (Globals.Get().tempLine.valid && Input.Get().MouseGetPosX() < PelvoMex.GameInfo.SCREEN_WIDTH && Input.Get().MouseGetPosX() > 0 && Input.Get().MouseGetPosY() < PelvoMex.GameInfo.SCREEN_HEIGHT && Input.Get().MouseGetPosY() > 0)
+						if (Globals.Get().tempLine.valid && bTurns && Input.Get().MouseGetPosX() < PelvoMex.GameInfo.SCREEN_WIDTH && Input.Get().MouseGetPosX() > 0 && Input.Get().MouseGetPosY() < PelvoMex.GameInfo.SCREEN_HEIGHT && Input.Get().MouseGetPosY() > 0)
 						{
 							Globals.Get().tempLine.valid = false;
 							FloorBase newLine = null;
@@ -3159,6 +3161,8 @@ namespace LineRiderSL
 				stub_ToMainContainer("closePopup", new string[]
 				{
 				});
+				GameInfo.Get().HostCanvas.Cursor = Cursors.None;
+				cursor.Visibility = Visibility.Visible;
 			}
 		}
 
@@ -3278,6 +3282,9 @@ namespace LineRiderSL
 		public void stub_FromMainContainer(string call, params object[] args)
 		{
 			switch (call) {
+				case "HelpModeOff":
+					HelpMode(false);
+					break;
 				case "ChoosePencil":
 					OnPencil();
 					break;

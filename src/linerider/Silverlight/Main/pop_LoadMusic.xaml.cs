@@ -57,6 +57,7 @@ namespace linerider.Silverlight.Main
             if (MovieTrack != null && MovieTrack.Title.Length > 0)
             {
                 txtCurrentlySelected.Text += MovieTrack.Title;
+                txtSongSelected.Text = MovieTrack.Title;
                 optSongList.IsChecked = true;
 
                 // Items are cast to uc_Song; any other item type in lbSongs throws here.

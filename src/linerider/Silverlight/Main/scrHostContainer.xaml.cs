@@ -724,9 +724,9 @@ private void callbackFromPopup(CallbackEventArgs args)
     if (args.Value == "closePopup")
     {
         ctrToolbarHelp.Visibility = Visibility.Collapsed;
-        Globals.Get().bHelpMode = false;
         ((IPopup)_popUp.Child).hostContainerCallback -= new CallbackDelegate(callbackFromPopup);
         cleanupPopup();
+        if (Globals.Get().bHelpMode) ProxyCalls_ToGame("HelpModeOff");
     }
     else if (args.Value == "sendMessengerMessageError")
     {

@@ -245,33 +245,23 @@ namespace linerider.Silverlight.Main
                 // Groups the contacts by PresenceSort first, then sorts each group by name.
                 AllContacts.Sort(preser);
 
-                int startEx = 0;
-                int end = 0;
+                int end = AllContacts.Count;
                 for (int i = 0; i< AllContacts.Count; i++)
                 {
                     // Finds the first contact with PresenceSort "2". Example: if it sits at index
                     // 3, contacts 0 to 2 are name-sorted as one range and 3 to the end as the
-                    // other.
+                    // other. With no "2" entry the whole list is the first range.
                     if (AllContacts[i].PresenceSort == "2")
                     {
                         end = i;
-                        startEx = end - 1;
                         break;
                     }
                     
                 }
                 
 
-                // With no "2" entry, or one already at index 0, both stay 0, so only the presence
-                // order is kept.
-                if (end > 0 || startEx > 0)
-                {
-                    if (startEx > 0) AllContacts.Sort(0, startEx + 1, namer);
-                    if (end <= AllContacts.Count)
-                    {
-                        AllContacts.Sort(end, AllContacts.Count - end, namer);//sort the "offline" list.
-                    }
-                }
+                AllContacts.Sort(0, end, namer);
+                AllContacts.Sort(end, AllContacts.Count - end, namer);//sort the "offline" list.
             }
             catch (Exception)
             {
