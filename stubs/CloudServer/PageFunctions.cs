@@ -1,5 +1,6 @@
-// Stand-in replacement of the movie-sharing service: the web page's script functions that the client
-// calls to build `jkawsl`, computed the same way here so the service can check it.
+// Stand-in for the web page's script functions rc4Encrypt, str_md5 and hexEncode, which the game
+// calls to sign its requests (`jkawsl`). The host compiles them in as the page; the service replacement
+// uses them to check what the game signs.
 using System.Security.Cryptography;
 using System.Text;
 

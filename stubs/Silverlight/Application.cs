@@ -42,7 +42,6 @@ namespace System.Windows
         }
 
         internal void RaiseStartup() { if (Startup != null) Startup(this, new StartupEventArgs()); }
-        internal void RaiseExit() { if (Exit != null) Exit(this, EventArgs.Empty); }
 
         // An exception out of the game's code goes to UnhandledException; unhandled, it is thrown on.
         internal bool RaiseUnhandled(Exception ex)
@@ -105,25 +104,19 @@ namespace System.Windows.Ink
 namespace System.Windows.Documents
 {
     // Only imported by the game; Silverlight's text run type.
-    public class Run : DependencyObject { public string Text { get; set; } }
+    public class Run : DependencyObject { }
 }
 
 namespace System.Windows.Resources
 {
     // Only imported by the game; what Application.GetResourceStream answers in Silverlight.
-    public class StreamResourceInfo
-    {
-        public IO.Stream Stream { get; private set; }
-    }
+    public class StreamResourceInfo { }
 }
 
 namespace System.Runtime.InteropServices.Automation
 {
     // Only imported by the game; Silverlight's out-of-browser automation entry.
-    public static class AutomationFactory
-    {
-        public static bool IsAvailable { get { return false; } }
-    }
+    public static class AutomationFactory { }
 }
 
 namespace System.Net.Browser

@@ -11,12 +11,11 @@ namespace System.Windows
 
         public string Name { get; private set; }
         public Type PropertyType { get; private set; }
-        public Type OwnerType { get; private set; }
         internal object DefaultValue;
 
         internal static DependencyProperty Register(string name, Type propertyType, Type ownerType, object defaultValue)
         {
-            var dp = new DependencyProperty { Name = name, PropertyType = propertyType, OwnerType = ownerType, DefaultValue = defaultValue };
+            var dp = new DependencyProperty { Name = name, PropertyType = propertyType, DefaultValue = defaultValue };
             registry[ownerType.Name + "." + name] = dp;
             return dp;
         }

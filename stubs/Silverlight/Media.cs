@@ -104,9 +104,8 @@ namespace System.Windows.Media
     {
         public Point Point { get; set; }
         public Size Size { get; set; }
-        public bool IsLargeArc { get; set; }
         public SweepDirection SweepDirection { get; set; }
-        public override string ToString() { return string.Format("A {0:0.#},{1:0.#} 0 {2} {3} {4:0.#},{5:0.#}", Size.Width, Size.Height, IsLargeArc ? 1 : 0, (int)SweepDirection, Point.X, Point.Y); }
+        public override string ToString() { return string.Format("A {0:0.#},{1:0.#} 0 0 {2} {3:0.#},{4:0.#}", Size.Width, Size.Height, (int)SweepDirection, Point.X, Point.Y); }
     }
 
     public class PathSegmentCollection : Collection<PathSegment> { }
@@ -137,9 +136,7 @@ namespace System.Windows.Media.Imaging
 {
     public class BitmapImage : ImageSource
     {
-        public Uri UriSource { get; set; }
-        public BitmapImage() { }
-        public BitmapImage(Uri uriSource) { UriSource = uriSource; }
+        public BitmapImage(Uri uriSource) { }
     }
 }
 

@@ -36,7 +36,6 @@ namespace System.Windows
         static Point mouse;
 
         public static IEnumerable<Popup> OpenPopups { get { return popups; } }
-        public static Point MousePosition { get { return mouse; } }
 
         // Starts the application as the plug-in does: Startup, root visual, Loaded.
         public static void Start(Application app)

@@ -80,7 +80,6 @@ namespace System.Windows
         public Thickness Margin { get; set; }
         public HorizontalAlignment HorizontalAlignment { get; set; } = HorizontalAlignment.Stretch;
         public VerticalAlignment VerticalAlignment { get; set; } = VerticalAlignment.Stretch;
-        public DependencyObject Parent { get { return VisualParent; } }
 
         ResourceDictionary resources;
         public ResourceDictionary Resources

@@ -14,7 +14,6 @@ using System.Windows.Controls.Primitives;
 using System.Windows.Input;
 using System.Windows.Media;
 using System.Windows.Media.Animation;
-using System.Windows.Media.Imaging;
 using System.Windows.Shapes;
 using System.Xml.Linq;
 
@@ -236,7 +235,6 @@ namespace System.Windows.Markup
             if (type == typeof(bool)) return bool.Parse(s);
             if (type.IsEnum) return Enum.Parse(type, s, true);
             if (typeof(Brush).IsAssignableFrom(type)) return new SolidColorBrush(ParseColor(s));
-            if (type == typeof(Color)) return ParseColor(s);
             if (type == typeof(Thickness))
             {
                 var n = Numbers(s);
@@ -256,8 +254,6 @@ namespace System.Windows.Markup
             if (type == typeof(TimeSpan)) return TimeSpan.Parse(s, Inv);
             if (type == typeof(Duration)) return s == "Automatic" || s == "Forever" ? Duration.Automatic : new Duration(TimeSpan.Parse(s, Inv));
             if (type == typeof(KeyTime)) return KeyTime.FromTimeSpan(TimeSpan.Parse(s, Inv));
-            if (type == typeof(Uri)) return new Uri(s, UriKind.RelativeOrAbsolute);
-            if (typeof(ImageSource).IsAssignableFrom(type)) return new BitmapImage(new Uri(s, UriKind.RelativeOrAbsolute));
             if (type == typeof(Cursor)) return typeof(Cursors).GetProperty(s).GetValue(null);
             if (type == typeof(PropertyPath)) return new PropertyPath(s);
             if (type == typeof(FontWeight)) return new FontWeight { Name = s };
