@@ -79,15 +79,31 @@ public class SharingTests
     }
 
     [Fact]
+    public void AnUploadThatTheServiceFailsIsReportedAndTheNextUploadIsSent()
+    {
+        // A movie whose stored time is not a number makes the service fail while listing after an upload.
+        using var server = new Server(movies =>
+            File.WriteAllLines(Path.Combine(movies, new string('c', 32) + ".txt"), ["demo", "bad", "N", "x", "", "1", "00"]));
+        string line = "key W\ndown {0} 300\nmove {1} 300\nmove {1} 300\nup {1} 300\n";
+        string upload = "frames 600\ntext txtMovieName {0}\nclick butSave\nframes 600\ndump\n";
+        string output = HostRun.Run(GameScreen + string.Format(line, 100, 150) + MovieButton +
+            "text txtUserName demo\ntext txtPassword demo\nclick butOK\n" + string.Format(upload, "ramp") +
+            string.Format(line, 200, 250) + MovieButton + string.Format(upload, "loop"));
+        var dumps = HostRun.Dumps(output);
+        Assert.Matches("txtFeedback [^\n]*\"error\"", dumps[0]);
+        Assert.Equal(3, Directory.GetFiles(server.Movies).Length);
+    }
+
+    [Fact]
     public void ChooseListAfterTheMessengerLoginLeavesPrivateMoviesOutAndAttachesTheChosenOnce()
     {
         using var server = new Server(movies =>
         {
-            File.WriteAllLines(Path.Combine(movies, new string('a', 32) + ".txt"), ["demo", "mine", "N", "1", "", "1", "00"]);
-            File.WriteAllLines(Path.Combine(movies, new string('b', 32) + ".txt"), ["demo", "shared", "Y", "2", "", "1", "00"]);
+            File.WriteAllLines(Path.Combine(movies, new string('a', 32) + ".txt"), ["rider", "mine", "N", "1", "", "1", "00"]);
+            File.WriteAllLines(Path.Combine(movies, new string('b', 32) + ".txt"), ["rider", "shared", "Y", "2", "", "1", "00"]);
         });
         string output = HostRun.Run(GameScreen + "page AddMessage Friend|hello|friend@example.com\nclick imgReply\nclick butAttachMovie\n" +
-            "text txtUserName demo\ntext txtPassword demo\nclick butOK\nframes 600\ndump\nselect lbMovies 0\nclick butOK\ndump\n" +
+            "text txtUserName rider\ntext txtPassword ice&snow\nclick butOK\nframes 600\ndump\nselect lbMovies 0\nclick butOK\ndump\n" +
             "text popSendMessage.txtMessage hi {there}\nclick popSendMessage.butSend\n");
         var dumps = HostRun.Dumps(output);
         Assert.Contains("\"shared (0.001kb)\"", dumps[0]);

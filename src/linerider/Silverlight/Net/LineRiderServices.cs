@@ -154,9 +154,9 @@ namespace linerider.Silverlight.Net
             string request = "";
             
             if(ispublic) request = String.Format(LineriderResources.API_Server + "?function=login&username={0}&password={1}&jkawsl={2}",
-                currentUserPublic.userID, currentUserPublic.password, jkaw());
+                Uri.EscapeDataString(currentUserPublic.userID), Uri.EscapeDataString(currentUserPublic.password), jkaw());
             else request = String.Format(LineriderResources.API_Server + "?function=login&username={0}&password={1}&jkawsl={2}",
-                currentUser.userID, currentUser.password, jkaw());
+                Uri.EscapeDataString(currentUser.userID), Uri.EscapeDataString(currentUser.password), jkaw());
             
             if(ispublic) wc.DownloadStringAsync(new Uri(request, UriKind.Absolute), "loginpublic");
             else wc.DownloadStringAsync(new Uri(request, UriKind.Absolute), "login");
@@ -170,9 +170,9 @@ namespace linerider.Silverlight.Net
             string request = "";
            
             if(ispublic) request = String.Format(LineriderResources.API_Server + "?function=login&username={0}&password={1}&jkawsl={2}",
-                currentUserPublic.userID, currentUserPublic.password, jkaw());
+                Uri.EscapeDataString(currentUserPublic.userID), Uri.EscapeDataString(currentUserPublic.password), jkaw());
             else request = String.Format(LineriderResources.API_Server + "?function=login&username={0}&password={1}&jkawsl={2}",
-                currentUser.userID, currentUser.password, jkaw());
+                Uri.EscapeDataString(currentUser.userID), Uri.EscapeDataString(currentUser.password), jkaw());
 
             if(ispublic) wc.DownloadStringAsync(new Uri(request, UriKind.Absolute), "loginpublic");
             else wc.DownloadStringAsync(new Uri(request, UriKind.Absolute), "login");
@@ -209,7 +209,7 @@ namespace linerider.Silverlight.Net
                 Status = 6;
                 StatusCode = eStatus.uploading;
                 string request = String.Format(LineriderResources.API_Server + "?function=upload&FileName={0}&Author={1}&jkawsl={2}",
-                    movie.track.Name, movie.track.Author, jkaw());
+                    Uri.EscapeDataString(movie.track.Name), movie.track.Author, jkaw());
 
                 doingUpload = true;
                 movieToUpload = movie;
@@ -267,24 +267,27 @@ namespace linerider.Silverlight.Net
             if(result.IsCompleted)
             {
                 HttpWebRequest webRequest = (HttpWebRequest)result.AsyncState;
-                HttpWebResponse webResponse = (HttpWebResponse)webRequest.EndGetResponse(result);
 
                 string b = "";
+                bool failed = false;
                 try
                 {
-                    StreamReader received = new StreamReader(webResponse.GetResponseStream());
-                    b = received.ReadToEnd();
+                    using (HttpWebResponse webResponse = (HttpWebResponse)webRequest.EndGetResponse(result))
+                    using (StreamReader received = new StreamReader(webResponse.GetResponseStream()))
+                        b = received.ReadToEnd();
                 }
                 catch (Exception ex)
                 {
+                    failed = true;
+                    b = ex.Message;
                 }
                 finally
                 {
                     doingUpload = false;
                     movieToUpload = null;
                 }
-                Status = 16;
-                StatusCode = eStatus.uploadingCompleted;
+                Status = failed ? 100 : 16;
+                StatusCode = failed ? eStatus.error : eStatus.uploadingCompleted;
                 b = cleanResponse(b);
                 if (stateChanged != null)
                 {
@@ -474,7 +477,7 @@ namespace linerider.Silverlight.Net
                         {
                             Status = 21;
                             StatusCode = eStatus.loginFailed;
-                            currentUser.SessionId = "";
+                            currentUser.SessionId = "0000";
                             isLoggedIn = false;
                             if (stateChanged != null)
                             {
@@ -504,7 +507,7 @@ namespace linerider.Silverlight.Net
                         {
                             Status = 21;
                             StatusCode = eStatus.loginFailed;
-                            currentUser.SessionId = "";
+                            currentUserPublic.SessionId = "0000";
                             isLoggedInPublic = false;
                             if (stateChanged != null)
                             {
