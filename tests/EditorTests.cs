@@ -84,6 +84,14 @@ public class EditorTests
     }
 
     [Fact]
+    public void APlainClickOnTheStartPointAfterADragKeepsTheRecordedMovie()
+    {
+        var d = Run("key W\n" + Drag(200, 300, 300, 330) + "keydown D\n" + Drag(200, 275, 210, 280) + "keyup D\n"
+            + "key Y\nframes 60\nkey U\nclick StartPoint\nclick butWatchMovie\nframes 10\ndump\n");
+        Assert.Matches("Canvas sanke .*translate", d[0]);
+    }
+
+    [Fact]
     public void ZoomPanViewKeysCompassAndStartPoint()
     {
         var d = Run("key W\n" + Drag(200, 300, 300, 300) + Drag(400, 400, 500, 400) + "dump\n"

@@ -14,11 +14,18 @@ static class HostRun
     // dataDir holds the user's files (isolated storage); runs given the same one share them.
     public static string RunIn(string dataDir, string script, params string[] options)
     {
+        return RunInCulture(null, dataDir, script, options);
+    }
+
+    // As RunIn, with the host's culture set by the locale (e.g. de_DE.UTF-8), or the tests' own for null.
+    public static string RunInCulture(string locale, string dataDir, string script, params string[] options)
+    {
         string dir = AppContext.BaseDirectory;
         string file = Path.Combine(Path.GetTempPath(), "lr-script-" + Guid.NewGuid() + ".txt");
         File.WriteAllText(file, script);
         var psi = new ProcessStartInfo("dotnet") { RedirectStandardOutput = true, RedirectStandardError = true };
         psi.Environment["XDG_DATA_HOME"] = dataDir;
+        if (locale != null) psi.Environment["LC_ALL"] = locale;
         psi.ArgumentList.Add(Path.Combine(dir, "SilverlightHost.dll"));
         foreach (var o in options) psi.ArgumentList.Add(o);
         psi.ArgumentList.Add(file);

@@ -40,7 +40,8 @@ public class LocalTrackTests
         string[] hillLines = Lines(HostRun.Dumps(first)[0]);
         Assert.Equal(3, hillLines.Length);
 
-        string output = HostRun.RunIn(dir, Start + OpenSave + "dump\nselect lbTracks 0\nclick butLoad\nframes 10\ndump\n" +
+        // Read and written again where a comma is the decimal separator.
+        string output = HostRun.RunInCulture("de_DE.UTF-8", dir, Start + OpenSave + "dump\nselect lbTracks 0\nclick butLoad\nframes 10\ndump\n" +
             "click butWatchMovie\nframes 60\ndump\nclick butStop\nframes 30\n" + SaveAs("hill") + OpenSave + "dump\n" +
             "select lbTracks 0\nclick butDelete\nframes 15\nclick butConfirmNo\nframes 5\ndump\nclick butDelete\nframes 15\nclick butConfirmYes\nframes 5\n" +
             // a straight line from near the loaded track's free end snaps onto it

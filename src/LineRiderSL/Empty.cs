@@ -16,6 +16,7 @@ namespace LineRiderSL
         {
             StreamReader sr = new StreamReader(this.GetType().Assembly.GetManifestResourceStream("linerider.Silverlight.Main.LineRiderSL.Assets.Empty.xaml"));
             root = (FrameworkElement)InitializeFromXaml(sr.ReadToEnd());
+            sr.Close();
 
             // Each Empty takes the next value from a shared counter, so UIDs follow creation
             // order.

@@ -15,6 +15,7 @@ namespace LineRiderSL
             Stream stream = type.Assembly.GetManifestResourceStream(
               "linerider.Silverlight.Main.LineRiderSL.Assets.GameBack.xaml");
             string xaml = new StreamReader(stream).ReadToEnd();
+            stream.Close();
 
             root = (FrameworkElement)InitializeFromXaml(xaml);
         }

@@ -22,6 +22,7 @@ namespace LineRiderSL
             StreamReader sr = new StreamReader(this.GetType().Assembly.GetManifestResourceStream("linerider.Silverlight.Main.LineRiderSL.Assets.garvaro.xaml"));
 
             root = (FrameworkElement)InitializeFromXaml(sr.ReadToEnd());
+            sr.Close();
         }
     }
 }

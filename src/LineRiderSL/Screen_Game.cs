@@ -119,6 +119,7 @@ namespace LineRiderSL
 			// assembly's resource path.
 			Stream docStream = this.GetType().Assembly.GetManifestResourceStream("linerider.Silverlight.Main.LineRiderSL.Assets.Game.xaml");
 			root = InitializeFromXaml(new StreamReader(docStream).ReadToEnd());
+			docStream.Close();
 
 			// Check if the Screen has not already been added
 			if (root != null && !bHasBeenInitialized)
@@ -3271,10 +3272,10 @@ namespace LineRiderSL
 		private double culturalCatchAll(string original) {
 			// try the invariant culture
 			// Invariant culture uses '.'
-			var dTester = Convert.ToDouble(string.Format(CultureInfo.InvariantCulture, "{0}", original));
+			var dTester = Convert.ToDouble(original, CultureInfo.InvariantCulture);
 			if(dTester > 100000000) {
 				// might be a culture issue with '.'
-				return Convert.ToDouble(string.Format(CultureInfo.InvariantCulture, "{0}", original.Replace(",", ".")));
+				return Convert.ToDouble(original.Replace(",", "."), CultureInfo.InvariantCulture);
 			}
 			return dTester;
 		}
@@ -3688,15 +3689,15 @@ namespace LineRiderSL
 						}
 
 						trackDataString.Append(decimalIndicator+lr.type.ToString());
-						trackDataString.Append(decimalIndicator+lr.x1.ToString());
-						trackDataString.Append(decimalIndicator+lr.x2.ToString());
-						trackDataString.Append(decimalIndicator+lr.y1.ToString());
-						trackDataString.Append(decimalIndicator+lr.y2.ToString());
+						trackDataString.Append(decimalIndicator+lr.x1.ToString(CultureInfo.InvariantCulture));
+						trackDataString.Append(decimalIndicator+lr.x2.ToString(CultureInfo.InvariantCulture));
+						trackDataString.Append(decimalIndicator+lr.y1.ToString(CultureInfo.InvariantCulture));
+						trackDataString.Append(decimalIndicator+lr.y2.ToString(CultureInfo.InvariantCulture));
 
 						trackDataString.Append("</LRTLD>");
 					}
-					trackDataString.Append("<startPointX>"+dataToPersist.startPointX.ToString()+"</startPointX>");
-					trackDataString.Append("<startPointY>"+dataToPersist.startPointY.ToString()+"</startPointY>");
+					trackDataString.Append("<startPointX>"+dataToPersist.startPointX.ToString(CultureInfo.InvariantCulture)+"</startPointX>");
+					trackDataString.Append("<startPointY>"+dataToPersist.startPointY.ToString(CultureInfo.InvariantCulture)+"</startPointY>");
 					// The title is wrapped in CDATA so markup characters do not break the XML. The
 					// added quote marks become part of the stored value.
 					trackDataString.Append("<title><![CDATA[\""+dataToPersist.title.ToString()+"\"]]></title>");
@@ -3711,30 +3712,30 @@ namespace LineRiderSL
 
 						trackDataString.Append("<dots>");
 						foreach(var point in dataPoint.dots) {
-							trackDataString.Append(decimalIndicator+point.x.ToString());
-							trackDataString.Append(decimalIndicator+point.y.ToString());
+							trackDataString.Append(decimalIndicator+point.x.ToString(CultureInfo.InvariantCulture));
+							trackDataString.Append(decimalIndicator+point.y.ToString(CultureInfo.InvariantCulture));
 						}
 						trackDataString.Append("</dots>");
 						trackDataString.Append("<dots2>");
 						foreach(var point in dataPoint.dots2) {
-							trackDataString.Append(decimalIndicator+point.x.ToString());
-							trackDataString.Append(decimalIndicator+point.y.ToString());
+							trackDataString.Append(decimalIndicator+point.x.ToString(CultureInfo.InvariantCulture));
+							trackDataString.Append(decimalIndicator+point.y.ToString(CultureInfo.InvariantCulture));
 						}
 						trackDataString.Append("</dots2>");
 						trackDataString.Append("<edges>");
 						foreach(var point in dataPoint.edges) {
-							trackDataString.Append(decimalIndicator+point.a.x.ToString());
-							trackDataString.Append(decimalIndicator+point.a.y.ToString());
-							trackDataString.Append(decimalIndicator+point.b.x.ToString());
-							trackDataString.Append(decimalIndicator+point.b.y.ToString());
+							trackDataString.Append(decimalIndicator+point.a.x.ToString(CultureInfo.InvariantCulture));
+							trackDataString.Append(decimalIndicator+point.a.y.ToString(CultureInfo.InvariantCulture));
+							trackDataString.Append(decimalIndicator+point.b.x.ToString(CultureInfo.InvariantCulture));
+							trackDataString.Append(decimalIndicator+point.b.y.ToString(CultureInfo.InvariantCulture));
 						}
 						trackDataString.Append("</edges>");
 						trackDataString.Append("<edges2>");
 						foreach(var point in dataPoint.edges2) {
-							trackDataString.Append(decimalIndicator+point.a.x.ToString());
-							trackDataString.Append(decimalIndicator+point.a.y.ToString());
-							trackDataString.Append(decimalIndicator+point.b.x.ToString());
-							trackDataString.Append(decimalIndicator+point.b.y.ToString());
+							trackDataString.Append(decimalIndicator+point.a.x.ToString(CultureInfo.InvariantCulture));
+							trackDataString.Append(decimalIndicator+point.a.y.ToString(CultureInfo.InvariantCulture));
+							trackDataString.Append(decimalIndicator+point.b.x.ToString(CultureInfo.InvariantCulture));
+							trackDataString.Append(decimalIndicator+point.b.y.ToString(CultureInfo.InvariantCulture));
 						}
 						trackDataString.Append("</edges2>");
 
@@ -3745,7 +3746,7 @@ namespace LineRiderSL
 					foreach(int frame in dataToPersist.movieZoomData.Keys) {
 						var frameInt = frame;
 						var dataPoint = (double)dataToPersist.movieZoomData[frameInt];
-						trackDataString.Append("<mzd k=\""+frameInt.ToString()+"\">"+dataPoint.ToString()+"</mzd>");
+						trackDataString.Append("<mzd k=\""+frameInt.ToString()+"\">"+dataPoint.ToString(CultureInfo.InvariantCulture)+"</mzd>");
 					}
 
 					trackDataString.Append("</LRTrackData>");

@@ -23,6 +23,7 @@ namespace LineRiderSL
 		{
 	        Stream stream = base.GetType().Assembly.GetManifestResourceStream( "linerider.Silverlight.Main.LineRiderSL.Assets.Instructions.xaml" );
     	    this.root = InitializeFromXaml( new System.IO.StreamReader( stream ).ReadToEnd() );
+			stream.Close();
 			ContinueButton = root.FindName("ContinueButton") as FrameworkElement;
 			ContinueButtonUnderline = root.FindName("ContinueButtonUnderline") as FrameworkElement;
 			ContinueButton.Cursor = Cursors.Hand;

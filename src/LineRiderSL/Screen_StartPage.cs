@@ -27,6 +27,7 @@ namespace LineRiderSL
         {
             StreamReader sr = new StreamReader(this.GetType().Assembly.GetManifestResourceStream("linerider.Silverlight.Main.LineRiderSL.Assets.StartPage.xaml"));
             root = (FrameworkElement)InitializeFromXaml(sr.ReadToEnd());
+            sr.Close();
 
             PlayButton = (FrameworkElement)root.FindName("PlayButton");
             PlayButtonUnderline = (FrameworkElement)root.FindName("PlayButtonUnderline");

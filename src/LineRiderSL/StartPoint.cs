@@ -48,6 +48,7 @@ namespace LineRiderSL
     {
 System.IO.Stream stream = this.GetType().Assembly.GetManifestResourceStream("linerider.Silverlight.Main.LineRiderSL.Assets.StartPoint.xaml");
       root = InitializeFromXaml( (new System.IO.StreamReader(stream)).ReadToEnd() );
+      stream.Close();
 
       // Object
       startPoint = (FrameworkElement)root.FindName("StartPoint");
@@ -124,7 +125,9 @@ System.IO.Stream stream = this.GetType().Assembly.GetManifestResourceStream("lin
 
     private void StartPointMouseLeftButtonDown(Object sender, MouseEventArgs e)
     {
-      // Without D held, a click on the marker does nothing.
+      // Without D held, a click on the marker does nothing. The release compares against this
+      // press's position.
+      preDragPos  = Position;
       if(Input.Get().KeyPressed(Key.D)==true)
       {
         if( Input.Get().KeyPressed(Key.Shift)==true )
@@ -139,7 +142,6 @@ System.IO.Stream stream = this.GetType().Assembly.GetManifestResourceStream("lin
         }
         else
         {
-          preDragPos  = Position;
           // The drag uses the current zoom scale so that the marker follows the mouse in screen
           // units.
           startDrag( (double)parentScreen.tla.tla_scale.ScaleX );

@@ -54,6 +54,7 @@ namespace LineRiderSL
             // reading it throws.
             System.IO.Stream stream = GetType().Assembly.GetManifestResourceStream("linerider.Silverlight.Main.LineRiderSL.Assets.tla.xaml");
             root = (System.Windows.FrameworkElement)(System.Windows.FrameworkElement)InitializeFromXaml(new System.IO.StreamReader(stream).ReadToEnd());
+            stream.Close();
 
             startPoint = new StartPoint();
             // The start point is inserted at index 0 so that it is drawn beneath the rider parts;

@@ -57,6 +57,7 @@ namespace LineRiderSL
             Stream stream = type.Assembly.GetManifestResourceStream(
               "linerider.Silverlight.Main.LineRiderSL.Assets.World.xaml");
             string xaml = new StreamReader(stream).ReadToEnd();
+            stream.Close();
 
             root = (FrameworkElement)InitializeFromXaml(xaml);
 

@@ -57,14 +57,14 @@ namespace System.Windows.Media
         public static readonly DependencyProperty ScaleYProperty = DependencyProperty.Register("ScaleY", typeof(double), typeof(ScaleTransform), 1.0);
         public double ScaleX { get { return (double)GetValue(ScaleXProperty); } set { SetValue(ScaleXProperty, value); } }
         public double ScaleY { get { return (double)GetValue(ScaleYProperty); } set { SetValue(ScaleYProperty, value); } }
-        public override string ToString() { return string.Format("scale({0:0.###},{1:0.###})", ScaleX, ScaleY); }
+        public override string ToString() { return string.Format(Globalization.CultureInfo.InvariantCulture, "scale({0:0.###},{1:0.###})", ScaleX, ScaleY); }
     }
 
     public class RotateTransform : Transform
     {
         public static readonly DependencyProperty AngleProperty = DependencyProperty.Register("Angle", typeof(double), typeof(RotateTransform), 0.0);
         public double Angle { get { return (double)GetValue(AngleProperty); } set { SetValue(AngleProperty, value); } }
-        public override string ToString() { return string.Format("rotate({0:0.###})", Angle); }
+        public override string ToString() { return string.Format(Globalization.CultureInfo.InvariantCulture, "rotate({0:0.###})", Angle); }
     }
 
     public class TranslateTransform : Transform
@@ -73,7 +73,7 @@ namespace System.Windows.Media
         public static readonly DependencyProperty YProperty = DependencyProperty.Register("Y", typeof(double), typeof(TranslateTransform), 0.0);
         public double X { get { return (double)GetValue(XProperty); } set { SetValue(XProperty, value); } }
         public double Y { get { return (double)GetValue(YProperty); } set { SetValue(YProperty, value); } }
-        public override string ToString() { return string.Format("translate({0:0.###},{1:0.###})", X, Y); }
+        public override string ToString() { return string.Format(Globalization.CultureInfo.InvariantCulture, "translate({0:0.###},{1:0.###})", X, Y); }
     }
 
     public class TransformCollection : Collection<Transform> { }
