@@ -147,7 +147,6 @@ namespace PelvoMex
             try
             {
                 bIsPressed      [(int)e.Key] = false;
-                bIsPressedNew   [(int)e.Key] = false;
                 bIsPressedRepeat[(int)e.Key] = false;
 
                 bIsUpNew        [(int)e.Key] = true;
@@ -178,7 +177,6 @@ namespace PelvoMex
         private void target_MouseUp(object sender, MouseEventArgs e)    
         {
             bIsMouseDownL       = false;
-            bIsMouseDownLNew    = false;
         }
 
         private void target_MouseMove(object sender, MouseEventArgs e)    

@@ -101,8 +101,8 @@ namespace PelvoMex
 			Vector newP = p;
 			if ( newP.X > GameInfo.SCREEN_WIDTH+Width/2  )		newP -= new Vector( GameInfo.SCREEN_WIDTH+Width, 0 );
 			if ( newP.X < (0 - Width/2)  )						newP += new Vector( GameInfo.SCREEN_WIDTH+Width, 0 );
-			if ( newP.Y > GameInfo.SCREEN_HEIGHT+Height/2  )	newP -= new Vector( 0, GameInfo.SCREEN_HEIGHT+Height+Height );
-			if ( newP.Y < (0 - Height/2) )						newP += new Vector( 0, GameInfo.SCREEN_HEIGHT+Height+Height );
+			if ( newP.Y > GameInfo.SCREEN_HEIGHT+Height/2  )	newP -= new Vector( 0, GameInfo.SCREEN_HEIGHT+Height );
+			if ( newP.Y < (0 - Height/2) )						newP += new Vector( 0, GameInfo.SCREEN_HEIGHT+Height );
 			return newP;
 		}
 		
@@ -200,20 +200,20 @@ namespace PelvoMex
 				for (int i=0; i<anims.Count; ++i)
 				{
 					Storyboard sb = root.FindName( anims[i] ) as Storyboard;
-					if (sb != null)
+					if (sb != null && sb.Duration.HasTimeSpan)
 					{
-						// Seeks in whole seconds only. For a 2.5 s storyboard at pct 0.5, 1.25
-						// truncates to 1 s. Storyboards shorter than 1 s always seek to 0.
-						sb.Seek(new TimeSpan(0,0,0,(int)(sb.Duration.TimeSpan.TotalSeconds * pct)));
+						// Seeks to pct of the set Duration: a 2.5 s storyboard at pct 0.5 goes to
+						// 1.25 s. One with an automatic duration has no length to take a share of.
+						sb.Seek(TimeSpan.FromSeconds(sb.Duration.TimeSpan.TotalSeconds * pct));
 					}
 				}
 			}
 			else
 			{
 				Storyboard sb = root.FindName( anims[animIdx] ) as Storyboard;
-				if (sb != null)
+				if (sb != null && sb.Duration.HasTimeSpan)
 				{
-					sb.Seek(new TimeSpan(0,0,0,(int)(sb.Duration.TimeSpan.TotalSeconds * pct)));
+					sb.Seek(TimeSpan.FromSeconds(sb.Duration.TimeSpan.TotalSeconds * pct));
 				}
 			}
 		}
