@@ -35,7 +35,7 @@ public class LocalTrackTests
     {
         string dir = Path.Combine(Path.GetTempPath(), "lr-data-" + Guid.NewGuid());
         string first = HostRun.RunIn(dir, Start + "key Q\ndown 100 200\nmove 200 260\nmove 300 280\nmove 400 340\nmove 400 340\nup 400 340\n" +
-            "key Y\nframes 120\nkey U\ndump\n" + SaveAs("hill") + "down 100 450\nmove 300 500\nup 300 500\n" + SaveAs("valley"));
+            "key Y\nframes 120\nkey U\ndump\n" + SaveAs("hill") + "down 100 450\nmove 300 500\nup 300 500\n" + SaveAs("low|valley"));
         string hill = TrackFile(dir, "hill");
         string[] hillLines = Lines(HostRun.Dumps(first)[0]);
         Assert.Equal(3, hillLines.Length);
@@ -49,16 +49,16 @@ public class LocalTrackTests
         Assert.DoesNotContain("Error", output);
         var d = HostRun.Dumps(output);
         Assert.Equal(6, d.Count);
-        Assert.Matches("\"hill\"(.|\n)*\"valley\"", d[0].Substring(d[0].IndexOf("popup:")));
+        Assert.Matches("\"hill\"(.|\n)*\"low\\|valley\"", d[0].Substring(d[0].IndexOf("popup:")));
         Assert.Equal(hillLines, Lines(d[1]));
         Assert.Contains("Ellipse StartPoint", d[1]);
         Assert.Matches("barProg .*scale\\(0\\.[1-9]", d[2]);
-        Assert.Matches("\"valley\"(.|\n)*\"hill\"", d[3].Substring(d[3].IndexOf("popup:")));
+        Assert.Matches("\"low\\|valley\"(.|\n)*\"hill\"", d[3].Substring(d[3].IndexOf("popup:")));
         Assert.Contains("butDelete", d[4]);
         Assert.DoesNotContain("canVerifyDeletion", d[4]);
         string popup = d[5].Substring(d[5].IndexOf("popup:"));
         Assert.Contains("\"hill\"", popup);
-        Assert.DoesNotContain("\"valley\"", popup);
+        Assert.DoesNotContain("\"low|valley\"", popup);
         Assert.Contains("data=\"M 416,364 L 486,424\"", d[5]);
 
         // The index holds one line per track, and only the files it names stay in the store.

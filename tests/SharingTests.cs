@@ -48,8 +48,9 @@ public class SharingTests
         using var server = new Server();
         string line = "key W\ndown {0} 300\nmove {1} 300\nmove {1} 300\nup {1} 300\n";
         string output = HostRun.Run(GameScreen + string.Format(line, 100, 150) + MovieButton +
-            "click registerAccount\ntext txtUserName demo\ntext txtPassword dem\nclick butOK\nframes 600\ndump\n" +
-            "text txtPassword ***o\nclick butOK\nframes 600\n" +
+            "click registerAccount\ntext txtUserName demo\ntext txtPassword dex\nclick butOK\nframes 600\ndump\n" +
+            // Back takes the character before the caret; one typed in the middle goes in there.
+            "click txtPassword\nkey Back\ntext txtPassword **o\ntext txtPassword **m*\nclick butOK\nframes 600\n" +
             "text txtMovieName ramp\nclick chkPublic\nclick butSave\nframes 600\ndump\n" +
             string.Format(line, 200, 250) + MovieButton + "frames 600\ntext txtMovieName loop\nclick butSave\nframes 600\n" +
             string.Format(line, 300, 350) + MovieButton + "frames 600\ndump\n" +

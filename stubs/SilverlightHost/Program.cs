@@ -99,7 +99,13 @@ namespace SilverlightHost
                 case "text":
                     {
                         var box = Find(arg) as TextBox ?? throw new HostException(arg + " is not a TextBox");
-                        Runtime.Guard(() => box.Text = p.Length > 2 ? p[2] : "");
+                        string old = box.Text, now = p.Length > 2 ? p[2] : "";
+                        // The caret goes where typing the change leaves it: after the part that differs.
+                        int same = 0, tail = 0;
+                        while (same < old.Length && same < now.Length && old[same] == now[same]) same++;
+                        while (tail < Math.Min(old.Length, now.Length) - same && old[old.Length - 1 - tail] == now[now.Length - 1 - tail]) tail++;
+                        box.Select(now.Length - tail, 0);
+                        Runtime.Guard(() => box.Text = now);
                         Runtime.Pump();
                         break;
                     }

@@ -277,9 +277,9 @@ namespace linerider.Silverlight.Main
                     track.startPointY = (double)(startline[1]);
                     track.title = (String)title;
                     track.totLines = (int)(Convert.ToInt32(totLines));
-                    // The version is parsed with the current culture and rounded to the nearest
-                    // int, so "6.2" becomes 6.
-                    track.version = (int)(Convert.ToInt32(Convert.ToDouble(version)));
+                    // The version is parsed with the decimal point, whatever the culture, and
+                    // rounded to the nearest int, so "6.2" becomes 6.
+                    track.version = (int)(Convert.ToInt32(Convert.ToDouble(version, System.Globalization.CultureInfo.InvariantCulture)));
 
                     if (this.hostContainerCallback != null)
                     {

@@ -42,9 +42,9 @@ namespace linerider.Silverlight.Main
       txtPassword.Select(CharIndex > _password.Length ? _password.Length : CharIndex, 0);
     }
     /// <summary>
-    /// Back and Delete remove from _password at the caret: the selected span, or one character.
-    /// Example: "abc" with the caret at 1 becomes "ac". Nothing is removed when the caret is at or
-    /// past the end.
+    /// Back and Delete remove from _password at the caret: the selected span, or one character,
+    /// Back the one before the caret and Delete the one after it. Example: "abc" with the caret at 1
+    /// becomes "bc" on Back and "ac" on Delete.
     /// </summary>
     void txtPassword_KeyDown(object sender, KeyEventArgs e)
     {
@@ -52,20 +52,22 @@ namespace linerider.Silverlight.Main
       int SelectionLength = txtPassword.SelectionLength;
       if (e.Key == Key.Back || e.Key == Key.Delete)
       {
-        if (CharIndex < _password.Length) _password = _password.Remove(CharIndex, SelectionLength > 0 ? SelectionLength : 1);
+        if (e.Key == Key.Back && SelectionLength == 0) { if (CharIndex > 0) _password = _password.Remove(--CharIndex, 1); }
+        else if (CharIndex < _password.Length) _password = _password.Remove(CharIndex, SelectionLength > 0 ? SelectionLength : 1);
       }
       txtPassword.Text = _password;
       txtPassword.Select(CharIndex > _password.Length ? _password.Length : CharIndex, 0);
       showMaskedChars();
     }
     /// <summary>
-    /// New characters past _password.Length are appended, as if typed at the end. Example:
-    /// _password "ab" and box "**c" give "abc". Setting the masked text raises this event again
-    /// with equal lengths, and an empty Substring then adds nothing.
+    /// New characters are the ones typed just before the caret, and go into _password there.
+    /// Example: _password "ab" and box "*c*" with the caret at 2 give "acb". Setting the masked
+    /// text raises this event again with equal lengths, which adds nothing.
     /// </summary>
     void txtPassword_TextChanged(object sender, TextChangedEventArgs e)
     {
-      if (!(txtPassword.Text.Length < _password.Length)) _password += txtPassword.Text.Substring(_password.Length);
+      int added = txtPassword.Text.Length - _password.Length;
+      if (added > 0) _password = _password.Insert(txtPassword.SelectionStart - added, txtPassword.Text.Substring(txtPassword.SelectionStart - added, added));
       showMaskedChars();
     }
     /// <summary>

@@ -20,7 +20,7 @@ namespace linerider.Silverlight.Main
     private void butYes_Click(object sender, RoutedEventArgs e)
     {
       if (this.hostContainerCallback != null)
-        this.hostContainerCallback(new CallbackEventArgs("clicked", "closePopup"));      
+        this.hostContainerCallback(new CallbackEventArgs("clicked", "DoTrash"));      
     }
 
     private void butNo_Click(object sender, RoutedEventArgs e)

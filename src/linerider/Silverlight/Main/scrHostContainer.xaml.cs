@@ -595,9 +595,10 @@ private void ProxyCalls_FromThirdParties(CallbackEventArgs args)
                         ((pop_SaveTrack)_popUp.Child).updateWithSpaceError("There is not enough space available..", (persistThis.Length + spaceNeeded));
                         return;
                     }
-                    // Without the save popup, the quota increase is attempted, but the track is
-                    // not written on this call.
+                    // Without the save popup, the quota increase is attempted, and the track is
+                    // written once it is granted.
                     isoStoreIsEnough = IncreaseQuota((persistThis.Length + spaceNeeded));
+                    if (isoStoreIsEnough) persistData(persistThis, persistKey, LineRiderDataFile);
                 }
                 else
                 {
@@ -606,9 +607,13 @@ private void ProxyCalls_FromThirdParties(CallbackEventArgs args)
             }
             catch (Exception ex)
             {
+                // The track was not written: the storage-failed popup takes the save popup's place.
+                if (_popUp.Child != null) ((IPopup)_popUp.Child).hostContainerCallback -= new CallbackDelegate(callbackFromPopup);
+                ProxyCalls_FromThirdParties(new CallbackEventArgs(args.Action, "showISOErrorPopup", null));
+                return;
             }
-            // Unless the early return above was taken, the popup is detached and closed whether
-            // the save succeeded or threw.
+            // Unless an early return above was taken, the popup is detached and closed after the
+            // save.
             if (_popUp != null)
             {
                 if (_popUp.Child != null)
@@ -1407,7 +1412,8 @@ public void MessengerCallback(string action, string msg)
                                 // Each index line has the form "name|file". The name is the
                                 // dictionary key and the display text. The file is the isolated
                                 // storage file that holds the track data.
-                                string[] pipe = line.Split("|".ToCharArray());
+                                // The name may hold '|' itself; the file follows the last one.
+                                string[] pipe = { line.Substring(0, line.LastIndexOf('|')), line.Substring(line.LastIndexOf('|') + 1) };
                                 Track tempTrack = new Track();
                                 tempTrack.Data = "";
                                 tempTrack.Name = pipe[0];
@@ -1416,7 +1422,7 @@ public void MessengerCallback(string action, string msg)
                                 tempTrack.FileName = pipe[1];
 
                                 // If two lines share a name, Add throws. The same happens when a
-                                // line has no "|" and pipe[1] throws. Both cases land in the
+                                // line has no "|" and Substring throws. Both cases land in the
                                 // catch, and the whole index file is then deleted.
                                 Tracks.Add(pipe[0], tempTrack);
                             }
@@ -1482,7 +1488,7 @@ public void MessengerCallback(string action, string msg)
                     {
                         while ((line = reader.ReadLine()) != null)
                         {
-                            string[] pipe = line.Split("|".ToCharArray());
+                            string[] pipe = { line.Substring(0, line.LastIndexOf('|')), line.Substring(line.LastIndexOf('|') + 1) };
                             // Lines are matched on the file column, not the name. Every line
                             // naming that file is dropped.
                             if (file != pipe[1])

@@ -76,7 +76,7 @@ namespace linerider.Silverlight.Main
                             string[] tokens = url.Split(" ".ToCharArray());
 
 
-                            linkToLaunch = tokens[0];
+                            linkToLaunch = new Uri(tokens[0], UriKind.Absolute).OriginalString;
                             canLink.Visibility = Visibility.Visible;
 
                         }
@@ -114,7 +114,7 @@ namespace linerider.Silverlight.Main
         {
             if (linkToLaunch.Length > 0)
             {
-                // A relative or malformed link makes the Uri constructor throw here.
+                // initValues keeps only a link that makes an absolute Uri.
                 System.Windows.Browser.HtmlPage.Window.Navigate(new Uri(linkToLaunch, UriKind.Absolute));
             }
         }

@@ -19,7 +19,7 @@ namespace linerider.Silverlight.Main
         public void initValues(Track track)
         {
             trackInfo = track;
-            txtTrackName.Text = track.Name.Replace("\n", "").Replace("\\r", "");
+            txtTrackName.Text = track.Name.Replace("\n", "").Replace("\r", "");
         }
     }
 }

@@ -72,14 +72,16 @@ namespace linerider.Silverlight.Main
 					}
 					break;
 
-				// Zoom and hand leave isShowingSwatches unchanged, so the swatch panel keeps its
-				// previous state.
+				// Zoom and hand use no colour, so the swatch panel is hidden, as a toolbar click
+				// on them does.
 				case "zoom":
 					currentOn = this.FindName("btnZoom") as uc_ImageButton;
+					isShowingSwatches = false;
 					break;
 				
 				case "hand":
 					currentOn = this.FindName("btnHand") as uc_ImageButton;
+					isShowingSwatches = false;
 					break;
 			}
 			

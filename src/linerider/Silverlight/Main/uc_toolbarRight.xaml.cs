@@ -57,7 +57,7 @@ namespace linerider.Silverlight.Main
 
         /// <summary>
         /// Extra scroll distance in pixels added to the resting Top of the messages panel, changed
-        /// in steps of 100 by the scroll buttons.
+        /// in steps of 100 by the scroll buttons and kept within the range that moves the panel.
         /// </summary>
         double offset;
 
@@ -573,7 +573,7 @@ namespace linerider.Silverlight.Main
         }
         private void canScrollDown_MouseLeftButtonDown(object sender, MouseButtonEventArgs e)
         {
-            offset -= 100;
+            offset = Math.Max(0, offset - 100);
             kill = 0;
             sb.Stop();
             sb.Begin();
@@ -581,7 +581,7 @@ namespace linerider.Silverlight.Main
 
         private void canScrollUp_MouseLeftButtonDown(object sender, MouseButtonEventArgs e)
         {
-            offset += 100;
+            offset = Math.Max(0, Math.Min(offset + 100, spMessages.ActualHeight - 60));
             kill = 0;
             sb.Stop();
             sb.Begin();

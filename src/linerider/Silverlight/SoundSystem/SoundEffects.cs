@@ -81,6 +81,7 @@ namespace linerider.Silverlight.SoundSystem {
         public void Play(int name, float volume, bool blockIfPlaying) {
           if(!blockIfPlaying) {
             Play(name, volume);
+            return;
           }
 
           if(!sounds.ContainsKey(name)) {
