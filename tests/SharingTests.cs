@@ -5,6 +5,8 @@ public class SharingTests
 {
     const string GameScreen = HostRun.GameScreen;
     const string MovieButton = "down 16 309\nup 16 309\nframes 2\n";
+    // A straight line from ({0}, 300) to ({1}, 300); the last move is repeated before up.
+    const string Line = "key W\ndown {0} 300\nmove {1} 300\nmove {1} 300\nup {1} 300\n";
 
     // The movie-sharing service replacement on the loopback, its data in a temp folder; while another
     // run holds the port, it waits and tries again.
@@ -46,14 +48,13 @@ public class SharingTests
     public void LogInUploadListLoadDeleteThenOpenThePublicMovieReadOnly()
     {
         using var server = new Server();
-        string line = "key W\ndown {0} 300\nmove {1} 300\nmove {1} 300\nup {1} 300\n";
-        string output = HostRun.Run(GameScreen + string.Format(line, 100, 150) + MovieButton +
+        string output = HostRun.Run(GameScreen + string.Format(Line, 100, 150) + MovieButton +
             "click registerAccount\ntext txtUserName demo\ntext txtPassword dex\nclick butOK\nframes 600\ndump\n" +
             // Back takes the character before the caret; one typed in the middle goes in there.
             "click txtPassword\nkey Back\ntext txtPassword **o\ntext txtPassword **m*\nclick butOK\nframes 600\n" +
             "text txtMovieName ramp\nclick chkPublic\nclick butSave\nframes 600\ndump\n" +
-            string.Format(line, 200, 250) + MovieButton + "frames 600\ntext txtMovieName loop\nclick butSave\nframes 600\n" +
-            string.Format(line, 300, 350) + MovieButton + "frames 600\ndump\n" +
+            string.Format(Line, 200, 250) + MovieButton + "frames 600\ntext txtMovieName loop\nclick butSave\nframes 600\n" +
+            string.Format(Line, 300, 350) + MovieButton + "frames 600\ndump\n" +
             "select lbMovies 1\nclick butLoad\nframes 600\ndump\n" +
             MovieButton + "frames 600\nselect lbMovies 1\nclick butDelete\ndump\nclick butConfirmYes\nframes 600\ndump\n");
         var dumps = HostRun.Dumps(output);
@@ -85,11 +86,10 @@ public class SharingTests
         // A movie whose stored time is not a number makes the service fail while listing after an upload.
         using var server = new Server(movies =>
             File.WriteAllLines(Path.Combine(movies, new string('c', 32) + ".txt"), ["demo", "bad", "N", "x", "", "1", "00"]));
-        string line = "key W\ndown {0} 300\nmove {1} 300\nmove {1} 300\nup {1} 300\n";
         string upload = "frames 600\ntext txtMovieName {0}\nclick butSave\nframes 600\ndump\n";
-        string output = HostRun.Run(GameScreen + string.Format(line, 100, 150) + MovieButton +
+        string output = HostRun.Run(GameScreen + string.Format(Line, 100, 150) + MovieButton +
             "text txtUserName demo\ntext txtPassword demo\nclick butOK\n" + string.Format(upload, "ramp") +
-            string.Format(line, 200, 250) + MovieButton + string.Format(upload, "loop"));
+            string.Format(Line, 200, 250) + MovieButton + string.Format(upload, "loop"));
         var dumps = HostRun.Dumps(output);
         Assert.Matches("txtFeedback [^\n]*\"error\"", dumps[0]);
         Assert.Equal(3, Directory.GetFiles(server.Movies).Length);
