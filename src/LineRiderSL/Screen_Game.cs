@@ -3506,6 +3506,9 @@ namespace LineRiderSL
 						}
 					} catch(Exception ie) {
 						var ifsd = ie.Message;
+						// The track could not be read: the failure popup replaces the one that asked for it.
+						stub_ToMainContainer("showISOErrorPopup", new string[] { });
+						break;
 					}
 					try
 					{

@@ -60,14 +60,18 @@ namespace linerider.Silverlight.Main
       showMaskedChars();
     }
     /// <summary>
-    /// New characters are the ones typed just before the caret, and go into _password there.
-    /// Example: _password "ab" and box "*c*" with the caret at 2 give "acb". Setting the masked
-    /// text raises this event again with equal lengths, which adds nothing.
+    /// The typed characters stand just before the caret, after the box's leading '*'s, and replace
+    /// the part of _password that the box no longer masks. Example: _password "ab" and box "*c*"
+    /// with the caret at 2 give "acb"; _password "abcd" and box "x" (all selected, x typed) give "x".
+    /// Setting the masked or the plain text raises this event again, which changes nothing.
     /// </summary>
     void txtPassword_TextChanged(object sender, TextChangedEventArgs e)
     {
-      int added = txtPassword.Text.Length - _password.Length;
-      if (added > 0) _password = _password.Insert(txtPassword.SelectionStart - added, txtPassword.Text.Substring(txtPassword.SelectionStart - added, added));
+      string text = txtPassword.Text;
+      int end = txtPassword.SelectionStart, tail = text.Length - end;
+      int start = Math.Min(text.Length - text.TrimStart(_passwordChar).Length, Math.Min(end, _password.Length - tail));
+      if (text != _password && text != new string(_passwordChar, _password.Length))
+        _password = _password.Substring(0, start) + text.Substring(start, end - start) + _password.Substring(_password.Length - tail);
       showMaskedChars();
     }
     /// <summary>
