@@ -47,7 +47,7 @@ string Handle(HttpListenerRequest req)
     if (function == "login") // the client's jkawsl is built before it has a session, so only the password counts
     {
         if (!accounts.TryGetValue(q["username"] ?? "", out var password) || password != q["password"]) return "";
-        ulong unique = (ulong)Random.Shared.NextInt64(1, 1L << 32); // LineRiderServices.sscanf: a prefix char, then hex of a UInt32
+        ulong unique = (ulong)Random.Shared.NextInt64(1, 1L << 32); // LineRiderServices.parseUniqueId: a prefix char, then hex of a UInt32
         pending[unique] = q["username"];
         return "U" + unique.ToString("x8");
     }

@@ -1,5 +1,3 @@
-using System.Linq;
-
 namespace linerider.Silverlight.Common {
 	/// <summary>
 	/// Message that may carry a shared movie; the shorter constructors set the movie fields to ""

@@ -18,8 +18,7 @@ namespace linerider.Silverlight.Common {
 		/// Returns the path string itself, so this does not give back the original presence.
 		/// </summary>
 		public object ConvertBack(object value, Type targetType, object parameter, System.Globalization.CultureInfo culture) {
-			string tmpState = value.ToString();
-			return tmpState;
+			return value.ToString();
 		}
 
 		#endregion

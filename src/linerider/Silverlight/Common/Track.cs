@@ -37,9 +37,6 @@ namespace linerider.Silverlight.Common {
 
 
 
-		/// <summary>
-		/// FileName is not set by any shown caller; a save request fills only Name and Public.
-		/// </summary>
 		private string _FileName;
 
 		public string FileName {

@@ -81,11 +81,7 @@ namespace linerider.Silverlight.Game
     public const string Choose_PencilRed                        = "ChoosePencilRed";
     public const string Choose_Line                             = "ChooseLine";
     public const string Choose_Eraser                           = "ChooseEraser";
-    /// <summary>
-    /// The constant name and its value are spelled differently. Listeners match the value
-    /// "ChooseMagnifyingGlass".
-    /// </summary>
-    public const string Choose_MagnyfyingGlass                  = "ChooseMagnifyingGlass";
+    public const string Choose_MagnifyingGlass                  = "ChooseMagnifyingGlass";
     public const string Choose_Hand                             = "ChooseHand";
     public const string Choose_Trash                            = "ChooseTrash";
     public const string Choose_Song                             = "ChooseSong";

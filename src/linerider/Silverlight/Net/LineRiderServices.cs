@@ -5,7 +5,6 @@ using System.Net;
 using System.Windows.Browser;
 using linerider.Silverlight.Common;
 
-using System.Resources;
 using linerider.Silverlight.Main.Resource;
 
 namespace linerider.Silverlight.Net
@@ -57,7 +56,7 @@ namespace linerider.Silverlight.Net
         private bool _isLoggedInPublic;
         public bool doingUpload = false;
         public Movie movieToUpload = null;
-        public string tempHexConverted = "";
+        public string uploadFormData = "";
         private AsyncOperation uploadOperation;
 
         public ElreNexUser currentUser
@@ -89,10 +88,10 @@ namespace linerider.Silverlight.Net
             set { _isLoggedInPublic = value; }
         }
 
-        private string const_routine1 = "rc4Encrypt"; //javascript functions
-        private string const_routine2 = "str_md5"; //javascript functions
+        private string rc4EncryptFunction = "rc4Encrypt"; //javascript functions
+        private string md5Function = "str_md5"; //javascript functions
 
-        private string const_routine3 = "hexEncode"; //javascript functions
+        private string hexEncodeFunction = "hexEncode"; //javascript functions
 
         public LineRiderServices() { }
 
@@ -148,7 +147,7 @@ namespace linerider.Silverlight.Net
          */
         public void LoginSync(bool ispublic)
         {
-            Status = 100;
+            Status = (int)eStatus.error;
             StatusCode = eStatus.error;
 
             string request = "";
@@ -164,7 +163,7 @@ namespace linerider.Silverlight.Net
 
         public void LoginAsync(bool ispublic)
         {
-            Status = 1;
+            Status = (int)eStatus.loggingIn;
             StatusCode = eStatus.loggingIn;
 
             string request = "";
@@ -184,7 +183,7 @@ namespace linerider.Silverlight.Net
 
         private void Authenticate(bool ispublic)
         {
-            Status = 3;
+            Status = (int)eStatus.authenticating;
             StatusCode = eStatus.authenticating;
             string request = String.Format(LineriderResources.API_Server + "?function=authenticate&jkawsl={0}", ispublic ? jkawpublic() : jkaw());
 
@@ -206,16 +205,16 @@ namespace linerider.Silverlight.Net
         {
             if(!doingUpload)
             {
-                Status = 6;
+                Status = (int)eStatus.uploading;
                 StatusCode = eStatus.uploading;
                 string request = String.Format(LineriderResources.API_Server + "?function=upload&FileName={0}&Author={1}&jkawsl={2}",
                     Uri.EscapeDataString(movie.track.Name), movie.track.Author, jkaw());
 
                 doingUpload = true;
                 movieToUpload = movie;
-                if(movie.track.Public) tempHexConverted = "Public=Y";
-                else tempHexConverted = "Public=N";
-                tempHexConverted = tempHexConverted + "&FileData=" + HtmlPage.Window.Invoke(const_routine3, new object[] { movieToUpload.track.Data });
+                if(movie.track.Public) uploadFormData = "Public=Y";
+                else uploadFormData = "Public=N";
+                uploadFormData = uploadFormData + "&FileData=" + HtmlPage.Window.Invoke(hexEncodeFunction, new object[] { movieToUpload.track.Data });
                 try
                 {
                     HttpWebRequest webRequest = (HttpWebRequest)WebRequest.Create(new Uri(request));
@@ -224,12 +223,11 @@ namespace linerider.Silverlight.Net
                     uploadOperation = AsyncOperationManager.CreateOperation(null);
                     webRequest.BeginGetRequestStream(new AsyncCallback(this.UploadRequest), webRequest);
                 }
-                catch(Exception ex)
+                catch(Exception)
                 {
-                  string b = "";
-                  Status = 100;
+                  Status = (int)eStatus.error;
                   StatusCode = eStatus.error;
-                  b = "In the middle of uploading, please wait and try again...";
+                  string b = "In the middle of uploading, please wait and try again...";
                   if (stateChanged != null)
                   {
                     stateChanged(new CallbackEventArgs("stateChanged", StatusCode.ToString(), b));
@@ -238,10 +236,9 @@ namespace linerider.Silverlight.Net
             }
             else
             {
-              string b = "";
-              Status = 100;
+              Status = (int)eStatus.error;
               StatusCode = eStatus.error;
-              b = "In the middle of uploading, please wait and try again...";
+              string b = "In the middle of uploading, please wait and try again...";
               if (stateChanged != null)
               {
                 stateChanged(new CallbackEventArgs("stateChanged", StatusCode.ToString(), b));
@@ -255,7 +252,7 @@ namespace linerider.Silverlight.Net
             {
                 HttpWebRequest webRequest = (HttpWebRequest)result.AsyncState;
                 StreamWriter outputStream = new StreamWriter(webRequest.EndGetRequestStream(result));
-                outputStream.Write(tempHexConverted);
+                outputStream.Write(uploadFormData);
                 outputStream.Close();
 
                 webRequest.BeginGetResponse(new AsyncCallback(this.UploadResponse), webRequest);
@@ -286,14 +283,14 @@ namespace linerider.Silverlight.Net
                     doingUpload = false;
                     movieToUpload = null;
                 }
-                Status = failed ? 100 : 16;
+                Status = (int)(failed ? eStatus.error : eStatus.uploadingCompleted);
                 StatusCode = failed ? eStatus.error : eStatus.uploadingCompleted;
                 b = cleanResponse(b);
                 if (stateChanged != null)
                 {
                     uploadOperation.PostOperationCompleted(delegate(object args) { stateChanged((CallbackEventArgs)args); }, new CallbackEventArgs("stateChanged", StatusCode.ToString(), b));
                 }
-                Status = 5;
+                Status = (int)eStatus.ready;
                 StatusCode = eStatus.ready;
             }
         }
@@ -305,7 +302,7 @@ namespace linerider.Silverlight.Net
          */
         public void Download(string fileID)
         {
-            Status = 7;
+            Status = (int)eStatus.downloading;
             StatusCode = eStatus.downloading;
             string request = String.Format(LineriderResources.API_Server + "?function=download&FileID={0}&jkawsl={1}", fileID, jkaw());
             wc.DownloadStringAsync(new Uri(request, UriKind.Absolute), "download");
@@ -322,7 +319,7 @@ namespace linerider.Silverlight.Net
          */
         public void DownloadPublic(string fileID)
         {
-            Status = 7;
+            Status = (int)eStatus.downloading;
             StatusCode = eStatus.downloading;
             string request = String.Format(LineriderResources.API_Server + "?function=download&FileID={0}&jkawsl={1}", fileID, jkawpublic());
             wc.DownloadStringAsync(new Uri(request, UriKind.Absolute), "downloadpublic");
@@ -340,7 +337,7 @@ namespace linerider.Silverlight.Net
          */
         public void Delete(string fileID)
         {
-            Status = 8;
+            Status = (int)eStatus.deleting;
             StatusCode = eStatus.deleting;
             string request = String.Format(LineriderResources.API_Server + "?function=delete&FileID={0}&jkawsl={1}", fileID, jkaw());
             wc.DownloadStringAsync(new Uri(request, UriKind.Absolute), "delete");
@@ -359,7 +356,7 @@ namespace linerider.Silverlight.Net
          */
         public void TrackList()
         {
-            Status = 9;
+            Status = (int)eStatus.retrievingTrackList;
             StatusCode = eStatus.retrievingTrackList;
             string request = String.Format(LineriderResources.API_Server + "?function=tracklist&jkawsl={0}", jkaw());
             wc.DownloadStringAsync(new Uri(request, UriKind.Absolute), "tracklist");
@@ -372,7 +369,7 @@ namespace linerider.Silverlight.Net
 
         public void TrackListChoose()
         {
-            Status = 10;
+            Status = (int)eStatus.retrievingTrackListChoose;
             StatusCode = eStatus.retrievingTrackListChoose;
             string request = String.Format(LineriderResources.API_Server + "?function=tracklist&jkawsl={0}", jkaw());
             wc.DownloadStringAsync(new Uri(request, UriKind.Absolute), "tracklistchoose");
@@ -386,7 +383,7 @@ namespace linerider.Silverlight.Net
 
         public void TrackListChoose2()
         {
-            Status = 24;
+            Status = (int)eStatus.retrievingTrackListChoose2;
             StatusCode = eStatus.retrievingTrackListChoose2;
             string request = String.Format(LineriderResources.API_Server + "?function=tracklist&jkawsl={0}", jkaw());
             wc.DownloadStringAsync(new Uri(request, UriKind.Absolute), "tracklistchoose2");
@@ -412,7 +409,7 @@ namespace linerider.Silverlight.Net
                 switch ((string)e.UserState)
                 {
                     case "login":
-                        Status = 2;
+                        Status = (int)eStatus.loggedIn;
                         StatusCode = eStatus.loggedIn;
                         res = cleanResponse(res);
                         if (stateChanged != null)
@@ -421,7 +418,7 @@ namespace linerider.Silverlight.Net
                         }
                         if (res.Length == 0)
                         {
-                            Status = 21;
+                            Status = (int)eStatus.loginFailed;
                             StatusCode = eStatus.loginFailed;
                             if (stateChanged != null)
                             {
@@ -431,7 +428,7 @@ namespace linerider.Silverlight.Net
                         else
                         {
                             currentUser.UniqueId = res;
-                            Status = 3;
+                            Status = (int)eStatus.authenticating;
                             StatusCode = eStatus.authenticating;
                             if (stateChanged != null)
                             {
@@ -442,7 +439,7 @@ namespace linerider.Silverlight.Net
                         break;
 
                     case "loginpublic":
-                        Status = 26;
+                        Status = (int)eStatus.loggedInPublic;
                         StatusCode = eStatus.loggedInPublic;
                         res = cleanResponse(res);
                         if (stateChanged != null)
@@ -451,7 +448,7 @@ namespace linerider.Silverlight.Net
                         }
                         if (res.Length == 0)
                         {
-                            Status = 21;
+                            Status = (int)eStatus.loginFailed;
                             StatusCode = eStatus.loginFailed;
                             if (stateChanged != null)
                             {
@@ -461,7 +458,7 @@ namespace linerider.Silverlight.Net
                         else
                         {
                             currentUserPublic.UniqueId = res;
-                            Status = 3;
+                            Status = (int)eStatus.authenticating;
                             StatusCode = eStatus.authenticating;
                             if (stateChanged != null)
                             {
@@ -475,7 +472,7 @@ namespace linerider.Silverlight.Net
                         res = cleanResponse(res);
                         if (res.Length == 0)
                         {
-                            Status = 21;
+                            Status = (int)eStatus.loginFailed;
                             StatusCode = eStatus.loginFailed;
                             currentUser.SessionId = "0000";
                             isLoggedIn = false;
@@ -483,12 +480,12 @@ namespace linerider.Silverlight.Net
                             {
                                 stateChanged(new CallbackEventArgs("stateChanged", StatusCode.ToString(), null));
                             }
-                            Status = 5;
+                            Status = (int)eStatus.ready;
                             StatusCode = eStatus.ready;
                         }
                         else
                         {
-                            Status = 4;
+                            Status = (int)eStatus.authenticated;
                             StatusCode = eStatus.authenticated;
                             currentUser.SessionId = res;
                             isLoggedIn = true;
@@ -496,7 +493,7 @@ namespace linerider.Silverlight.Net
                             {
                                 stateChanged(new CallbackEventArgs("stateChanged", StatusCode.ToString(), null));
                             }
-                            Status = 5;
+                            Status = (int)eStatus.ready;
                             StatusCode = eStatus.ready;
                         }
                         break;
@@ -505,7 +502,7 @@ namespace linerider.Silverlight.Net
                         res = cleanResponse(res);
                         if (res.Length == 0)
                         {
-                            Status = 21;
+                            Status = (int)eStatus.loginFailed;
                             StatusCode = eStatus.loginFailed;
                             currentUserPublic.SessionId = "0000";
                             isLoggedInPublic = false;
@@ -513,12 +510,12 @@ namespace linerider.Silverlight.Net
                             {
                                 stateChanged(new CallbackEventArgs("stateChanged", StatusCode.ToString(), null));
                             }
-                            Status = 5;
+                            Status = (int)eStatus.ready;
                             StatusCode = eStatus.ready;
                         }
                         else
                         {
-                            Status = 27;
+                            Status = (int)eStatus.authenticatedPublic;
                             StatusCode = eStatus.authenticatedPublic;
                             currentUserPublic.SessionId = res;
                             isLoggedInPublic = true;
@@ -526,25 +523,25 @@ namespace linerider.Silverlight.Net
                             {
                                 stateChanged(new CallbackEventArgs("stateChanged", StatusCode.ToString(), null));
                             }
-                            Status = 5;
+                            Status = (int)eStatus.ready;
                             StatusCode = eStatus.ready;
                         }
                         break;
 
                     case "upload":
-                        Status = 16;
+                        Status = (int)eStatus.uploadingCompleted;
                         StatusCode = eStatus.uploadingCompleted;
                         res = cleanResponse(res);
                         if (stateChanged != null)
                         {
                             stateChanged(new CallbackEventArgs("stateChanged", StatusCode.ToString(), res));
                         }
-                        Status = 5;
+                        Status = (int)eStatus.ready;
                         StatusCode = eStatus.ready;
                         break;
 
                     case "download":
-                        Status = 17;
+                        Status = (int)eStatus.downloadingCompleted;
                         StatusCode = eStatus.downloadingCompleted;
                         res = cleanResponse(res);
                         res = HtmlPage.Window.Invoke("hexDecode", new object[] { res }) as string;
@@ -552,17 +549,17 @@ namespace linerider.Silverlight.Net
                         {
                             stateChanged(new CallbackEventArgs("stateChanged", StatusCode.ToString(), res));
                         }
-                        Status = 5;
+                        Status = (int)eStatus.ready;
                         StatusCode = eStatus.ready;
                         break;
 
                     case "downloadpublic":
-                        Status = 22;
+                        Status = (int)eStatus.downloadingPublicCompleted;
                         StatusCode = eStatus.downloadingPublicCompleted;
                         res = cleanResponse(res);
                         if (res.Contains("MD5 doesn't match"))
                         {
-                            Status = 23;
+                            Status = (int)eStatus.downloadingPublicError;
                             StatusCode = eStatus.downloadingPublicError;
                             if (stateChanged != null)
                             {
@@ -576,29 +573,29 @@ namespace linerider.Silverlight.Net
                             stateChanged(new CallbackEventArgs("stateChanged", StatusCode.ToString(), res));
                           }
                         }
-                        Status = 5;
+                        Status = (int)eStatus.ready;
                         StatusCode = eStatus.ready;
                         break;
 
                     case "delete":
-                        Status = 18;
+                        Status = (int)eStatus.deletingCompleted;
                         StatusCode = eStatus.deletingCompleted;
                         res = cleanResponse(res);
                         if (stateChanged != null)
                         {
                             stateChanged(new CallbackEventArgs("stateChanged", StatusCode.ToString(), res));
                         }
-                        Status = 5;
+                        Status = (int)eStatus.ready;
                         StatusCode = eStatus.ready;
                         break;
 
                     case "tracklist":
-                        Status = 19;
+                        Status = (int)eStatus.retrievingTracklistCompleted;
                         StatusCode = eStatus.retrievingTracklistCompleted;
                         res = cleanResponse(res);
                         if (res.Contains("MD5 doesn't match"))
                         {
-                            Status = 200;
+                            Status = (int)eStatus.loginAgain;
                             StatusCode = eStatus.loginAgain;
                             if (stateChanged != null)
                             {
@@ -611,32 +608,32 @@ namespace linerider.Silverlight.Net
                             {
                                 stateChanged(new CallbackEventArgs("stateChanged", StatusCode.ToString(), res));
                             }
-                            Status = 5;
+                            Status = (int)eStatus.ready;
                             StatusCode = eStatus.ready;
                         }
                         break;
 
                     case "tracklistchoose":
-                        Status = 20;
+                        Status = (int)eStatus.retrievingTracklistChooseCompleted;
                         StatusCode = eStatus.retrievingTracklistChooseCompleted;
                         res = cleanResponse(res);
                         if (stateChanged != null)
                         {
                             stateChanged(new CallbackEventArgs("stateChanged", StatusCode.ToString(), res));
                         }
-                        Status = 5;
+                        Status = (int)eStatus.ready;
                         StatusCode = eStatus.ready;
                         break;
 
                     case "tracklistchoose2":
-                        Status = 25;
+                        Status = (int)eStatus.retrievingTracklistChoose2Completed;
                         StatusCode = eStatus.retrievingTracklistChoose2Completed;
                         res = cleanResponse(res);
                         if (stateChanged != null)
                         {
                             stateChanged(new CallbackEventArgs("stateChanged", StatusCode.ToString(), res));
                         }
-                        Status = 5;
+                        Status = (int)eStatus.ready;
                         StatusCode = eStatus.ready;
                         break;
                 }
@@ -644,13 +641,12 @@ namespace linerider.Silverlight.Net
             }
             else
             { //if there is an error
-                string d = "";
                 string e2 = "";
-                Status = 100;
+                Status = (int)eStatus.error;
                 StatusCode = eStatus.error;
                 try
                 {
-                    e2 = e.Error.Message + "|e.Error.Source|e.Error.StackTrace|" + d;
+                    e2 = e.Error.Message + "|e.Error.Source|e.Error.StackTrace|";
                 }
                 catch (Exception ex)
                 {
@@ -670,83 +666,72 @@ namespace linerider.Silverlight.Net
 
         private string jkaw()
         {
-            string sk = convertSessionIDToHexFriendly(Convert.ToInt32(currentUser.SessionId)) + convertUniqueIDToHexFriendly(sscanf(currentUser.UniqueId));
+            string sk = convertSessionIDToHexFriendly(Convert.ToInt32(currentUser.SessionId)) + convertUniqueIDToHexFriendly(parseUniqueId(currentUser.UniqueId));
 
-            string t = "";
-            string t2 = "";
-            string t3 = "";
-            t = HtmlPage.Window.Invoke(const_routine1, new object[] { LineriderResources.BetaInternalName, sk }) as string;
-            t2 = HtmlPage.Window.Invoke(const_routine2, new object[] { sk }) as string;
-            t3 = t + t2;
+            string t = HtmlPage.Window.Invoke(rc4EncryptFunction, new object[] { LineriderResources.BetaInternalName, sk }) as string;
+            string t2 = HtmlPage.Window.Invoke(md5Function, new object[] { sk }) as string;
 
-            t3 = HtmlPage.Window.Invoke(const_routine3, new object[] { t3 }) as string;
-            return t3;
+            return HtmlPage.Window.Invoke(hexEncodeFunction, new object[] { t + t2 }) as string;
         }
 
         private string jkawpublic()
         {
-            string sk = convertSessionIDToHexFriendly(Convert.ToInt32(currentUserPublic.SessionId)) + convertUniqueIDToHexFriendly(sscanf(currentUserPublic.UniqueId));
+            string sk = convertSessionIDToHexFriendly(Convert.ToInt32(currentUserPublic.SessionId)) + convertUniqueIDToHexFriendly(parseUniqueId(currentUserPublic.UniqueId));
 
-            string t = "";
-            string t2 = "";
-            string t3 = "";
-            t = HtmlPage.Window.Invoke(const_routine1, new object[] { LineriderResources.BetaInternalName, sk }) as string;
-            t2 = HtmlPage.Window.Invoke(const_routine2, new object[] { sk }) as string;
-            t3 = t + t2;
+            string t = HtmlPage.Window.Invoke(rc4EncryptFunction, new object[] { LineriderResources.BetaInternalName, sk }) as string;
+            string t2 = HtmlPage.Window.Invoke(md5Function, new object[] { sk }) as string;
 
-            t3 = HtmlPage.Window.Invoke(const_routine3, new object[] { t3 }) as string;
-            return t3;
+            return HtmlPage.Window.Invoke(hexEncodeFunction, new object[] { t + t2 }) as string;
         }
 
-        private uint sscanf(string value)
+        private uint parseUniqueId(string value)
         {
             uint result;
-            string s = value;
-            bool retVal = UInt32.TryParse(s.Substring(1), System.Globalization.NumberStyles.HexNumber, null, out result);
+            bool retVal = UInt32.TryParse(value.Substring(1), System.Globalization.NumberStyles.HexNumber, null, out result);
             if (retVal) return result;
             return 0;
         }
 
-        private string convertUniqueIDToHexFriendly(long BinaryFriendCode)
+        private string convertUniqueIDToHexFriendly(long id)
         {
             char[] hexID = new char[6];
 
-            hexID[5] = (char)(BinaryFriendCode & 0xFF);
-            BinaryFriendCode >>= 8;
+            hexID[5] = (char)(id & 0xFF);
+            id >>= 8;
 
-            hexID[4] = (char)(BinaryFriendCode & 0xFF);
-            BinaryFriendCode >>= 8;
+            hexID[4] = (char)(id & 0xFF);
+            id >>= 8;
 
-            hexID[3] = (char)(BinaryFriendCode & 0xFF);
-            BinaryFriendCode >>= 8;
+            hexID[3] = (char)(id & 0xFF);
+            id >>= 8;
 
-            hexID[2] = (char)(BinaryFriendCode & 0xFF);
-            BinaryFriendCode >>= 8;
+            hexID[2] = (char)(id & 0xFF);
+            id >>= 8;
 
-            hexID[1] = (char)(BinaryFriendCode & 0xFF);
-            BinaryFriendCode >>= 8;
+            hexID[1] = (char)(id & 0xFF);
+            id >>= 8;
 
-            hexID[0] = (char)(BinaryFriendCode & 0xFF);
-            BinaryFriendCode >>= 8;
+            hexID[0] = (char)(id & 0xFF);
+            id >>= 8;
 
             return new string(hexID);
         }
 
-        private string convertSessionIDToHexFriendly(long BinaryFriendCode)
+        private string convertSessionIDToHexFriendly(long id)
         {
             char[] hexID = new char[4];
 
-            hexID[3] = (char)(BinaryFriendCode & 0xFF);
-            BinaryFriendCode >>= 8;
+            hexID[3] = (char)(id & 0xFF);
+            id >>= 8;
 
-            hexID[2] = (char)(BinaryFriendCode & 0xFF);
-            BinaryFriendCode >>= 8;
+            hexID[2] = (char)(id & 0xFF);
+            id >>= 8;
 
-            hexID[1] = (char)(BinaryFriendCode & 0xFF);
-            BinaryFriendCode >>= 8;
+            hexID[1] = (char)(id & 0xFF);
+            id >>= 8;
 
-            hexID[0] = (char)(BinaryFriendCode & 0xFF);
-            BinaryFriendCode >>= 8;
+            hexID[0] = (char)(id & 0xFF);
+            id >>= 8;
 
             return new string(hexID);
         }
