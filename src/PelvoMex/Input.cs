@@ -263,7 +263,7 @@ namespace PelvoMex
         }
 
         /// <summary>
-        /// Zero until Tick has stored a previous position and the mouse moves.
+        /// Movement since the position stored by the last Tick; before the first Tick it counts from (0,0).
         /// </summary>
         public double MouseGetPosDX ()      
         { 

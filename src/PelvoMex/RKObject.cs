@@ -24,8 +24,8 @@ namespace PelvoMex
 			set{ 
 				position = value;
 				// Update the canvas explicitly for this object.
-				double left = (double)value.X - root.Width/2;
-				double top = (double)value.Y - root.Height/2;
+				double left = value.X - root.Width/2;
+				double top = value.Y - root.Height/2;
 				root.SetValue(Canvas.LeftProperty, left);
 				root.SetValue(Canvas.TopProperty, top);
 			}
@@ -51,7 +51,7 @@ namespace PelvoMex
 		{
 			if (root != null && !bHasBeenInitialized)
 			{
-                ((GameInfo.Get().HostCanvas).Children).Insert(0, root);
+				GameInfo.Get().HostCanvas.Children.Insert(0, root);
 				bHasBeenInitialized = true;
 			}
 		}
@@ -63,7 +63,7 @@ namespace PelvoMex
 		{
 			if (root != null && bHasBeenInitialized)
 			{
-                ((GameInfo.Get().HostCanvas).Children).Remove(root);
+				GameInfo.Get().HostCanvas.Children.Remove(root);
 				bHasBeenInitialized = false;
 			}
 		}
@@ -113,7 +113,7 @@ namespace PelvoMex
 			anims.Add( AnimName );
 		}
 		
-		// pass in an animation name, and receive back the storyboard
+		// pass in an animation index, and receive back the storyboard
 		public Storyboard PlayAnim( int animIdx )
 		{
 			return PlayAnim( animIdx, true, true );
@@ -138,7 +138,7 @@ namespace PelvoMex
 						tmpStoryboard.Stop();
 						// Rewinds each stopped storyboard so it starts from its beginning if
 						// replayed later.
-						tmpStoryboard.Seek(new TimeSpan(0));
+						tmpStoryboard.Seek(TimeSpan.Zero);
 					}
 				}
 			}
@@ -150,7 +150,7 @@ namespace PelvoMex
 				if ( bResetAnim )
 				{
 					// Seeking right after Begin restarts a storyboard that was already mid-play.
-					sb.Seek(new TimeSpan(0));
+					sb.Seek(TimeSpan.Zero);
 				}
 			}
 			
@@ -174,7 +174,7 @@ namespace PelvoMex
 						sb.Stop();
 						if ( bResetAnim )
 						{
-							sb.Seek(new TimeSpan(0));
+							sb.Seek(TimeSpan.Zero);
 						}
 					}
 				}
@@ -187,7 +187,7 @@ namespace PelvoMex
 					sb.Stop();
 					if ( bResetAnim )
 					{
-						sb.Seek(new TimeSpan(0));
+						sb.Seek(TimeSpan.Zero);
 					}
 				}
 			}
