@@ -18,7 +18,7 @@ namespace LineRiderSL
             double d=Math.Sqrt(dx*dx+dy*dy);
 
             // Half the relative stretch, split equally between both ends. Rest 10, length 12 gives
-            // f = 0.1. If both points coincide, d is 0 and f is not finite.
+            // f = 1/12. If both points coincide, d is 0 and f is not finite.
             double f=(d-restLength)/d*0.5;
             // Only stretching can break it; a compressed stick gives a negative f.
             if(f>endurance || crash)

@@ -15,7 +15,7 @@ namespace LineRiderSL
         public Empty()
         {
             StreamReader sr = new StreamReader(this.GetType().Assembly.GetManifestResourceStream("linerider.Silverlight.Main.LineRiderSL.Assets.Empty.xaml"));
-            root = (FrameworkElement)InitializeFromXaml(sr.ReadToEnd());
+            root = InitializeFromXaml(sr.ReadToEnd());
             sr.Close();
 
             // Each Empty takes the next value from a shared counter, so UIDs follow creation

@@ -100,7 +100,7 @@ namespace LineRiderSL
             hy = Math.Abs(dy) * 0.5;
             // Extension as a fraction of the length, capped at 0.25. For example, with zone 10, a
             // line of length 100 gives 0.1, while a line of length 20 gives 0.25.
-            LIM = (double)Math.Min(0.25, zone / dst);
+            LIM = Math.Min(0.25, zone / dst);
         }
 
         /// <summary>
@@ -183,7 +183,7 @@ namespace LineRiderSL
             y = y1 + dy * 0.5;
             hx = Math.Abs(dx) * 0.5;
             hy = Math.Abs(dy) * 0.5;
-            LIM = (double)Math.Min(0.25, FloorBase.zone / dst);
+            LIM = Math.Min(0.25, FloorBase.zone / dst);
         }
 
         public override void addPrevLine(FloorBase line, bool extend)

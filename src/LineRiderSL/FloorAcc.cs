@@ -21,9 +21,9 @@ namespace LineRiderSL
             dx = (x2-x1);
             dy = (y2-y1);
             C = dy*x1-dx*y1;
-            double X2 = Math.Pow(dx, 2)+Math.Pow(dy, 2);
-            invSqrDis = 1f/X2;
-            dst = Math.Sqrt(X2);
+            double sqrDist = Math.Pow(dx, 2)+Math.Pow(dy, 2);
+            invSqrDis = 1f/sqrDist;
+            dst = Math.Sqrt(sqrDist);
             invDst = 1f/(dst);
             nx = dy*invDst*(inv?1:-1);
             ny = dx*invDst*(inv?-1:1);

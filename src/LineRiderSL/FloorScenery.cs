@@ -24,7 +24,7 @@ namespace LineRiderSL
             C = dy * x1 - dx * y1;
             double sqrdis = Math.Pow(dx, 2) + Math.Pow(dy, 2);
             invSqrDis = 1 / sqrdis;
-            dst = (double)Math.Sqrt(sqrdis);
+            dst = Math.Sqrt(sqrdis);
             double invdst = 1 / dst;
             // The normal is the unit perpendicular (-dy, dx); x,y is the midpoint and hx,hy are
             // the half extents.

@@ -17,7 +17,7 @@ namespace LineRiderSL
             string xaml = new StreamReader(stream).ReadToEnd();
             stream.Close();
 
-            root = (FrameworkElement)InitializeFromXaml(xaml);
+            root = InitializeFromXaml(xaml);
         }
     }
 }

@@ -21,7 +21,7 @@ namespace LineRiderSL
             // the reader throws.
             StreamReader sr = new StreamReader(this.GetType().Assembly.GetManifestResourceStream("linerider.Silverlight.Main.LineRiderSL.Assets.garvaro.xaml"));
 
-            root = (FrameworkElement)InitializeFromXaml(sr.ReadToEnd());
+            root = InitializeFromXaml(sr.ReadToEnd());
             sr.Close();
         }
     }

@@ -138,7 +138,7 @@ namespace LineRiderSL
         /// </summary>
         public int MAX_MOVIE_LENGTH = 60*90;
         public Dictionary<int, double> movieZoomData = new Dictionary<int, double>();
-        public double bPreviousMovieZoomData = 0.0;
+        public double previousMovieZoomData = 0.0;
         #endregion Movies
         public bool bEditable = true;
         #region Singleton

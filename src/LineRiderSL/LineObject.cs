@@ -83,9 +83,9 @@ namespace LineRiderSL
             {
                 lineStyleStr += "\"/>";
 
-                Path rectangle = XamlReader.Load(lineStyleStr) as Path;
-                rectangle.IsHitTestVisible = false;
-                lines.Insert(lines.Count, rectangle);
+                Path path = XamlReader.Load(lineStyleStr) as Path;
+                path.IsHitTestVisible = false;
+                lines.Insert(lines.Count, path);
                 // Inserting at index 0 puts each new line beneath everything already on the
                 // canvas.
                 parentCanvas.Children.Insert(0, lines[lines.Count - 1]);

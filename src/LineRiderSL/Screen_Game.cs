@@ -124,7 +124,7 @@ namespace LineRiderSL
 			// Check if the Screen has not already been added
 			if (root != null && !bHasBeenInitialized)
 			{
-				((Panel)GameInfo.Get().HostCanvas).Children.Insert(0, (UIElement)root);
+				GameInfo.Get().HostCanvas.Children.Insert(0, root);
 				bHasBeenInitialized = true;
 			}
 
@@ -522,7 +522,7 @@ namespace LineRiderSL
 								// Tab toggles. When no overview is active, or the view scale has
 								// changed since the last overview, it fits the whole track and
 								// stores the previous scale in tempZoom. Otherwise it returns to
-								// tempZoom, centred on the track point under the mouse.
+								// tempZoom, keeping the track point under the mouse in place.
 								if (Globals.Get().tempZoom == 0 || tla.tla_scale.ScaleX != Globals.Get().ttZoom)
 								{
 									// not the same lines so we need to recalculate
@@ -532,16 +532,16 @@ namespace LineRiderSL
 										getBounds();
 									}
 									// zoom the track
-									Globals.Get().tempZoom = (double)this.tla.tla_scale.ScaleX * 1;
+									Globals.Get().tempZoom = this.tla.tla_scale.ScaleX * 1;
 									showAll();
-									Globals.Get().ttZoom = (double)this.tla.tla_scale.ScaleX;
+									Globals.Get().ttZoom = this.tla.tla_scale.ScaleX;
 								}
 								else
 								{
 									var mouseX = this.tla.mouseX();
 									var mouseY = this.tla.mouseY();
-									var mxCache = (double)Input.Get().MouseGetPosX();
-									var myCache = (double)Input.Get().MouseGetPosY();
+									var mxCache = Input.Get().MouseGetPosX();
+									var myCache = Input.Get().MouseGetPosY();
 									Globals.Get().canvasX = -(mouseX * Globals.Get().tempZoom * 1 - mxCache);
 									Globals.Get().canvasY = -(mouseY * Globals.Get().tempZoom * 1 - myCache);
 									this.tla.Position = new Vector(Globals.Get().canvasX, Globals.Get().canvasY);
@@ -554,8 +554,8 @@ namespace LineRiderSL
 							}
 							else if (Input.Get().KeyPressedNew(Key.Home))
 							{
-								Globals.Get().tmpPoint.x = (double)tla.startPoint.position.X;
-								Globals.Get().tmpPoint.y = (double)tla.startPoint.position.Y;
+								Globals.Get().tmpPoint.x = tla.startPoint.position.X;
+								Globals.Get().tmpPoint.y = tla.startPoint.position.Y;
 								tla.localToGlobal(ref Globals.Get().tmpPoint);
 								// Centres the view on a track point: its screen position is moved
 								// to the screen centre by the same offset.
@@ -582,8 +582,8 @@ namespace LineRiderSL
 							{
 								if (tla.flag.Visibility == Visibility.Visible)
 								{
-									Globals.Get().tmpPoint.x = (double)tla.flag_translation.X;
-									Globals.Get().tmpPoint.y = (double)tla.flag_translation.Y;
+									Globals.Get().tmpPoint.x = tla.flag_translation.X;
+									Globals.Get().tmpPoint.y = tla.flag_translation.Y;
 									tla.localToGlobal(ref Globals.Get().tmpPoint);
 									var newPos = new Vector(PelvoMex.GameInfo.SCREEN_WIDTH * 0.5 - Globals.Get().tmpPoint.x + tla.position.X, PelvoMex.GameInfo.SCREEN_HEIGHT * 0.5 - Globals.Get().tmpPoint.y + tla.position.Y);
 									tla.Position = newPos;
@@ -687,27 +687,27 @@ namespace LineRiderSL
 			// use this function to display all lines in view
 			var tw = Globals.Get().maxX - Globals.Get().minX;
 			var th = Globals.Get().maxY - Globals.Get().minY;
-			var newScaleX = (double)PelvoMex.GameInfo.SCREEN_WIDTH / tw;
-			var newScaleY = (double)PelvoMex.GameInfo.SCREEN_HEIGHT / th;
+			var newScaleX = PelvoMex.GameInfo.SCREEN_WIDTH / tw;
+			var newScaleY = PelvoMex.GameInfo.SCREEN_HEIGHT / th;
 			var newScaleXObject = Math.Min(newScaleX, 3.0);
 			var newScaleYObject = Math.Min(newScaleY, 3.0);
 			if (newScaleX > newScaleY)
 			{
-				Globals.Get().bufScale = (double)newScaleYObject * 1;
+				Globals.Get().bufScale = newScaleYObject * 1;
 				tla.tla_scale.ScaleX = Globals.Get().bufScale;
 				tla.tla_scale.ScaleY = Globals.Get().bufScale;
-				Globals.Get().canvasX = (double)-Globals.Get().minX * newScaleYObject + (PelvoMex.GameInfo.SCREEN_WIDTH - tw * newScaleYObject) * 0.5;
-				Globals.Get().canvasY = (double)-Globals.Get().minY * newScaleYObject;
+				Globals.Get().canvasX = -Globals.Get().minX * newScaleYObject + (PelvoMex.GameInfo.SCREEN_WIDTH - tw * newScaleYObject) * 0.5;
+				Globals.Get().canvasY = -Globals.Get().minY * newScaleYObject;
 				tla.Position = new Vector(Globals.Get().canvasX, Globals.Get().canvasY);
 			}
 			else
 			{
-				Globals.Get().bufScale = (double)newScaleXObject * 1;
+				Globals.Get().bufScale = newScaleXObject * 1;
 				tla.tla_scale.ScaleX = Globals.Get().bufScale;
 				tla.tla_scale.ScaleY = Globals.Get().bufScale;
-				Globals.Get().canvasX = (double)-Globals.Get().minX * newScaleXObject;
-				Globals.Get().canvasY = (double)-Globals.Get().minY * newScaleXObject + (PelvoMex.GameInfo.SCREEN_HEIGHT - th * newScaleXObject) * 0.5;
-				tla.Position = new Vector(Globals.Get().canvasX, (double)Globals.Get().canvasY);
+				Globals.Get().canvasX = -Globals.Get().minX * newScaleXObject;
+				Globals.Get().canvasY = -Globals.Get().minY * newScaleXObject + (PelvoMex.GameInfo.SCREEN_HEIGHT - th * newScaleXObject) * 0.5;
+				tla.Position = new Vector(Globals.Get().canvasX, Globals.Get().canvasY);
 			}
 		}
 
@@ -722,10 +722,10 @@ namespace LineRiderSL
 			foreach (string name in Globals.Get().lines.Keys)
 			{
 				var line = Globals.Get().lines[name];
-				Globals.Get().maxX = (double)Math.Max(Globals.Get().maxX, Math.Max(line.x1, line.x2));
-				Globals.Get().maxY = (double)Math.Max(Globals.Get().maxY, Math.Max(line.y1, line.y2));
-				Globals.Get().minX = (double)Math.Min(Globals.Get().minX, Math.Min(line.x1, line.x2));
-				Globals.Get().minY = (double)Math.Min(Globals.Get().minY, Math.Min(line.y1, line.y2));
+				Globals.Get().maxX = Math.Max(Globals.Get().maxX, Math.Max(line.x1, line.x2));
+				Globals.Get().maxY = Math.Max(Globals.Get().maxY, Math.Max(line.y1, line.y2));
+				Globals.Get().minX = Math.Min(Globals.Get().minX, Math.Min(line.x1, line.x2));
+				Globals.Get().minY = Math.Min(Globals.Get().minY, Math.Min(line.y1, line.y2));
 			}
 		}
 
@@ -785,19 +785,16 @@ namespace LineRiderSL
 					{
 						arr.Add(name);
 					}
-					int a;
 					FloorBase line;
 					double dx1, dy1, hypo1, hypo2, nx, b;
-					bool ii;
-					for (int ikoo = 0; ikoo < arr.Count; ikoo++)
+					for (int k = 0; k < arr.Count; k++)
 					{
-						a = ikoo;
-						line = Globals.Get().grid[n].Y[m].storage2[arr[a]];
+						line = Globals.Get().grid[n].Y[m].storage2[arr[k]];
 						dx1 = x - line.x1;
 						dy1 = y - line.y1;
-						hypo1 = (double)Math.Sqrt(Math.Pow(dx1, 2) + Math.Pow(dy1, 2));
-						hypo2 = (double)Math.Sqrt(Math.Pow(x - line.x2, 2) + Math.Pow(y - line.y2, 2));
-						nx = (double)Math.Abs(line.nx * dx1 + line.ny * dy1);
+						hypo1 = Math.Sqrt(Math.Pow(dx1, 2) + Math.Pow(dy1, 2));
+						hypo2 = Math.Sqrt(Math.Pow(x - line.x2, 2) + Math.Pow(y - line.y2, 2));
+						nx = Math.Abs(line.nx * dx1 + line.ny * dy1);
 						b = (dx1 * line.dx + dy1 * line.dy) * line.invSqrDis;
 						// A line is hit if the cursor is within the eraser radius of either end,
 						// or within the radius of the line body. b is the projection onto the
@@ -807,8 +804,7 @@ namespace LineRiderSL
 						{
 							// With bEraseModeAll off, only lines of the selected colour are
 							// erased.
-							ii = Globals.Get().bEraseModeAll || Globals.Get().pencilMode == line.type;
-							if (ii)
+							if (Globals.Get().bEraseModeAll || Globals.Get().pencilMode == line.type)
 							{
 								removeLine(line);
 							}
@@ -880,8 +876,11 @@ namespace LineRiderSL
 		{
 			Globals.Get().bur = DateTime.Now;
 
-			TimeSpan span = Globals.Get().bur - Globals.Get().pre;
-
+			// A physics step runs when not replaying, unless slow motion is
+			// on; in slow motion it runs only once the simulated-frame counter
+			// is 4 or more ahead of the last simulated frame. During replay it
+			// runs every tick. Because && binds tighter than ||, the final "||
+			// bMoviePlayback" applies on its own.
 			if (!Globals.Get().bMoviePlayback && (!Globals.Get().slowMotion || (Globals.Get().iCurMovieFrameSimulated - Globals.Get().iLastMovieFrameSimulated) >= 4) || Globals.Get().bMoviePlayback)
 			{
 				Globals.Get().pre = Globals.Get().bur;
@@ -906,13 +905,13 @@ namespace LineRiderSL
 					verlet(Globals.Get().dots);
 					// A random nudge against dots[5]'s motion, capped at 125, makes the scarf
 					// flutter; it changes only the scarf and not the body.
-					Globals.Get().dots2[1].x += (double)(Globals.Get().rand.NextDouble() * 0.3 * -Math.Min(Globals.Get().dots[5].dx, 125));
-					Globals.Get().dots2[1].y += (double)(Globals.Get().rand.NextDouble() * 0.3 * -Math.Min(Globals.Get().dots[5].dy, 125));
+					Globals.Get().dots2[1].x += Globals.Get().rand.NextDouble() * 0.3 * -Math.Min(Globals.Get().dots[5].dx, 125);
+					Globals.Get().dots2[1].y += Globals.Get().rand.NextDouble() * 0.3 * -Math.Min(Globals.Get().dots[5].dy, 125);
 					verlet(Globals.Get().dots2);
 					satisfyConstraints();
 
 					// A frame is recorded only while the recording is under MAX_MOVIE_LENGTH and
-					// the capture counter is 0. With MOVIE_FRAME_SKIP = 3, frames 0, 3, 6 … are
+					// the capture counter is 0. With MOVIE_FRAME_SKIP = 4, frames 0, 4, 8 … are
 					// stored.
 					if (Globals.Get().iCurMovieLength < Globals.Get().MAX_MOVIE_LENGTH && Globals.Get().iCaptureMovieFrame == 0)
 					{
@@ -990,11 +989,11 @@ namespace LineRiderSL
 				{
 					// A zoom value is stored only on frame 0 and when the scale changes, so render
 					// applies zoom only on frames that have a key.
-					if (Globals.Get().iCurMovieFrame == 0 || (double)world.world_scale.ScaleX != Globals.Get().bPreviousMovieZoomData)
+					if (Globals.Get().iCurMovieFrame == 0 || world.world_scale.ScaleX != Globals.Get().previousMovieZoomData)
 					{
-						Globals.Get().movieZoomData.Add(Globals.Get().iCurMovieFrame, (double)world.world_scale.ScaleX);
+						Globals.Get().movieZoomData.Add(Globals.Get().iCurMovieFrame, world.world_scale.ScaleX);
 					}
-					Globals.Get().bPreviousMovieZoomData = (double)world.world_scale.ScaleX;
+					Globals.Get().previousMovieZoomData = world.world_scale.ScaleX;
 					Globals.Get().iCurMovieFrame++;
 					Globals.Get().iCurMovieLength++;
 				}
@@ -1034,22 +1033,22 @@ namespace LineRiderSL
 			// check if keyboard scaling has been used since our last tick
 			if (Input.Get().KeyPressed(Key.X))
 			{
-				var oldScale = (double)this.tla.tla_scale.ScaleX;
-				var newScale = (double)Math.Max(oldScale * 0.9f, 0.2f);
-				this.tla.tla_scale.ScaleX = this.tla.tla_scale.ScaleY = this.world.world_scale.ScaleX = this.world.world_scale.ScaleY = (double)newScale;
-				var newX = (double)((double)PelvoMex.GameInfo.SCREEN_WIDTH * 0.5f + (tla.position.X - (double)PelvoMex.GameInfo.SCREEN_WIDTH * 0.5f) * (newScale / oldScale));
-				var newY = (double)((double)PelvoMex.GameInfo.SCREEN_HEIGHT * 0.5f + (tla.position.Y - (double)PelvoMex.GameInfo.SCREEN_HEIGHT * 0.5f) * (newScale / oldScale));
+				var oldScale = this.tla.tla_scale.ScaleX;
+				var newScale = Math.Max(oldScale * 0.9f, 0.2f);
+				this.tla.tla_scale.ScaleX = this.tla.tla_scale.ScaleY = this.world.world_scale.ScaleX = this.world.world_scale.ScaleY = newScale;
+				var newX = PelvoMex.GameInfo.SCREEN_WIDTH * 0.5f + (tla.position.X - PelvoMex.GameInfo.SCREEN_WIDTH * 0.5f) * (newScale / oldScale);
+				var newY = PelvoMex.GameInfo.SCREEN_HEIGHT * 0.5f + (tla.position.Y - PelvoMex.GameInfo.SCREEN_HEIGHT * 0.5f) * (newScale / oldScale);
 				var newPosition = new Vector(newX, newY);
 				this.world.Position = newPosition;
 				this.tla.Position = newPosition;
 			}
 			if (Input.Get().KeyPressed(Key.Z))
 			{
-				var oldScale = (double)this.tla.tla_scale.ScaleX;
-				var newScale = (double)Math.Min(oldScale * 1.1f, 3);
-				this.tla.tla_scale.ScaleX = this.tla.tla_scale.ScaleY = this.world.world_scale.ScaleX = this.world.world_scale.ScaleY = (double)newScale;
-				var newX = (double)((double)PelvoMex.GameInfo.SCREEN_WIDTH * 0.5f + (tla.position.X - (double)PelvoMex.GameInfo.SCREEN_WIDTH * 0.5f) * (newScale / oldScale));
-				var newY = (double)((double)PelvoMex.GameInfo.SCREEN_HEIGHT * 0.5f + (tla.position.Y - (double)PelvoMex.GameInfo.SCREEN_HEIGHT * 0.5f) * (newScale / oldScale));
+				var oldScale = this.tla.tla_scale.ScaleX;
+				var newScale = Math.Min(oldScale * 1.1f, 3);
+				this.tla.tla_scale.ScaleX = this.tla.tla_scale.ScaleY = this.world.world_scale.ScaleX = this.world.world_scale.ScaleY = newScale;
+				var newX = PelvoMex.GameInfo.SCREEN_WIDTH * 0.5f + (tla.position.X - PelvoMex.GameInfo.SCREEN_WIDTH * 0.5f) * (newScale / oldScale);
+				var newY = PelvoMex.GameInfo.SCREEN_HEIGHT * 0.5f + (tla.position.Y - PelvoMex.GameInfo.SCREEN_HEIGHT * 0.5f) * (newScale / oldScale);
 				var newPosition = new Vector(newX, newY);
 				this.world.Position = newPosition;
 				this.tla.Position = newPosition;
@@ -1060,11 +1059,11 @@ namespace LineRiderSL
 			{
 				if (Globals.Get().movieZoomData.ContainsKey(Globals.Get().iCurMovieFrame))
 				{
-					var oldScale = (double)this.tla.tla_scale.ScaleX;
-					var newScale = (double)Globals.Get().movieZoomData[Globals.Get().iCurMovieFrame];
-					this.tla.tla_scale.ScaleX = this.tla.tla_scale.ScaleY = this.world.world_scale.ScaleX = this.world.world_scale.ScaleY = (double)newScale;
-					var newX = (double)(PelvoMex.GameInfo.SCREEN_WIDTH * 0.5 + (tla.position.X - PelvoMex.GameInfo.SCREEN_WIDTH * 0.5) * (newScale / oldScale));
-					var newY = (double)(PelvoMex.GameInfo.SCREEN_HEIGHT * 0.5 + (tla.position.Y - PelvoMex.GameInfo.SCREEN_HEIGHT * 0.5) * (newScale / oldScale));
+					var oldScale = this.tla.tla_scale.ScaleX;
+					var newScale = Globals.Get().movieZoomData[Globals.Get().iCurMovieFrame];
+					this.tla.tla_scale.ScaleX = this.tla.tla_scale.ScaleY = this.world.world_scale.ScaleX = this.world.world_scale.ScaleY = newScale;
+					var newX = PelvoMex.GameInfo.SCREEN_WIDTH * 0.5 + (tla.position.X - PelvoMex.GameInfo.SCREEN_WIDTH * 0.5) * (newScale / oldScale);
+					var newY = PelvoMex.GameInfo.SCREEN_HEIGHT * 0.5 + (tla.position.Y - PelvoMex.GameInfo.SCREEN_HEIGHT * 0.5) * (newScale / oldScale);
 					var newPosition = new Vector(newX, newY);
 					this.world.Position = newPosition;
 					this.tla.Position = newPosition;
@@ -1076,10 +1075,7 @@ namespace LineRiderSL
 			this.world.localToGlobal(ref Globals.Get().point1);
 			Globals.Get().point2.x = Globals.Get().dots[4].x;
 			Globals.Get().point2.y = Globals.Get().dots[4].y;
-			var point2Cache = Globals.Get().point2;
-			var dot4Cache = Globals.Get().dots[4];
 			this.world.localToGlobal(ref Globals.Get().point2);
-			var gp4cache = Globals.Get().point2;
 			Globals.Get().point3.x = Globals.Get().dots[5].x;
 			Globals.Get().point3.y = Globals.Get().dots[5].y;
 			this.world.localToGlobal(ref Globals.Get().point3);
@@ -1112,7 +1108,7 @@ namespace LineRiderSL
 			{
 				diffY = 0;
 			}
-			var newPos = new Vector((double)this.world.position.X + diffX, (double)this.world.position.Y + diffY);
+			var newPos = new Vector(this.world.position.X + diffX, this.world.position.Y + diffY);
 			
 			this.world.Position = newPos;
 			this.tla.Position = newPos;
@@ -1234,19 +1230,19 @@ namespace LineRiderSL
 		{
 			for (int i = 0; i < Globals.Get().dots.Count; i++)
 			{
-				Globals.Get().dots[i].x += (double)this.tla.startPoint.position.X;
-				Globals.Get().dots[i].y += (double)this.tla.startPoint.position.Y;
+				Globals.Get().dots[i].x += this.tla.startPoint.position.X;
+				Globals.Get().dots[i].y += this.tla.startPoint.position.Y;
 				// The second value is set 0.8·SCALEDOWN to the left of x, so the first verlet step
 				// starts with a small movement along +x.
-				Globals.Get().dots[i].vx = (double)(Globals.Get().dots[i].x - 0.8 * Globals.Get().SCALEDOWN);
-				Globals.Get().dots[i].vy = (double)Globals.Get().dots[i].y;
+				Globals.Get().dots[i].vx = Globals.Get().dots[i].x - 0.8 * Globals.Get().SCALEDOWN;
+				Globals.Get().dots[i].vy = Globals.Get().dots[i].y;
 			}
 			for (int i = 0; i < Globals.Get().dots2.Count; i++)
 			{
-				Globals.Get().dots2[i].x += (double)this.tla.startPoint.position.X;
-				Globals.Get().dots2[i].y += (double)this.tla.startPoint.position.Y;
-				Globals.Get().dots2[i].vx = (double)(Globals.Get().dots2[i].x - 0.8 * Globals.Get().SCALEDOWN);
-				Globals.Get().dots2[i].vy = (double)Globals.Get().dots2[i].y;
+				Globals.Get().dots2[i].x += this.tla.startPoint.position.X;
+				Globals.Get().dots2[i].y += this.tla.startPoint.position.Y;
+				Globals.Get().dots2[i].vx = Globals.Get().dots2[i].x - 0.8 * Globals.Get().SCALEDOWN;
+				Globals.Get().dots2[i].vy = Globals.Get().dots2[i].y;
 			}
 		}
 
@@ -1327,8 +1323,8 @@ namespace LineRiderSL
 		{
 			var grid = new Point();
 
-			grid.x = (double)Math.Floor(x / Globals.Get().GRIDSIZE);
-			grid.y = (double)Math.Floor(y / Globals.Get().GRIDSIZE);
+			grid.x = Math.Floor(x / Globals.Get().GRIDSIZE);
+			grid.y = Math.Floor(y / Globals.Get().GRIDSIZE);
 			grid.gx = x - Globals.Get().GRIDSIZE * grid.x;
 			grid.gy = y - Globals.Get().GRIDSIZE * grid.y;
 			return grid;
@@ -1336,7 +1332,6 @@ namespace LineRiderSL
 
 		private void pan()
 		{
-			var vScale = (double)this.tla.tla_scale.ScaleX * 1;
 			this.tla.startDrag();
 			pointToStartPoint();
 		}
@@ -1370,14 +1365,14 @@ namespace LineRiderSL
 						}
 						foreach (FloorBase line in Globals.Get().grid[n].Y[m].storage2.Values)
 						{
-							var d1 = (double)(Math.Pow(x - line.x1, 2) + Math.Pow(y - line.y1, 2));
-							var d2 = (double)(Math.Pow(x - line.x2, 2) + Math.Pow(y - line.y2, 2));
+							var d1 = Math.Pow(x - line.x1, 2) + Math.Pow(y - line.y1, 2);
+							var d2 = Math.Pow(x - line.x2, 2) + Math.Pow(y - line.y2, 2);
 							// Only free ends qualify: a start with no previous line, or an end
 							// with no next line. Whichever endpoint is closest within the radius
 							// wins.
 							if (d1 < vDistance && string.IsNullOrEmpty(line.prevLine))
 							{
-								vDistance = (double)d1;
+								vDistance = d1;
 								bX = line.x1;
 								bY = line.y1;
 								start = 1;
@@ -1385,7 +1380,7 @@ namespace LineRiderSL
 							}
 							if (d2 < vDistance && string.IsNullOrEmpty(line.nextLine))
 							{
-								vDistance = (double)d2;
+								vDistance = d2;
 								bX = line.x2;
 								bY = line.y2;
 								start = 2;
@@ -1418,7 +1413,7 @@ namespace LineRiderSL
 			// This is the angle between the two direction vectors (0..π). The sign of the cross
 			// product says which way the second line turns relative to the first. If either dst is
 			// 0 the division gives NaN, and every comparison on NaN is false.
-			var vAngle = (double)Math.Acos((line1.dx * line2.dx + line1.dy * line2.dy) / (line1.dst * line2.dst));
+			var vAngle = Math.Acos((line1.dx * line2.dx + line1.dy * line2.dy) / (line1.dst * line2.dst));
 			var crossProd = (line1.dx * line2.dy - line2.dx * line1.dy) > 0 ? true : false;
 			bool con1, con2;
 			// con1 decides whether the join is accepted and con2 is passed to
@@ -1594,7 +1589,7 @@ namespace LineRiderSL
 		{
 			// In the editor with the eraser limited to one colour, lines of other colours are
 			// drawn grey.
-			var tempRenderItem = !((Globals.Get().simulation == false) && (cursorCurrentFrame == 3) && (Globals.Get().bEraseModeAll != true)) || (Globals.Get().pencilMode == line.type) ? true : false;
+			var bColoured = !((Globals.Get().simulation == false) && (cursorCurrentFrame == 3) && (Globals.Get().bEraseModeAll != true)) || (Globals.Get().pencilMode == line.type);
 			uint col;
 			var obj = line.parent;
 			obj.clear();
@@ -1605,20 +1600,20 @@ namespace LineRiderSL
 			switch (line.type)
 			{
 				case 0:
-					col = tempRenderItem ? (uint)0xff0066ff : (uint)0xffcccccc;
-					obj.lineStyle(4.0 * Globals.Get().SCALEDOWN, (uint)col, true, "normal", "round", "none");
-					obj.moveTo(line.x1 + (double)a, line.y1 + (double)b);
-					obj.lineTo(line.x2 + (double)a, line.y2 + (double)b);
+					col = bColoured ? 0xff0066ff : 0xffcccccc;
+					obj.lineStyle(4.0 * Globals.Get().SCALEDOWN, col, true, "normal", "round", "none");
+					obj.moveTo(line.x1 + a, line.y1 + b);
+					obj.lineTo(line.x2 + a, line.y2 + b);
 					obj.lineStyle(4.0 * Globals.Get().SCALEDOWN, 0xff000000, true, "normal", "round", "none");
 					obj.moveTo(line.x1, line.y1);
 					obj.lineTo(line.x2, line.y2);
 					obj.EndLine();
 					break;
 				case 1:
-					col = tempRenderItem ? (uint)0xffcc0000 : (uint)0xffcccccc;
+					col = bColoured ? 0xffcc0000 : 0xffcccccc;
 					obj.lineStyle(5.0 * Globals.Get().SCALEDOWN, col, true, "normal", "none", "miter");
-					obj.moveTo(line.x1 + (double)a, line.y1 + (double)b);
-					obj.lineTo(line.x2 + (double)a, line.y2 + (double)b);
+					obj.moveTo(line.x1 + a, line.y1 + b);
+					obj.lineTo(line.x2 + a, line.y2 + b);
 					obj.moveTo(line.x2, line.y2);
 					obj.lineTo(line.x2 + (line.nx * 4 - line.dx * line.invDst * 5), line.y2 + (line.ny * 4 - line.dy * line.invDst * 5));
 					obj.lineTo(line.x2 - line.dx * line.invDst * 5, line.y2 - line.dy * line.invDst * 5);
@@ -1628,7 +1623,7 @@ namespace LineRiderSL
 					obj.EndLine();
 					break;
 				case 2:
-					col = tempRenderItem ? (uint)0xff00cc00 : (uint)0xffcccccc;
+					col = bColoured ? 0xff00cc00 : 0xffcccccc;
 					obj.lineStyle(4.0 * Globals.Get().SCALEDOWN, col, true, "normal", "round", "none");
 					obj.moveTo(line.x1, line.y1);
 					obj.lineTo(line.x2, line.y2);
@@ -1639,11 +1634,11 @@ namespace LineRiderSL
 		public void pointToStartPoint()
 		{
 			var cachePos = new Point();
-			cachePos.x = (double)this.tla.startPoint.position.X;
-			cachePos.y = (double)this.tla.startPoint.position.Y;
+			cachePos.x = this.tla.startPoint.position.X;
+			cachePos.y = this.tla.startPoint.position.Y;
 			this.tla.localToGlobal(ref cachePos);
-			this.compas_distance.Text = ((double)(Math.Floor(Math.Sqrt(Math.Pow(cachePos.x - (double)this.compas.GetValue(Canvas.LeftProperty), 2) + Math.Pow(cachePos.y - (double)this.compas.GetValue(Canvas.TopProperty), 2))))).ToString() + " pixels";
-			this.compas_dial_rotation.Angle = (double)Math.Atan2(cachePos.y - (double)this.compas.GetValue(Canvas.TopProperty), cachePos.x - (double)this.compas.GetValue(Canvas.LeftProperty)) * Globals.Get().TO_DEG;
+			this.compas_distance.Text = (Math.Floor(Math.Sqrt(Math.Pow(cachePos.x - (double)this.compas.GetValue(Canvas.LeftProperty), 2) + Math.Pow(cachePos.y - (double)this.compas.GetValue(Canvas.TopProperty), 2)))).ToString() + " pixels";
+			this.compas_dial_rotation.Angle = Math.Atan2(cachePos.y - (double)this.compas.GetValue(Canvas.TopProperty), cachePos.x - (double)this.compas.GetValue(Canvas.LeftProperty)) * Globals.Get().TO_DEG;
 		}
 
 		/// <summary>
@@ -1817,20 +1812,19 @@ namespace LineRiderSL
 				{
 					if (Globals.Get().active == true && Globals.Get().active2 == true && cursorCurrentFrame != 2)
 					{
-						Globals.Get().tempLine.x2 = (double)tla.mouseX();
-						Globals.Get().tempLine.y2 = (double)tla.mouseY();
+						Globals.Get().tempLine.x2 = tla.mouseX();
+						Globals.Get().tempLine.y2 = tla.mouseY();
 						Globals.Get().tempLine.dx = Globals.Get().tempLine.x2 - Globals.Get().tempLine.x1;
 						Globals.Get().tempLine.dy = Globals.Get().tempLine.y2 - Globals.Get().tempLine.y1;
-						Globals.Get().tempLine.dst = (double)Math.Sqrt(Math.Pow(Globals.Get().tempLine.dx, 2) + Math.Pow(Globals.Get().tempLine.dy, 2));
-						var vScale = (double)(1 / (tla.tla_scale.ScaleX * 1));
+						Globals.Get().tempLine.dst = Math.Sqrt(Math.Pow(Globals.Get().tempLine.dx, 2) + Math.Pow(Globals.Get().tempLine.dy, 2));
+						var vScale = 1 / (tla.tla_scale.ScaleX * 1);
 						var bTurns = true;
 						if (Globals.Get().prevLine != null && Globals.Get().pencilMode != 2)
 						{
 							checkAngles(Globals.Get().tempLine, Globals.Get().prevLine, ref Globals.Get().checks_0, ref Globals.Get().checks_1, ref Globals.Get().checks_2);
 						    // During the drag a pencil segment is committed only at an angle above MIN_ANGLE
 						    // to the previous one (mouse-up commits the tail at any angle). Line mode checks only con1.
-						    var temp3 = Globals.Get().tempLine.dst > Globals.Get().MIN_LENGTH * vScale && Globals.Get().checks_0 && Globals.Get().tempLine.dst < Globals.Get().MAX_LENGTH;
-							Globals.Get().tempLine.valid = temp3;
+						    Globals.Get().tempLine.valid = Globals.Get().tempLine.dst > Globals.Get().MIN_LENGTH * vScale && Globals.Get().checks_0 && Globals.Get().tempLine.dst < Globals.Get().MAX_LENGTH;
 							bTurns = Globals.Get().checks_2 > Globals.Get().MIN_ANGLE;
 						}
 						else
@@ -1873,8 +1867,8 @@ namespace LineRiderSL
 								}
 								Globals.Get().prevLine = newLine;
 							}
-							Globals.Get().tempLine.x1 = (double)tla.mouseX();
-							Globals.Get().tempLine.y1 = (double)tla.mouseY();
+							Globals.Get().tempLine.x1 = tla.mouseX();
+							Globals.Get().tempLine.y1 = tla.mouseY();
 							tla.clear();
 						}
 						else
@@ -1889,17 +1883,16 @@ namespace LineRiderSL
 				}
 				else if (bLineDrawing)
 				{
-					Globals.Get().tempLine.x2 = (double)tla.mouseX();
-					Globals.Get().tempLine.y2 = (double)tla.mouseY();
+					Globals.Get().tempLine.x2 = tla.mouseX();
+					Globals.Get().tempLine.y2 = tla.mouseY();
 					Globals.Get().tempLine.dx = Globals.Get().tempLine.x2 - Globals.Get().tempLine.x1;
 					Globals.Get().tempLine.dy = Globals.Get().tempLine.y2 - Globals.Get().tempLine.y1;
-					Globals.Get().tempLine.dst = (double)Math.Sqrt(Math.Pow(Globals.Get().tempLine.dx, 2) + Math.Pow(Globals.Get().tempLine.dy, 2));
-					var vScale = (double)(1 / (tla.tla_scale.ScaleX * 1));
+					Globals.Get().tempLine.dst = Math.Sqrt(Math.Pow(Globals.Get().tempLine.dx, 2) + Math.Pow(Globals.Get().tempLine.dy, 2));
+					var vScale = 1 / (tla.tla_scale.ScaleX * 1);
 					if (Globals.Get().prevLine != null && Globals.Get().pencilMode != 2)
 					{
 						checkAngles(Globals.Get().tempLine, Globals.Get().prevLine, ref Globals.Get().checks_0, ref Globals.Get().checks_1, ref Globals.Get().checks_2);
-						var temp3 = Globals.Get().tempLine.dst > Globals.Get().MIN_LENGTH * vScale && Globals.Get().checks_0 && Globals.Get().tempLine.dst < Globals.Get().MAX_LENGTH;
-						Globals.Get().tempLine.valid = temp3;
+						Globals.Get().tempLine.valid = Globals.Get().tempLine.dst > Globals.Get().MIN_LENGTH * vScale && Globals.Get().checks_0 && Globals.Get().tempLine.dst < Globals.Get().MAX_LENGTH;
 					}
 					else
 					{
@@ -1931,9 +1924,9 @@ namespace LineRiderSL
 					// Dragging 100 pixels up adds 0.5 to the starting scale; the result is clamped
 					// to 0.05..6. The position is rescaled about the screen centre from the canvas
 					// offset saved at mouse-down.
-					var scaleNew = (double)Math.Min(Math.Max(Globals.Get().oldScale + (Globals.Get().oldY - Input.Get().MouseGetPosY()) / 100 * 0.5, 0.05), 6);
-					tla.tla_scale.ScaleX = tla.tla_scale.ScaleY = (double)scaleNew;
-					var newPosition = new Vector(PelvoMex.GameInfo.SCREEN_WIDTH * 0.5f + (Globals.Get().canvasX - PelvoMex.GameInfo.SCREEN_WIDTH * 0.5f) * ((double)scaleNew / (double)Globals.Get().oldScale), (double)PelvoMex.GameInfo.SCREEN_HEIGHT * 0.5f + (Globals.Get().canvasY - PelvoMex.GameInfo.SCREEN_HEIGHT * 0.5f) * ((double)scaleNew / (double)Globals.Get().oldScale));
+					var scaleNew = Math.Min(Math.Max(Globals.Get().oldScale + (Globals.Get().oldY - Input.Get().MouseGetPosY()) / 100 * 0.5, 0.05), 6);
+					tla.tla_scale.ScaleX = tla.tla_scale.ScaleY = scaleNew;
+					var newPosition = new Vector(PelvoMex.GameInfo.SCREEN_WIDTH * 0.5f + (Globals.Get().canvasX - PelvoMex.GameInfo.SCREEN_WIDTH * 0.5f) * (scaleNew / Globals.Get().oldScale), PelvoMex.GameInfo.SCREEN_HEIGHT * 0.5f + (Globals.Get().canvasY - PelvoMex.GameInfo.SCREEN_HEIGHT * 0.5f) * (scaleNew / Globals.Get().oldScale));
 					tla.Position = newPosition;
 				}
 			}
@@ -1972,8 +1965,8 @@ namespace LineRiderSL
 								Globals.Get().prevLine = null;
 								Globals.Get().snaped = 0;
 								Globals.Get().tempLine.inv = Input.Get().KeyPressed(Key.Shift);
-								Globals.Get().tempLine.x1 = (double)tla.mouseX();
-								Globals.Get().tempLine.y1 = (double)tla.mouseY();
+								Globals.Get().tempLine.x1 = tla.mouseX();
+								Globals.Get().tempLine.y1 = tla.mouseY();
 								double xOut = 0;
 								double yOut = 0;
 								int snapOutPencil = 0;
@@ -1983,10 +1976,8 @@ namespace LineRiderSL
 								snap(Globals.Get().tempLine.x1, Globals.Get().tempLine.y1, 1, Globals.Get().tempLine.inv, ref xOut, ref yOut, ref snapOutPencil, ref snappedLineOutPencil);
 								if (snapOutPencil != 0)
 								{
-									// yum is never read.
-									var yum = snapOutPencil == 2 ? -1 : 1;
-									Globals.Get().tempLine.x1 = (double)xOut;
-									Globals.Get().tempLine.y1 = (double)yOut;
+									Globals.Get().tempLine.x1 = xOut;
+									Globals.Get().tempLine.y1 = yOut;
 									Globals.Get().prevLine = snappedLineOutPencil;
 									Globals.Get().snaped = snapOutPencil;
 								}
@@ -2013,8 +2004,8 @@ namespace LineRiderSL
 								Globals.Get().prevLine = null;
 								Globals.Get().snaped = 0;
 								Globals.Get().tempLine.inv = Input.Get().KeyPressed(Key.Shift);
-								Globals.Get().tempLine.x1 = (double)tla.mouseX();
-								Globals.Get().tempLine.y1 = (double)tla.mouseY();
+								Globals.Get().tempLine.x1 = tla.mouseX();
+								Globals.Get().tempLine.y1 = tla.mouseY();
 								Globals.Get().tempLine.valid = false;
 								double xOut = 0;
 								double yOut = 0;
@@ -2023,9 +2014,8 @@ namespace LineRiderSL
 								snap(Globals.Get().tempLine.x1, Globals.Get().tempLine.y1, 1, Globals.Get().tempLine.inv, ref xOut, ref yOut, ref snapOutLine, ref snappedLineOutLine);
 								if (snapOutLine != 0)
 								{
-									var yum = snapOutLine == 2 ? -1 : 1;
-									Globals.Get().tempLine.x1 = (double)xOut;
-									Globals.Get().tempLine.y1 = (double)yOut;
+									Globals.Get().tempLine.x1 = xOut;
+									Globals.Get().tempLine.y1 = yOut;
 									Globals.Get().prevLine = snappedLineOutLine;
 									Globals.Get().snaped = snapOutLine;
 								}
@@ -2067,14 +2057,14 @@ namespace LineRiderSL
 							{
 								// Shift-click resets the scale to 1 about the screen centre before
 								// a drag starts.
-								var oldScale5 = (double)this.tla.tla_scale.ScaleX;
-								var newScale5 = 1;
-								tla.tla_scale.ScaleX = tla.tla_scale.ScaleY = (double)newScale5;
-								var newPosition = new Vector(PelvoMex.GameInfo.SCREEN_WIDTH * 0.5f + (Globals.Get().canvasX - PelvoMex.GameInfo.SCREEN_WIDTH * 0.5f) * ((double)newScale5 / (double)oldScale5), PelvoMex.GameInfo.SCREEN_HEIGHT * 0.5f + (Globals.Get().canvasY - PelvoMex.GameInfo.SCREEN_HEIGHT * 0.5f) * ((double)newScale5 / (double)oldScale5));
+								var oldScale = this.tla.tla_scale.ScaleX;
+								var newScale = 1;
+								tla.tla_scale.ScaleX = tla.tla_scale.ScaleY = (double)newScale;
+								var newPosition = new Vector(PelvoMex.GameInfo.SCREEN_WIDTH * 0.5f + (Globals.Get().canvasX - PelvoMex.GameInfo.SCREEN_WIDTH * 0.5f) * ((double)newScale / (double)oldScale), PelvoMex.GameInfo.SCREEN_HEIGHT * 0.5f + (Globals.Get().canvasY - PelvoMex.GameInfo.SCREEN_HEIGHT * 0.5f) * ((double)newScale / (double)oldScale));
 								tla.Position = newPosition;
 							}
-							Globals.Get().oldScale = (double)tla.tla_scale.ScaleX;
-							Globals.Get().oldY = (double)Input.Get().MouseGetPosY();
+							Globals.Get().oldScale = tla.tla_scale.ScaleX;
+							Globals.Get().oldY = Input.Get().MouseGetPosY();
 							bZooming = true;
 							pencilB.IsHitTestVisible = false;
 							lineB.IsHitTestVisible = false;
@@ -2123,8 +2113,8 @@ namespace LineRiderSL
 					swatches.IsHitTestVisible = true;
 					tla.startPoint.root.IsHitTestVisible = true;
 					tla.stopDrag();
-					Globals.Get().canvasX = (double)tla.position.X;
-					Globals.Get().canvasY = (double)tla.position.Y;
+					Globals.Get().canvasX = tla.position.X;
+					Globals.Get().canvasY = tla.position.Y;
 					tla.clear();
 					Globals.Get().drawing = false;
 					pointToStartPoint();
@@ -2267,7 +2257,7 @@ namespace LineRiderSL
 				{
 					// The final zoom is kept in bufScale, so OnStop restores this view after a
 					// ride.
-					Globals.Get().bufScale = (double)this.tla.tla_scale.ScaleX;
+					Globals.Get().bufScale = this.tla.tla_scale.ScaleX;
 					bZooming = false;
 				}
 			}
@@ -2410,32 +2400,32 @@ namespace LineRiderSL
 					// scale.
 					if (!Input.Get().KeyPressed(Key.Shift))
 					{
-						this.tla.tla_scale.ScaleX = this.tla.tla_scale.ScaleY = this.world.world_scale.ScaleX = this.world.world_scale.ScaleY = (double)Globals.Get().INVSCALE;
+						this.tla.tla_scale.ScaleX = this.tla.tla_scale.ScaleY = this.world.world_scale.ScaleX = this.world.world_scale.ScaleY = Globals.Get().INVSCALE;
 					}
-					this.world.world_scale.ScaleX = this.world.world_scale.ScaleY = (double)this.tla.tla_scale.ScaleY;
+					this.world.world_scale.ScaleX = this.world.world_scale.ScaleY = this.tla.tla_scale.ScaleY;
 					this.world.root.Visibility = Visibility.Visible;
 
 					if (Input.Get().KeyPressed(Key.Z))
 					{
-						var oldScale = (double)this.tla.tla_scale.ScaleX;
-						var newScale = (double)Math.Max(oldScale * 0.9f, 0.2f);
-						this.tla.tla_scale.ScaleX = this.tla.tla_scale.ScaleY = this.world.world_scale.ScaleX = this.world.world_scale.ScaleY = (double)newScale;
-						var newPosX = (double)((double)PelvoMex.GameInfo.SCREEN_WIDTH * 0.5f + (tla.position.X - (double)PelvoMex.GameInfo.SCREEN_WIDTH * 0.5f) * ((double)newScale / (double)oldScale));
-						var newPosY = (double)((double)PelvoMex.GameInfo.SCREEN_HEIGHT * 0.5f + (tla.position.Y - (double)PelvoMex.GameInfo.SCREEN_HEIGHT * 0.5f) * ((double)newScale / (double)oldScale));
+						var oldScale = this.tla.tla_scale.ScaleX;
+						var newScale = Math.Max(oldScale * 0.9f, 0.2f);
+						this.tla.tla_scale.ScaleX = this.tla.tla_scale.ScaleY = this.world.world_scale.ScaleX = this.world.world_scale.ScaleY = newScale;
+						var newPosX = PelvoMex.GameInfo.SCREEN_WIDTH * 0.5f + (tla.position.X - PelvoMex.GameInfo.SCREEN_WIDTH * 0.5f) * (newScale / oldScale);
+						var newPosY = PelvoMex.GameInfo.SCREEN_HEIGHT * 0.5f + (tla.position.Y - PelvoMex.GameInfo.SCREEN_HEIGHT * 0.5f) * (newScale / oldScale);
 						var newPosition = new Vector(newPosX, newPosY);
 						this.world.Position = newPosition;
 						this.tla.Position = newPosition;
 					}
 					if (Input.Get().KeyPressed(Key.X))
 					{
-						double oldScale3 = (double)this.tla.tla_scale.ScaleX;
-						var newScale3 = (double)Math.Min((double)oldScale3 * 1.1f, 4);
-						this.tla.tla_scale.ScaleX = this.tla.tla_scale.ScaleY = this.world.world_scale.ScaleX = this.world.world_scale.ScaleY = (double)newScale3;
-						var newPosX3 = (double)((double)PelvoMex.GameInfo.SCREEN_WIDTH * 0.5f + (tla.position.X - (double)PelvoMex.GameInfo.SCREEN_WIDTH * 0.5f) * ((double)newScale3 / (double)oldScale3));
-						var newPosY3 = (double)((double)PelvoMex.GameInfo.SCREEN_HEIGHT * 0.5f + (tla.position.Y - (double)PelvoMex.GameInfo.SCREEN_HEIGHT * 0.5f) * ((double)newScale3 / (double)oldScale3));
-						var newPosition3 = new Vector(newPosX3, newPosY3);
-						this.world.Position = newPosition3;
-						this.tla.Position = newPosition3;
+						double oldScale = this.tla.tla_scale.ScaleX;
+						var newScale = Math.Min(oldScale * 1.1f, 4);
+						this.tla.tla_scale.ScaleX = this.tla.tla_scale.ScaleY = this.world.world_scale.ScaleX = this.world.world_scale.ScaleY = newScale;
+						var newPosX = PelvoMex.GameInfo.SCREEN_WIDTH * 0.5f + (tla.position.X - PelvoMex.GameInfo.SCREEN_WIDTH * 0.5f) * (newScale / oldScale);
+						var newPosY = PelvoMex.GameInfo.SCREEN_HEIGHT * 0.5f + (tla.position.Y - PelvoMex.GameInfo.SCREEN_HEIGHT * 0.5f) * (newScale / oldScale);
+						var newPosition = new Vector(newPosX, newPosY);
+						this.world.Position = newPosition;
+						this.tla.Position = newPosition;
 					}
 
 					text_help.Visibility = Visibility.Collapsed;
@@ -2506,7 +2496,7 @@ namespace LineRiderSL
 				this.tla.startPoint.root.Visibility = Visibility.Visible;
 				var startCache = new Vector(Globals.Get().canvasX, Globals.Get().canvasY);
 				tla.Position = startCache;
-				tla.tla_scale.ScaleX = tla.tla_scale.ScaleY = (double)Globals.Get().bufScale;
+				tla.tla_scale.ScaleX = tla.tla_scale.ScaleY = Globals.Get().bufScale;
 				foreach (var line in Globals.Get().lines.Values)
 				{
 					renderLine(line);
@@ -2614,8 +2604,8 @@ namespace LineRiderSL
 				Globals.Get().saveData.version = 1;
 				Globals.Get().saveData.title = trackTitle;
 				Globals.Get().saveData.totLines = Globals.Get().totLines;
-				Globals.Get().saveData.startPointX = (double)this.tla.startPoint.position.X;
-				Globals.Get().saveData.startPointY = (double)this.tla.startPoint.position.Y;
+				Globals.Get().saveData.startPointX = this.tla.startPoint.position.X;
+				Globals.Get().saveData.startPointY = this.tla.startPoint.position.Y;
 				if (Globals.Get().saveData.data.Count > 0)
 				{
 					Globals.Get().saveData.data.Clear();
@@ -2624,10 +2614,10 @@ namespace LineRiderSL
 				{
 					var line = Globals.Get().lines[name];
 					Globals.Get().saveData.data.Add(new LRTrackLineData());
-					Globals.Get().saveData.data[Globals.Get().saveData.data.Count - 1].x1 = (double)line.x1;
-					Globals.Get().saveData.data[Globals.Get().saveData.data.Count - 1].y1 = (double)line.y1;
-					Globals.Get().saveData.data[Globals.Get().saveData.data.Count - 1].x2 = (double)line.x2;
-					Globals.Get().saveData.data[Globals.Get().saveData.data.Count - 1].y2 = (double)line.y2;
+					Globals.Get().saveData.data[Globals.Get().saveData.data.Count - 1].x1 = line.x1;
+					Globals.Get().saveData.data[Globals.Get().saveData.data.Count - 1].y1 = line.y1;
+					Globals.Get().saveData.data[Globals.Get().saveData.data.Count - 1].x2 = line.x2;
+					Globals.Get().saveData.data[Globals.Get().saveData.data.Count - 1].y2 = line.y2;
 					Globals.Get().saveData.data[Globals.Get().saveData.data.Count - 1].lim = line.lim;
 					Globals.Get().saveData.data[Globals.Get().saveData.data.Count - 1].inv = line.inv;
 					Globals.Get().saveData.data[Globals.Get().saveData.data.Count - 1].prevLine = line.prevLine;
@@ -2639,19 +2629,17 @@ namespace LineRiderSL
 					Globals.Get().saveData.movieData.Clear();
 				}
 				foreach(int frame in Globals.Get().movieData.Keys) {
-					var theFrameNumber = frame;
-					Globals.Get().saveData.movieData.Add(theFrameNumber, new LRMovieData());
+					Globals.Get().saveData.movieData.Add(frame, new LRMovieData());
 					// Each frame is copied by loading it into the live state and saving it again,
 					// so this overwrites the current point data.
-					Globals.Get().movieData[theFrameNumber].LoadCurrentFrameData();
-					Globals.Get().saveData.movieData[theFrameNumber].SaveCurrentFrameData();
+					Globals.Get().movieData[frame].LoadCurrentFrameData();
+					Globals.Get().saveData.movieData[frame].SaveCurrentFrameData();
 				}
 				if(Globals.Get().saveData.movieZoomData.Count > 0) {
 					Globals.Get().saveData.movieZoomData.Clear();
 				}
 				foreach(int frame in Globals.Get().movieZoomData.Keys) {
-					var theFrameNumber = frame;
-					Globals.Get().saveData.movieZoomData.Add(theFrameNumber, Globals.Get().movieZoomData[theFrameNumber]);
+					Globals.Get().saveData.movieZoomData.Add(frame, Globals.Get().movieZoomData[frame]);
 				}
 				return Globals.Get().saveData;
 			}
@@ -2673,15 +2661,15 @@ namespace LineRiderSL
 			int remainingLinesToLoad = linez.Count;
 			// Lines are added in batches of 0.2% of the total, at least 1. For example, 5000 lines
 			// give 10 per pass, and the percentage text is updated after each batch.
-			int numberOfLinesAddedPerFrame = (int)Math.Max(1, Math.Round((double)remainingLinesToLoad * 0.002));
+			int numberOfLinesAddedPerFrame = (int)Math.Max(1, Math.Round(remainingLinesToLoad * 0.002));
 			loadBounds(linez);
 			showAll();
 			// A small track is not zoomed past 1:1; the view is reset to scale 1 at the origin
 			// instead.
 			if (this.tla.tla_scale.ScaleX > 1)
 			{
-				this.tla.tla_scale.ScaleX = this.tla.tla_scale.ScaleY = Globals.Get().bufScale = Convert.ToDouble("1");
-				Globals.Get().canvasY = Globals.Get().canvasX = Convert.ToDouble("0");
+				this.tla.tla_scale.ScaleX = this.tla.tla_scale.ScaleY = Globals.Get().bufScale = 1;
+				Globals.Get().canvasY = Globals.Get().canvasX = 0;
 				this.tla.Position = new Vector(Globals.Get().canvasX, Globals.Get().canvasY);
 			}
 			while (true)
@@ -2745,22 +2733,20 @@ namespace LineRiderSL
 				Globals.Get().movieData.Clear();
 			}
 			foreach(int frame in loadData.movieData.Keys) {
-				var theFrameNumber = frame;
-				Globals.Get().movieData.Add(theFrameNumber, new LRMovieData());
+				Globals.Get().movieData.Add(frame, new LRMovieData());
 				// Each frame is copied through the live point state, so loading a movie leaves the
 				// rider posed at the last frame copied.
-				loadData.movieData[theFrameNumber].LoadCurrentFrameData();
-				Globals.Get().movieData[theFrameNumber].SaveCurrentFrameData();
+				loadData.movieData[frame].LoadCurrentFrameData();
+				Globals.Get().movieData[frame].SaveCurrentFrameData();
 			}
 			if(Globals.Get().movieZoomData.Count > 0) {
 				Globals.Get().movieZoomData.Clear();
 			}
 			foreach(int frame in loadData.movieZoomData.Keys) {
-				var theFrameNumber = frame;
-				Globals.Get().movieZoomData.Add(theFrameNumber, loadData.movieZoomData[theFrameNumber]);
+				Globals.Get().movieZoomData.Add(frame, loadData.movieZoomData[frame]);
 			}
 			// The movie length counts frames, not stored samples. For example, 40 stored samples
-			// with a skip of 3 give a length of 120, and the gaps are filled by interpolation
+			// with a skip of 4 give a length of 160, and the gaps are filled by interpolation
 			// during playback.
 			Globals.Get().iCurMovieLength = loadData.movieData.Count * Globals.Get().MOVIE_FRAME_SKIP;
 
@@ -3371,22 +3357,22 @@ namespace LineRiderSL
 						lr2.startPointY = culturalCatchAll (xmlD.Element ("LRTrackData").Element ("startPointY").Value);
 						lr2.title = xmlD.Element ("LRTrackData").Element ("title").Value;
 						lr2.bEditable = Convert.ToBoolean (xmlD.Element ("LRTrackData").Element ("bEditable").Value);
-						lr2.version = Convert.ToInt32 (string.Format (CultureInfo.InvariantCulture, "{0}", xmlD.Element ("LRTrackData").Element ("version").Value));
-						lr2.totLines = Convert.ToInt32 (string.Format (CultureInfo.InvariantCulture, "{0}", xmlD.Element ("LRTrackData").Element ("totLines").Value));
+						lr2.version = Convert.ToInt32 (xmlD.Element ("LRTrackData").Element ("version").Value);
+						lr2.totLines = Convert.ToInt32 (xmlD.Element ("LRTrackData").Element ("totLines").Value);
 						listOfLRs.Add (lr2);
 						// Version "1" tracks separate fields with ','; later versions use '|'.
 						// This matters because a ',' could also be a decimal separator.
-						var decimalIndicator = "|";
+						var fieldSeparator = "|";
 						var version = xmlD.Element ("LRTrackData").Element ("version").Value;
 						if (version == "1") {
-							decimalIndicator = ",";
+							fieldSeparator = ",";
 						}
 						// Movie data
 						var movieZoomDatastrings = xmlD.Descendants ("mzd");
 						foreach (var trackdata in listOfLRs) {
 							foreach (var dataxml in xmlD.Descendants("LRTLD")) {
 								// inv|lim|name|nameInt|nextLine|prevLine|type|x1|x2|y1|y2
-								var resultStrings = dataxml.Value.Split (decimalIndicator.ToCharArray ());
+								var resultStrings = dataxml.Value.Split (fieldSeparator.ToCharArray ());
 								var result = new LRTrackLineData ();
 								result.inv = Convert.ToBoolean (resultStrings [0]);
 								result.lim = Convert.ToInt32 (resultStrings [1]);
@@ -3401,7 +3387,6 @@ namespace LineRiderSL
 								result.y2 = culturalCatchAll (resultStrings [10]);
 								trackdata.data.Add (result);
 							}
-							int frameCounter = 0;
 							foreach (var dataxml in xmlD.Descendants("movieData")) {
 								var movieDataObject = new LRMovieData();
 
@@ -3410,13 +3395,8 @@ namespace LineRiderSL
 								// The writer puts the separator before every value, so the leading
 								// one is removed before splitting. Without this the first field
 								// would be empty.
-								if(xmlSub.StartsWith(decimalIndicator)) xmlSub = xmlSub.Substring(1,xmlSub.Length-1);
-								// A physics step runs when not replaying, unless slow motion is
-								// on; in slow motion it runs only once the simulated-frame counter
-								// is 4 or more ahead of the last simulated frame. During replay it
-								// runs every tick. Because && binds tighter than ||, the final "||
-								// bMoviePlayback" applies on its own.
-								var resultStringsMovie = xmlSub.Split (decimalIndicator.ToCharArray ());
+								if(xmlSub.StartsWith(fieldSeparator)) xmlSub = xmlSub.Substring(1,xmlSub.Length-1);
+								var resultStringsMovie = xmlSub.Split (fieldSeparator.ToCharArray ());
 								// Starting the index at 2 (or 4 for sticks) forces a new point on
 								// the first value. A point is added only after all its coordinates
 								// are read, so a trailing partial group is dropped.
@@ -3437,8 +3417,8 @@ namespace LineRiderSL
 
 								// Dots2
 								xmlSub = dataxml.Element("dots2").Value;
-								if(xmlSub.StartsWith(decimalIndicator)) xmlSub = xmlSub.Substring(1,xmlSub.Length-1);
-								resultStringsMovie = xmlSub.Split (decimalIndicator.ToCharArray ());
+								if(xmlSub.StartsWith(fieldSeparator)) xmlSub = xmlSub.Substring(1,xmlSub.Length-1);
+								resultStringsMovie = xmlSub.Split (fieldSeparator.ToCharArray ());
 								xmlIndex = 2;
 								for (int i = 0; i < resultStringsMovie.Count(); i++) {
 									if (xmlIndex == 2) {
@@ -3455,8 +3435,8 @@ namespace LineRiderSL
 
 								// Edges
 								xmlSub = dataxml.Element("edges").Value;
-								if(xmlSub.StartsWith(decimalIndicator)) xmlSub = xmlSub.Substring(1,xmlSub.Length-1);
-								resultStringsMovie = xmlSub.Split (decimalIndicator.ToCharArray ());
+								if(xmlSub.StartsWith(fieldSeparator)) xmlSub = xmlSub.Substring(1,xmlSub.Length-1);
+								resultStringsMovie = xmlSub.Split (fieldSeparator.ToCharArray ());
 								xmlIndex = 4;
 								LRMovieDataStick dataStickToAdd = null;
 								for (int i = 0; i < resultStringsMovie.Count(); i++) {
@@ -3476,8 +3456,8 @@ namespace LineRiderSL
 
 								// Edges 2
 								xmlSub = dataxml.Element("edges2").Value;
-								if(xmlSub.StartsWith(decimalIndicator)) xmlSub = xmlSub.Substring(1,xmlSub.Length-1);
-								resultStringsMovie = xmlSub.Split (decimalIndicator.ToCharArray ());
+								if(xmlSub.StartsWith(fieldSeparator)) xmlSub = xmlSub.Substring(1,xmlSub.Length-1);
+								resultStringsMovie = xmlSub.Split (fieldSeparator.ToCharArray ());
 								xmlIndex = 4;
 								for (int i = 0; i < resultStringsMovie.Count(); i++) {
 									if (xmlIndex == 4) {
@@ -3497,15 +3477,13 @@ namespace LineRiderSL
 								// The frame number comes from the k attribute, so sparse frame
 								// numbers survive a round trip.
 								trackdata.movieData.Add(Convert.ToInt32(dataxml.Attribute("k").Value),movieDataObject);
-								frameCounter++;
 							}
 							foreach(var mzd in movieZoomDatastrings) {
 								trackdata.movieZoomData.Add(Convert.ToInt32(mzd.Attribute("k").Value),culturalCatchAll(mzd.Value));
 							}
 							this.OnLoadTrack(trackdata);
 						}
-					} catch(Exception ie) {
-						var ifsd = ie.Message;
+					} catch(Exception) {
 						// The track could not be read: the failure popup replaces the one that asked for it.
 						stub_ToMainContainer("showISOErrorPopup", new string[] { });
 						break;
@@ -3626,7 +3604,7 @@ namespace LineRiderSL
 						trackDataString.Append("</movieData>");
 					}
 					for(int i = 0; i < dataToPersist.movieZoomData.Count; i++) {
-						var dataPoint = (double)dataToPersist.movieZoomData[i];
+						var dataPoint = dataToPersist.movieZoomData[i];
 						trackDataString.Append("<movieZoomData>");
 						trackDataString.Append("<value>"+dataPoint.ToString()+"</value>");
 						trackDataString.Append("</movieZoomData>");
@@ -3651,7 +3629,7 @@ namespace LineRiderSL
 		{
 			// Always writes version 2 with '|', which the loader reads as a non-comma format.
 			var version = "2";
-			var decimalIndicator = "|";
+			var fieldSeparator = "|";
 			try
 			{
 				if (dataToPersist != null)
@@ -3665,37 +3643,37 @@ namespace LineRiderSL
 						trackDataString.Append("<LRTLD>");
 
 						trackDataString.Append(lr.inv.ToString());
-						trackDataString.Append(decimalIndicator+lr.lim.ToString());
-						trackDataString.Append(decimalIndicator+lr.name.ToString());
-						trackDataString.Append(decimalIndicator+lr.nameInt.ToString());
+						trackDataString.Append(fieldSeparator+lr.lim.ToString());
+						trackDataString.Append(fieldSeparator+lr.name.ToString());
+						trackDataString.Append(fieldSeparator+lr.nameInt.ToString());
 
 						// A null link makes ToString throw; the catch writes an empty field so the
 						// column count stays at 11.
 						try
 						{
-							trackDataString.Append(decimalIndicator + lr.nextLine.ToString());
+							trackDataString.Append(fieldSeparator + lr.nextLine.ToString());
 						}
 						catch
 						{
 							// Only the separator is written, so the link reads back as an empty
 							// string.
-							trackDataString.Append(decimalIndicator);
+							trackDataString.Append(fieldSeparator);
 						}
 
 						try
 						{
-							trackDataString.Append(decimalIndicator + lr.prevLine.ToString());
+							trackDataString.Append(fieldSeparator + lr.prevLine.ToString());
 						}
 						catch
 						{
-							trackDataString.Append(decimalIndicator);
+							trackDataString.Append(fieldSeparator);
 						}
 
-						trackDataString.Append(decimalIndicator+lr.type.ToString());
-						trackDataString.Append(decimalIndicator+lr.x1.ToString(CultureInfo.InvariantCulture));
-						trackDataString.Append(decimalIndicator+lr.x2.ToString(CultureInfo.InvariantCulture));
-						trackDataString.Append(decimalIndicator+lr.y1.ToString(CultureInfo.InvariantCulture));
-						trackDataString.Append(decimalIndicator+lr.y2.ToString(CultureInfo.InvariantCulture));
+						trackDataString.Append(fieldSeparator+lr.type.ToString());
+						trackDataString.Append(fieldSeparator+lr.x1.ToString(CultureInfo.InvariantCulture));
+						trackDataString.Append(fieldSeparator+lr.x2.ToString(CultureInfo.InvariantCulture));
+						trackDataString.Append(fieldSeparator+lr.y1.ToString(CultureInfo.InvariantCulture));
+						trackDataString.Append(fieldSeparator+lr.y2.ToString(CultureInfo.InvariantCulture));
 
 						trackDataString.Append("</LRTLD>");
 					}
@@ -3709,36 +3687,35 @@ namespace LineRiderSL
 					trackDataString.Append("<version>"+version+"</version>");
 
 					foreach(int frame in dataToPersist.movieData.Keys) {
-						var frameInt = frame;
-						var dataPoint = dataToPersist.movieData[frameInt];
-						trackDataString.Append("<movieData k=\""+frameInt.ToString()+"\">");
+						var dataPoint = dataToPersist.movieData[frame];
+						trackDataString.Append("<movieData k=\""+frame.ToString()+"\">");
 
 						trackDataString.Append("<dots>");
 						foreach(var point in dataPoint.dots) {
-							trackDataString.Append(decimalIndicator+point.x.ToString(CultureInfo.InvariantCulture));
-							trackDataString.Append(decimalIndicator+point.y.ToString(CultureInfo.InvariantCulture));
+							trackDataString.Append(fieldSeparator+point.x.ToString(CultureInfo.InvariantCulture));
+							trackDataString.Append(fieldSeparator+point.y.ToString(CultureInfo.InvariantCulture));
 						}
 						trackDataString.Append("</dots>");
 						trackDataString.Append("<dots2>");
 						foreach(var point in dataPoint.dots2) {
-							trackDataString.Append(decimalIndicator+point.x.ToString(CultureInfo.InvariantCulture));
-							trackDataString.Append(decimalIndicator+point.y.ToString(CultureInfo.InvariantCulture));
+							trackDataString.Append(fieldSeparator+point.x.ToString(CultureInfo.InvariantCulture));
+							trackDataString.Append(fieldSeparator+point.y.ToString(CultureInfo.InvariantCulture));
 						}
 						trackDataString.Append("</dots2>");
 						trackDataString.Append("<edges>");
 						foreach(var point in dataPoint.edges) {
-							trackDataString.Append(decimalIndicator+point.a.x.ToString(CultureInfo.InvariantCulture));
-							trackDataString.Append(decimalIndicator+point.a.y.ToString(CultureInfo.InvariantCulture));
-							trackDataString.Append(decimalIndicator+point.b.x.ToString(CultureInfo.InvariantCulture));
-							trackDataString.Append(decimalIndicator+point.b.y.ToString(CultureInfo.InvariantCulture));
+							trackDataString.Append(fieldSeparator+point.a.x.ToString(CultureInfo.InvariantCulture));
+							trackDataString.Append(fieldSeparator+point.a.y.ToString(CultureInfo.InvariantCulture));
+							trackDataString.Append(fieldSeparator+point.b.x.ToString(CultureInfo.InvariantCulture));
+							trackDataString.Append(fieldSeparator+point.b.y.ToString(CultureInfo.InvariantCulture));
 						}
 						trackDataString.Append("</edges>");
 						trackDataString.Append("<edges2>");
 						foreach(var point in dataPoint.edges2) {
-							trackDataString.Append(decimalIndicator+point.a.x.ToString(CultureInfo.InvariantCulture));
-							trackDataString.Append(decimalIndicator+point.a.y.ToString(CultureInfo.InvariantCulture));
-							trackDataString.Append(decimalIndicator+point.b.x.ToString(CultureInfo.InvariantCulture));
-							trackDataString.Append(decimalIndicator+point.b.y.ToString(CultureInfo.InvariantCulture));
+							trackDataString.Append(fieldSeparator+point.a.x.ToString(CultureInfo.InvariantCulture));
+							trackDataString.Append(fieldSeparator+point.a.y.ToString(CultureInfo.InvariantCulture));
+							trackDataString.Append(fieldSeparator+point.b.x.ToString(CultureInfo.InvariantCulture));
+							trackDataString.Append(fieldSeparator+point.b.y.ToString(CultureInfo.InvariantCulture));
 						}
 						trackDataString.Append("</edges2>");
 
@@ -3747,9 +3724,8 @@ namespace LineRiderSL
 
 
 					foreach(int frame in dataToPersist.movieZoomData.Keys) {
-						var frameInt = frame;
-						var dataPoint = (double)dataToPersist.movieZoomData[frameInt];
-						trackDataString.Append("<mzd k=\""+frameInt.ToString()+"\">"+dataPoint.ToString(CultureInfo.InvariantCulture)+"</mzd>");
+						var dataPoint = dataToPersist.movieZoomData[frame];
+						trackDataString.Append("<mzd k=\""+frame.ToString()+"\">"+dataPoint.ToString(CultureInfo.InvariantCulture)+"</mzd>");
 					}
 
 					trackDataString.Append("</LRTrackData>");

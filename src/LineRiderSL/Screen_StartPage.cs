@@ -21,12 +21,12 @@ namespace LineRiderSL
 
         Canvas whiteOut = null;
 
-        double kill = -40;
+        double introFrame = -40;
 
         public Screen_StartPage()
         {
             StreamReader sr = new StreamReader(this.GetType().Assembly.GetManifestResourceStream("linerider.Silverlight.Main.LineRiderSL.Assets.StartPage.xaml"));
-            root = (FrameworkElement)InitializeFromXaml(sr.ReadToEnd());
+            root = InitializeFromXaml(sr.ReadToEnd());
             sr.Close();
 
             PlayButton = (FrameworkElement)root.FindName("PlayButton");
@@ -52,27 +52,27 @@ namespace LineRiderSL
         }
 
         /// <summary>
-        /// kill counts frames from -40 up to 200. The logo fades in until 33, the second logo fades
+        /// introFrame counts frames from -40 up to 200. The logo fades in until 33, the second logo fades
         /// in from 60 to 110, both fade out from about 100, and whiteOut fades from 150.
         /// </summary>
         void sb_Completed(object sender, EventArgs e)
         {
-            if (kill < 33)
-            { logo.Opacity = (kill * 3 / 100); }
-            if (kill > 60 && kill < 110)
-            { dalneroLogo.Opacity = 2.0 * ((kill - 60) / 100); }
-            if (kill > 100 && kill < 160)
+            if (introFrame < 33)
+            { logo.Opacity = (introFrame * 3 / 100); }
+            if (introFrame > 60 && introFrame < 110)
+            { dalneroLogo.Opacity = 2.0 * ((introFrame - 60) / 100); }
+            if (introFrame > 100 && introFrame < 160)
             {
                 logo.Opacity -= 0.02;
-                if (kill > 110)
+                if (introFrame > 110)
                 { dalneroLogo.Opacity -= 0.02; }
             }
-            if (kill > 150)
+            if (introFrame > 150)
                 whiteOut.Opacity -= 0.02;
-            kill++;
+            introFrame++;
 
             // Restarting stops at 200; whiteOut is then collapsed so it no longer covers the page.
-            if (kill < 200)
+            if (introFrame < 200)
             { sb.Begin(); }
             else
             {

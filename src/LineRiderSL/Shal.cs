@@ -16,7 +16,7 @@ namespace LineRiderSL
         {
             double dx = a.x - b.x;
             double dy = a.y - b.y;
-            double dist = (double)Math.Sqrt(dx * dx + dy * dy);
+            double dist = Math.Sqrt(dx * dx + dy * dy);
             // Coincident points give dist 0 and a NaN correction. Example: rest length 10 and
             // distance 12 give corr 1/6, which pulls b 2 units toward a.
             double corr = (dist - restLength) / (dist);

@@ -144,7 +144,7 @@ System.IO.Stream stream = this.GetType().Assembly.GetManifestResourceStream("lin
         {
           // The drag uses the current zoom scale so that the marker follows the mouse in screen
           // units.
-          startDrag( (double)parentScreen.tla.tla_scale.ScaleX );
+          startDrag( parentScreen.tla.tla_scale.ScaleX );
         }
       }
     }

@@ -4,8 +4,8 @@ using PelvoMex;
 namespace LineRiderSL
 {
     /// <summary>
-    /// Rider figure built from an embedded XAML resource; the named parts and their transforms are
-    /// looked up once in the constructor.
+    /// Track layer built from an embedded XAML resource: the lines, the start point, the flag and a
+    /// still copy of the rider; the named parts and their transforms are looked up once in the constructor.
     /// </summary>
     public class Tla : LineObject
     {
@@ -53,7 +53,7 @@ namespace LineRiderSL
             // The resource name must match the embedded asset exactly or stream is null and
             // reading it throws.
             System.IO.Stream stream = GetType().Assembly.GetManifestResourceStream("linerider.Silverlight.Main.LineRiderSL.Assets.tla.xaml");
-            root = (System.Windows.FrameworkElement)(System.Windows.FrameworkElement)InitializeFromXaml(new System.IO.StreamReader(stream).ReadToEnd());
+            root = InitializeFromXaml(new System.IO.StreamReader(stream).ReadToEnd());
             stream.Close();
 
             startPoint = new StartPoint();
@@ -61,7 +61,7 @@ namespace LineRiderSL
             // the flag stops it from being inserted twice.
             if (startPoint.root != null && !startPoint.bHasBeenInitialized)
             {
-                ((System.Windows.Controls.Canvas)(System.Windows.FrameworkElement)root).Children.Insert(0, startPoint.root);
+                ((System.Windows.Controls.Canvas)root).Children.Insert(0, startPoint.root);
                 startPoint.bHasBeenInitialized = true;
             }
             startPoint.Init();
@@ -130,15 +130,15 @@ namespace LineRiderSL
         }
 
         /// <summary>
-        /// Converts a point from figure space to screen space using only the tla scale and the
+        /// Converts a point from track space to screen space using only the tla scale and the
         /// position, without rotation. It replaces point1 with a new object, so other holders of
         /// the old Point see no change.
         /// </summary>
         public void localToGlobal(ref Point point1)
         {
             Point tmp = new Point();
-            tmp.x = (double)(point1.x * tla_scale.ScaleX + position.X);
-            tmp.y = (double)(point1.y * tla_scale.ScaleY + position.Y);
+            tmp.x = point1.x * tla_scale.ScaleX + position.X;
+            tmp.y = point1.y * tla_scale.ScaleY + position.Y;
             point1 = tmp;
         }
 

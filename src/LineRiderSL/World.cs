@@ -59,7 +59,7 @@ namespace LineRiderSL
             string xaml = new StreamReader(stream).ReadToEnd();
             stream.Close();
 
-            root = (FrameworkElement)InitializeFromXaml(xaml);
+            root = InitializeFromXaml(xaml);
 
             // These use "as", so a missing or wrongly typed transform leaves the field null
             // instead of throwing here.

@@ -17,7 +17,7 @@ namespace LineRiderSL
         {
             double dx = a.x - b.x;
             double dy = a.y - b.y;
-            double currLength = (double)Math.Sqrt(dx * dx + dy * dy);
+            double currLength = Math.Sqrt(dx * dx + dy * dy);
             double correction = (currLength - restLength) / currLength * 0.5f;
             double correctionX = dx * correction;
             double correctionY = dy * correction;
@@ -37,7 +37,7 @@ namespace LineRiderSL
         {
             double dx = a.x - b.x;
             double dy = a.y - b.y;
-            restLength = (double)Math.Sqrt(dx * dx + dy * dy);
+            restLength = Math.Sqrt(dx * dx + dy * dy);
         }
 
         public Stick()
