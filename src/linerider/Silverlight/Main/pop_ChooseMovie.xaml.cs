@@ -16,11 +16,11 @@ namespace linerider.Silverlight.Main
         /// <summary>
         /// Host callback; every action goes through it and is dropped when nothing is subscribed.
         /// </summary>
-        private event CallbackDelegate cf;
+        private event CallbackDelegate callback;
         public event CallbackDelegate hostContainerCallback
         {
-            add { cf += value; }
-            remove { cf -= value; }
+            add { callback += value; }
+            remove { callback -= value; }
         }
 
         public pop_ChooseMovie()
@@ -34,14 +34,14 @@ namespace linerider.Silverlight.Main
         /// </summary>
         public void initValues()
         {
-            if (cf != null)
-                cf(new CallbackEventArgs("clicked", "CloudLoadTracksForChooseScreen", null));
+            if (callback != null)
+                callback(new CallbackEventArgs("clicked", "CloudLoadTracksForChooseScreen", null));
         }
 
         public void initValues2()
         {
-            if (cf != null)
-                cf(new CallbackEventArgs("clicked", "CloudLoadTracksForChooseScreen2", null));
+            if (callback != null)
+                callback(new CallbackEventArgs("clicked", "CloudLoadTracksForChooseScreen2", null));
         }
 
         private void butOK_Click(object sender, RoutedEventArgs e)
@@ -49,11 +49,11 @@ namespace linerider.Silverlight.Main
             try
             {
                 // Each list item is expected to be a TextBlock whose Text is the name and whose
-                // Tag is the address string.
+                // Tag is the movie id.
                 string trackName = (lbMovies.SelectedItem as TextBlock).Text;
-                string trackURL = (string)((TextBlock)(lbMovies.SelectedItem)).Tag;
-                if (cf != null)
-                    cf(new CallbackEventArgs("clicked", "movieChosenToShareWithMSN", trackName + "^" + trackURL));
+                string movieID = (string)((TextBlock)(lbMovies.SelectedItem)).Tag;
+                if (callback != null)
+                    callback(new CallbackEventArgs("clicked", "movieChosenToShareWithMSN", trackName + "^" + movieID));
 
             }
             catch (Exception)
@@ -63,8 +63,8 @@ namespace linerider.Silverlight.Main
 
         private void butCancel_Click(object sender, RoutedEventArgs e)
         {
-            if (cf != null)
-                cf(new CallbackEventArgs("clicked", "movieNotChosenToShareWithMSN", null));
+            if (callback != null)
+                callback(new CallbackEventArgs("clicked", "movieNotChosenToShareWithMSN", null));
         }
 
         /// <summary>
@@ -72,8 +72,8 @@ namespace linerider.Silverlight.Main
         /// </summary>
         private void canClose_MouseLeftButtonUp(object sender, MouseButtonEventArgs e)
         {
-            if (cf != null)
-                cf(new CallbackEventArgs("clicked", "movieNotChosenToShareWithMSN", null));
+            if (callback != null)
+                callback(new CallbackEventArgs("clicked", "movieNotChosenToShareWithMSN", null));
         }
     }
 }

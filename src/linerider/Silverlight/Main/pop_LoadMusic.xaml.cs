@@ -131,7 +131,7 @@ namespace linerider.Silverlight.Main
         void rs_songSelected(CallbackEventArgs args)
         {
             optSongList.IsChecked = true;
-            string song = (string)args.Value;
+            string song = args.Value;
             txtSongSelected.Text = song;
             txtCurrentlySelected.Text = "Currently selected : " + song;
         }

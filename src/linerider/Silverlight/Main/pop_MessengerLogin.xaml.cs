@@ -12,7 +12,7 @@ namespace linerider.Silverlight.Main
 {
     public partial class pop_MessengerLogin : UserControl, IPopup
     {
-      private CallbackDelegate instance;
+      private CallbackDelegate callback;
 
       public pop_MessengerLogin()
         {
@@ -23,20 +23,20 @@ namespace linerider.Silverlight.Main
        {
          add
          {
-           instance = instance + value;
+           callback += value;
          }
          remove
          {
-           instance = instance - value;
+           callback -= value;
          }
        }
 
    
       private void Image_MouseLeftButtonUp(object sender, MouseButtonEventArgs e)
       {
-        if (instance != null)
+        if (callback != null)
         {
-          instance(new CallbackEventArgs("clicked", "closePopup", null));
+          callback(new CallbackEventArgs("clicked", "closePopup", null));
         }
       }
     

@@ -110,10 +110,7 @@ namespace linerider.Silverlight.Main
 
                 }
             }
-            catch (Exception e1) {
-
-                string message=e1.Message;
-
+            catch (Exception) {
             }
         }
 
@@ -255,16 +252,16 @@ namespace linerider.Silverlight.Main
                         {
 
                             LineRiderSL.LRTrackLineData NewLineData = new LineRiderSL.LRTrackLineData();
-                            NewLineData.x1 = (double)(Convert.ToDouble(ObjScripLines.GetProperty(0)));
-                            NewLineData.y1 = (double)(Convert.ToDouble(ObjScripLines.GetProperty(1)));
-                            NewLineData.x2 = (double)(Convert.ToDouble(ObjScripLines.GetProperty(2)));
-                            NewLineData.y2 = (double)(Convert.ToDouble(ObjScripLines.GetProperty(3)));
-                            NewLineData.lim = (int)(Convert.ToInt32(ObjScripLines.GetProperty(4)));
-                            NewLineData.inv = (bool)(Convert.ToBoolean(ObjScripLines.GetProperty(5)));
-                            NewLineData.prevLine = (String)(Convert.ToString(ObjScripLines.GetProperty(6)));
-                            NewLineData.nextLine = (String)(Convert.ToString(ObjScripLines.GetProperty(7)));
-                            NewLineData.name = (String)(Convert.ToString(ObjScripLines.GetProperty(8)));
-                            NewLineData.type = (int)(Convert.ToInt32(ObjScripLines.GetProperty(9)));
+                            NewLineData.x1 = Convert.ToDouble(ObjScripLines.GetProperty(0));
+                            NewLineData.y1 = Convert.ToDouble(ObjScripLines.GetProperty(1));
+                            NewLineData.x2 = Convert.ToDouble(ObjScripLines.GetProperty(2));
+                            NewLineData.y2 = Convert.ToDouble(ObjScripLines.GetProperty(3));
+                            NewLineData.lim = Convert.ToInt32(ObjScripLines.GetProperty(4));
+                            NewLineData.inv = Convert.ToBoolean(ObjScripLines.GetProperty(5));
+                            NewLineData.prevLine = Convert.ToString(ObjScripLines.GetProperty(6));
+                            NewLineData.nextLine = Convert.ToString(ObjScripLines.GetProperty(7));
+                            NewLineData.name = Convert.ToString(ObjScripLines.GetProperty(8));
+                            NewLineData.type = Convert.ToInt32(ObjScripLines.GetProperty(9));
                             track.data.Add(NewLineData);
                         }
                         x++;
@@ -273,13 +270,13 @@ namespace linerider.Silverlight.Main
 
                     // startLine must hold at least two numbers, or this throws and the import
                     // fails.
-                    track.startPointX = (double)(startline[0]);
-                    track.startPointY = (double)(startline[1]);
-                    track.title = (String)title;
-                    track.totLines = (int)(Convert.ToInt32(totLines));
+                    track.startPointX = startline[0];
+                    track.startPointY = startline[1];
+                    track.title = title;
+                    track.totLines = Convert.ToInt32(totLines);
                     // The version is parsed with the decimal point, whatever the culture, and
                     // rounded to the nearest int, so "6.2" becomes 6.
-                    track.version = (int)(Convert.ToInt32(Convert.ToDouble(version, System.Globalization.CultureInfo.InvariantCulture)));
+                    track.version = Convert.ToInt32(Convert.ToDouble(version, System.Globalization.CultureInfo.InvariantCulture));
 
                     if (this.hostContainerCallback != null)
                     {

@@ -16,7 +16,7 @@ namespace linerider.Silverlight.Main
     public event CallbackDelegate hostContainerCallback;
     private bool loginFromMessenger = false;
     private string _password = string.Empty;
-    private char _passwordChar = Convert.ToChar("*");
+    private char _passwordChar = '*';
 
     /// <summary>
     /// A status of loggingIn hides canLogin, so the form is not offered while a sign-in is already

@@ -21,14 +21,11 @@ namespace linerider.Silverlight.Main
     public partial class scrHostContainer : UserControl
     {
         #region "strings"
-        /// <summary>
-        /// The Sender strings are "|"-separated. The format arguments are {0} movie name, {1} movie
-        /// id and {2} base link.
-        /// </summary>
         private const string msg_1 = "Chat with friends";
         private const string msg_2 = "Hide Chat";
+        // {0} movie name, {1} movie id, {2} base link.
         private const string msg_track = "\n\rA friend wants to share a Linerider Movie with you [{0}] - {2}?movieId={1}";
-        private const string LineRiderDataFile = "LineRider.xml"; // Data is stored in the isolated storage using this XML XMLFile
+        private const string LineRiderDataFile = "LineRider.xml"; // Index of saved tracks in isolated storage: one "name|file" line per track
         #endregion
 
 
@@ -126,7 +123,7 @@ namespace linerider.Silverlight.Main
 
         void movieBar_progressBarChanged(CallbackEventArgs args)
         {
-            Globals.Get().SetMoviePlaybackPercent((double)System.Convert.ToDouble(args.Value));
+            Globals.Get().SetMoviePlaybackPercent(System.Convert.ToDouble(args.Value));
         }
         #endregion
         #endregion
@@ -145,9 +142,9 @@ namespace linerider.Silverlight.Main
             stateManager.AddState(new State_InstructionsPage(1));
             // Only the game state is wired to hostProxy, so game-side popup requests reach
             // ProxyCalls_FromThirdParties.
-            PelvoMex.State state2 = new State_Game(2);
-            ((State_Game)state2).hostProxy += new CallbackDelegate(ProxyCalls_FromThirdParties);
-            stateManager.AddState(state2);
+            State_Game gameState = new State_Game(2);
+            gameState.hostProxy += new CallbackDelegate(ProxyCalls_FromThirdParties);
+            stateManager.AddState(gameState);
            
             // StateChanged is subscribed only after this switch to state 0.
             stateManager.SwitchStates(0);
@@ -457,7 +454,7 @@ private void ProxyCalls_FromThirdParties(CallbackEventArgs args)
             }
             catch (Exception ex)
             {
-                txtFeedback.Text = ex.Message.ToString();
+                txtFeedback.Text = ex.Message;
             }
 
             cleanupPopup();
@@ -478,7 +475,7 @@ private void ProxyCalls_FromThirdParties(CallbackEventArgs args)
             }
             catch (Exception ex)
             {
-                txtFeedback.Text = ex.Message.ToString();
+                txtFeedback.Text = ex.Message;
             }
 
             cleanupPopup();
@@ -584,7 +581,7 @@ private void ProxyCalls_FromThirdParties(CallbackEventArgs args)
             {
                 // The length of persistThis is a character count, and it is compared against free
                 // bytes.
-                isoStoreIsEnough = isISOStoreEnough((long)persistThis.Length);
+                isoStoreIsEnough = isISOStoreEnough(persistThis.Length);
                 if (!isoStoreIsEnough)
                 {
                     // While the save popup is open, a space shortage reports the required size
@@ -835,8 +832,8 @@ private void callbackFromPopup(CallbackEventArgs args)
     {
         if (currentUser != null)
         {
-            string rawMovieFlash = (string)args.Sender;
-            lrs.Download(rawMovieFlash);
+            string fileID = (string)args.Sender;
+            lrs.Download(fileID);
         }
         else if (showRequestedPublicMovie == true)
         {
@@ -855,8 +852,8 @@ private void callbackFromPopup(CallbackEventArgs args)
     {
         if (currentUser != null)
         {
-            String rawMovieFlash = (string)args.Sender;
-            lrs.Delete(rawMovieFlash);
+            String fileID = (string)args.Sender;
+            lrs.Delete(fileID);
         }
     }
     else if (args.Value == "DoTrash")
@@ -896,10 +893,10 @@ private void callbackFromPopup(CallbackEventArgs args)
     {
         ((IPopup)_popUp.Child).hostContainerCallback -= new CallbackDelegate(callbackFromPopup);
         cleanupPopup();
-        CallbackEventArgs args3 = persistedArgsFromChooseMovie;
-        if (args3 != null)
+        CallbackEventArgs storedArgs = persistedArgsFromChooseMovie;
+        if (storedArgs != null)
         {
-            Message senderMessage = ((Message)args3.Sender);
+            Message senderMessage = ((Message)storedArgs.Sender);
             // The Sender is "name^id". The message is updated only when there are exactly two
             // parts.
             string[] strs = ((string)args.Sender).Split("^".ToCharArray());
@@ -908,13 +905,13 @@ private void callbackFromPopup(CallbackEventArgs args)
                 senderMessage.MovieToShareName = strs[0];
                 senderMessage.MovieToShareFileID = strs[1];
             }
-            CallbackEventArgs newArgs = new CallbackEventArgs(args3.Action, "showMsgSendMsgPopup", senderMessage);
+            CallbackEventArgs newArgs = new CallbackEventArgs(storedArgs.Action, "showMsgSendMsgPopup", senderMessage);
             ProxyCalls_FromThirdParties(newArgs);
         }
         else
         {
             // Without a stored request, the compose popup opens with a null Message.
-            CallbackEventArgs newArgs = new CallbackEventArgs((string)null, "showMsgSendMsgPopup", (Message)null);
+            CallbackEventArgs newArgs = new CallbackEventArgs(null, "showMsgSendMsgPopup", null);
             ProxyCalls_FromThirdParties(newArgs);
         }
     }
@@ -951,7 +948,7 @@ private void cleanupPopup()
         #endregion
 
 
-        #region "LRS (CLOUD) Callbakcs"
+        #region "LRS (CLOUD) Callbacks"
 /// <summary>
 /// Reacts to cloud service status changes. Every status name ends up in txtFeedback.
 /// </summary>
@@ -982,8 +979,7 @@ private void lrs_stateChanged(CallbackEventArgs args)
     }
     else if (args.Value == LineRiderServices.eStatus.downloadingCompleted.ToString())
     {
-        string t = (string)args.Sender;
-        ProxyCalls_ToGame("loadTrackFromPersist", t);   // Call the game to download this track with MakeTrackListEntry
+        ProxyCalls_ToGame("loadTrackFromPersist", (string)args.Sender);   // Call the game to download this track with MakeTrackListEntry
     }
     else if (args.Value == LineRiderServices.eStatus.downloadingPublicCompleted.ToString())
     {
@@ -995,8 +991,7 @@ private void lrs_stateChanged(CallbackEventArgs args)
 
         if (args != null && args.Sender != null)
         {
-            string t = (string)args.Sender;
-            ProxyCalls_ToGame("loadTrackFromPersist", t);   // Call the game to download this track with MakeTrackListEntry
+            ProxyCalls_ToGame("loadTrackFromPersist", (string)args.Sender);   // Call the game to download this track with MakeTrackListEntry
         }
 
     }
@@ -1063,7 +1058,7 @@ private void lrs_stateChanged(CallbackEventArgs args)
     }
 
     // The status name is shown for every change, including those with no other handling.
-    txtFeedback.Text = (args.Value).ToString();
+    txtFeedback.Text = args.Value;
 }
 
 // Populates the pop_ShareMovie's "My Movies"
@@ -1145,7 +1140,7 @@ private void populateCloudMovies(string tracks, bool justPublic)
                 {
                     currentColumn = 1;
                     TextBlock temp = new TextBlock();
-                    // The sixth column is divided by 8 and then by 1000 before it is shown as
+                    // The fifth column (persist size) is divided by 8 and then by 1000 before it is shown as
                     // "kb". For example, 16000 gives 16000/8/1000 = 2, so the label reads "id
                     // (2kb)".
                     temp.Text = tempid + " (" + Convert.ToDouble(tempPersist)/8/1000 + "kb)";
@@ -1195,7 +1190,7 @@ private void hideShowMessengerSignIn(bool hidden)
     this.signInPanel.SetStyleAttribute("left", ((Application.Current.Host.Content.ActualWidth - 400) / 2).ToString() + "px");
     this.signInPanel.SetStyleAttribute("top", "200px");
     // This records the shown state that ToolBarIconPressed and CloseMessengerLogin toggle from.
-    isShowingLiveLogin = (!hidden == true) ? true : false;
+    isShowingLiveLogin = !hidden;
 
     this.signInClose.SetStyleAttribute("display", ((hidden == true) ? "none" : ""));
     this.signInClose.SetStyleAttribute("left", (((Application.Current.Host.Content.ActualWidth - 400) / 2) + 325).ToString() + "px");

@@ -8,7 +8,7 @@ namespace linerider.Silverlight.Main
     public partial class uc_Line : UserControl
     {
         /// <summary>
-        /// Stored but not read by the code shown here.
+        /// Stored but never read.
         /// </summary>
         private string _address;
         public uc_Line()

@@ -42,7 +42,7 @@ namespace linerider.Silverlight.Main
         #region Methods
 
         /// <summary>
-        /// The length text always starts at "0:00"; nothing shown updates it.
+        /// The length text is always "0:00"; nothing updates it.
         /// </summary>
         public void initValues(string song, string songurl)
         {

@@ -182,10 +182,8 @@ namespace linerider.Silverlight.Main
         }
         void hotVolume_MouseLeftButtonDown(object sender, MouseButtonEventArgs e)
         {
-            LineRiderSL.Globals g ;
-            g = LineRiderSL.Globals.Get();
             // A press on volume clears the scrub-held flag that the progress bar sets.
-            g.bMovieScrubBarHeld = false;
+            LineRiderSL.Globals.Get().bMovieScrubBarHeld = false;
              
             hotVolume.MouseMove += new MouseEventHandler(hotVolume_MouseMove);
             // Capture keeps MouseMove and MouseLeftButtonUp arriving after the pointer leaves the
@@ -195,7 +193,7 @@ namespace linerider.Silverlight.Main
 
             // 60 is hotVolume's width, so x = 30 gives 0.5. The clamp is needed because a captured
             // pointer can report positions outside the area.
-            double newScaleX = (e.GetPosition((UIElement)hotVolume).X) / 60;
+            double newScaleX = (e.GetPosition(hotVolume).X) / 60;
 
 
             if (newScaleX < 0) newScaleX = 0;
@@ -208,7 +206,7 @@ namespace linerider.Silverlight.Main
 
         void hotVolume_MouseMove(object sender, MouseEventArgs e)
         {
-            double newScaleX = (e.GetPosition((UIElement)hotVolume).X) / 60;
+            double newScaleX = (e.GetPosition(hotVolume).X) / 60;
             if (newScaleX < 0) newScaleX = 0;
             if (newScaleX > 1) newScaleX = 1;
             targetVolumeScale = (newScaleX);
@@ -226,7 +224,7 @@ namespace linerider.Silverlight.Main
         void hotProg_MouseMove(object sender, MouseEventArgs e)
         {
             // 557 is hotProg's width, so x = 139.25 gives 0.25.
-            double newScaleX = (e.GetPosition((UIElement)hotProg).X) / 557;
+            double newScaleX = (e.GetPosition(hotProg).X) / 557;
             if (newScaleX < 0) newScaleX = 0;
             if (newScaleX > 1) newScaleX = 1;
             targetProgScale = (newScaleX);
@@ -238,13 +236,11 @@ namespace linerider.Silverlight.Main
             hotProg.MouseMove += new MouseEventHandler(hotProg_MouseMove);
             hotProg.CaptureMouse();
             isProgDrag = true;
-            LineRiderSL.Globals g;
-            g = LineRiderSL.Globals.Get();
             // Other code can read this flag to see that the scrub bar is held. It is cleared on
             // release or on a volume press.
-            g.bMovieScrubBarHeld = true;
+            LineRiderSL.Globals.Get().bMovieScrubBarHeld = true;
 
-            double newScaleX = (e.GetPosition((UIElement)hotProg).X) / 557;
+            double newScaleX = (e.GetPosition(hotProg).X) / 557;
 
             if (newScaleX < 0) newScaleX = 0;
             if (newScaleX > 1) newScaleX = 1;
@@ -260,9 +256,7 @@ namespace linerider.Silverlight.Main
             hotProg.ReleaseMouseCapture();
             isProgDrag = false;
 
-            LineRiderSL.Globals g;
-            g = LineRiderSL.Globals.Get();
-            g.bMovieScrubBarHeld = false;
+            LineRiderSL.Globals.Get().bMovieScrubBarHeld = false;
         }
     }
 }

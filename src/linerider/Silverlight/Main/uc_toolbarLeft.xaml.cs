@@ -259,27 +259,27 @@ namespace linerider.Silverlight.Main
 			currentOn = (sender as uc_ImageButton);
 			
 			string btnType = (sender as FrameworkElement).Tag.ToString();
-			bool onPencil = false;
+			bool usesSwatches = false;
 			// Any tool click resets the swatch selection. The eraser additionally clears it
 			// temporarily.
 			ctlSwatches.resetOn();
 			
 			if ( btnType == "ChoosePencil")
 			{
-				onPencil = true;
+				usesSwatches = true;
 			}
 			else if ( btnType == "ChooseLine" )
 			{
-				onPencil = true;
+				usesSwatches = true;
 			}
 			else if ( btnType == "ChooseEraser" )
 			{
 				ctlSwatches.tempClear();
-				onPencil = true;
+				usesSwatches = true;
 			}
 			else
 			{
-				onPencil = false;
+				usesSwatches = false;
 			}
 			
 			// Show Swatches
@@ -287,7 +287,7 @@ namespace linerider.Silverlight.Main
 			{
 				// The hide and show animations run only when the visibility actually changes,
 				// which avoids replaying them on repeated clicks.
-				if (!onPencil)
+				if (!usesSwatches)
 				{
 					hideSwatch.Stop();
 					hideSwatch.Begin();
@@ -296,7 +296,7 @@ namespace linerider.Silverlight.Main
 			}
 			else
 			{
-				if ( onPencil )
+				if ( usesSwatches )
 				{
 					showSwatch.Stop();
 					showSwatch.Begin();

@@ -214,7 +214,7 @@ namespace linerider.Silverlight.Main
 
             // Flips the state. Showing slides the panel to Top 0 and rebuilds the list; hiding
             // slides it back to -220.
-            isShowingContacts = (isShowingContacts == true) ? false : true;
+            isShowingContacts = !isShowingContacts;
             if (isShowingContacts)
             {
                 slideContactsUp(false);
@@ -325,11 +325,11 @@ namespace linerider.Silverlight.Main
             {
                 // Assumes every ListBox item is a uc_Contact; any exception is swallowed, so the
                 // refresh simply stops.
-                foreach (uc_Contact split in lbFriends.Items)
+                foreach (uc_Contact item in lbFriends.Items)
                 {
-                    if (split.contact.UID == contact.UID)
+                    if (item.contact.UID == contact.UID)
                     {
-                        split.initValues(contact);
+                        item.initValues(contact);
 
                     }
                 }
@@ -500,9 +500,9 @@ namespace linerider.Silverlight.Main
         }
         private void replyBack(object sender, MouseButtonEventArgs e)
         {
-            // Sends the reply image's Tag as the value; it is presumably set by
-            // uc_MessageItem.initValues.
-            if (toolbarIconClicked != null) { toolbarIconClicked(new CallbackEventArgs("clicked", "showMsgSendMsgPopupFromReply", (string)(sender as Image).Tag)); }
+            // Sends the reply image's Tag, "from|display name" as uc_MessageItem.initValues sets it,
+            // as the Sender.
+            if (toolbarIconClicked != null) { toolbarIconClicked(new CallbackEventArgs("clicked", "showMsgSendMsgPopupFromReply", (sender as Image).Tag)); }
         }
         private void closeMessages()
         {

@@ -49,19 +49,17 @@ namespace linerider.Silverlight.SoundSystem {
           // Without a list box the playlist is still filled, but nothing is shown.
           if(player != null) {
 
-            int i = 0;
 
 
             // Items follow the dictionary's enumeration order, which Dictionary does not promise
             // to be insertion order.
             foreach(string key in playlist.Keys) {
-              uc_Song song = new uc_Song() { };
+              uc_Song song = new uc_Song();
               song.MouseLeftButtonDown += song_Selected;
               song.Play += song_Play;
               song.Stop += song_Stop;
               song.initValues(key, playlist[key]);
               player.Items.Add(song);
-              i++;
             }
           }          
       }
